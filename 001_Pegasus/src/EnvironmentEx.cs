@@ -1,0 +1,53 @@
+using System;
+using System.IO;
+
+namespace Pegasus
+{
+	public class EnvironmentEx
+	{
+		private static string m_dotNetSystemDirectory;
+		private static string m_dotNetConfigDirectory;
+
+		public static string DotNetSystemDirectory
+		{
+			get 
+			{
+				// Computed on first use. Concurrent first calls just compute the same value twice.
+				if ( m_dotNetSystemDirectory == null )
+				{
+					m_dotNetSystemDirectory = GetDotNetSystemDirectory();
+				}
+
+				return m_dotNetSystemDirectory;
+			}
+		}
+
+		public static string DotNetConfigurationDirectory
+		{
+			get 
+			{
+				if ( m_dotNetConfigDirectory == null )
+				{
+					m_dotNetConfigDirectory = Path.Combine( DotNetSystemDirectory, "config" );
+				}
+
+				return m_dotNetConfigDirectory;
+			}
+		}
+
+		private static string GetDotNetSystemDirectory()
+		{
+			// Builds the framework folder beside the system folder from the running runtime's
+			// version. For example, version 1.2.3 gives "...\Microsoft.NET\Framework\v1.2.3".
+			string path = string.Format(
+				"{0}\\..\\Microsoft.NET\\Framework\\v{1}.{2}.{3}",
+				Environment.SystemDirectory,
+				Environment.Version.Major, Environment.Version.Minor, Environment.Version.Build 
+				);
+			// GetFullPath collapses the ".." so the cached path has no parent segment in it.
+			path = Path.GetFullPath( path );
+
+			return path;
+		}
+	}
+}

@@ -1,0 +1,49 @@
+using System;
+using System.Web;
+using Pegasus.Log4Net;
+
+namespace Pegasus.Web
+{
+    public class CookieModule : IHttpModule
+    {
+        private static readonly ILog s_logger = LogManager.GetLogger(typeof(CookieModule));
+
+        private const Char DOT = '.';
+
+        public void Dispose() { }
+
+        public void Init(HttpApplication context)
+        {
+            // EndRequest runs after the handler, so every cookie set during the request gets
+            // rescoped.
+            context.EndRequest += new EventHandler(onEndRequest);
+        }
+
+        private void onEndRequest(Object source, EventArgs e)
+        {
+            try
+            {
+                HttpContext ctx = ((HttpApplication)source).Context;
+
+                String hostName = ctx.Request.Url.Host;
+                Int32 firstDot = hostName.IndexOf(DOT);
+                Int32 lastDot = hostName.LastIndexOf(DOT);
+
+                //no inner dots e.g. "localhost" or dev machine name
+                if (firstDot == lastDot)
+                    return;
+
+                String domain = hostName.Substring(firstDot);
+
+                foreach (String cookieKey in ctx.Response.Cookies.AllKeys)
+                {
+                    ctx.Response.Cookies[cookieKey].Domain = domain;
+                }
+            }
+            catch (Exception ex)
+            {
+                s_logger.Error(null,ex);
+            }
+        }
+    }
+}

@@ -1,0 +1,172 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Threading;
+using Pegasus.Common;
+using Pegasus.Configuration;
+using Pegasus.Threading;
+using Pegasus.Threading.AppScheduler2;
+using Pegasus.Diagnostics;
+
+
+namespace Pegasus.Workflow.Service.DefaultServices
+{
+	/// <summary>
+	/// Runs every message on an AppThreadPool worker and timed events through AppScheduler, so
+	/// Process always returns true and Schedule methods are never used.
+	/// </summary>
+	public class ThreadedMessageService : WorkflowMessageService, IDispatchTimerTask
+	{
+		public ThreadedMessageService()
+		{
+			m_threadPool = new AppThreadPool();
+			m_threadPool.UnhandledException += new AppThreadPool.UnhandledExceptionHandler(ThreadPool_UnhandledException);
+		}
+		public AppThreadPool ThreadPool { get { return m_threadPool; } }
+		public override void Start(WorkflowService workflowService)
+		{
+			base.Start(workflowService);
+		}
+		public override void Stop()
+		{
+			base.Stop();
+			// Pending timers are cancelled before joining workers so no new work is queued during
+			// shutdown.
+			foreach (TimerTask task in m_taskTable.Values)
+			{
+				AppScheduler.UnscheduleTask(task);
+			}
+			m_taskTable.Clear();
+			m_threadPool.JoinWorkers();
+		}
+
+		void IDispatchTimerTask.DispatchTimerTask(TimerTask task, WorkflowEventParameters parameters)
+		{
+			ParamCode.AssertNotNull(task, "task");
+			ParamCode.AssertNotNull(parameters, "parameters");
+			lock (m_taskTable)
+			{
+				// Fired tasks drop out of the table so a later release of the same id does
+				// nothing.
+				m_taskTable.Remove(task.GetHashCode());
+			}
+			m_threadPool.QueueUserWorkItem(new WaitCallback(ThreadWorkflowEventMessage), parameters);
+		}
+
+
+		protected override bool ProcessWorkflowStartMessage(int workflowId)
+		{
+			ParamCode.AssertRange(workflowId, 1, Int32.MaxValue, "workflowId");
+			// Queue work for background thread execution
+			m_threadPool.QueueUserWorkItem(new WaitCallback(ThreadStartMessage), workflowId);
+			return true;
+		}
+		protected override bool ProcessWorkflowRestartMessage(int workflowId, string startState)
+		{
+			ParamCode.AssertRange(workflowId, 1, Int32.MaxValue, "workflowId");
+			ParamCode.AssertNotEmpty(startState, "startState");
+			// Queue work for background thread execution
+			RestartParameters p = new RestartParameters();
+			p.WorkflowId = workflowId;
+			p.StartState = startState;
+			m_threadPool.QueueUserWorkItem(new WaitCallback(ThreadRestartMessage), p);
+			return true;
+		}
+		protected override bool ProcessDataExchangeMessage(DataExchangeMessage message)
+		{
+			ParamCode.AssertNotNull(message, "message");
+			// Queue work for background thread execution
+			m_threadPool.QueueUserWorkItem(new WaitCallback(ThreadDataExchangeMessage), message);
+			return true;
+		}
+		protected override bool ProcessWorkflowEventMessage(
+				WorkflowEventMessage message, object sender, WorkflowEventArgs args)
+		{
+			ParamCode.AssertNotNull(message, "message");
+			ParamCode.AssertNotNull(args, "args");
+			// Queue work for background thread execution
+			WorkflowEventParameters p = new WorkflowEventParameters();
+			p.Message = message;
+			p.Sender = sender;
+			p.Args = args;
+			m_threadPool.QueueUserWorkItem(new WaitCallback(ThreadWorkflowEventMessage), p);
+			return true;
+		}
+		protected override int ProcessRegisterWorkflowEventMessage(
+				DateTime time, WorkflowEventMessage message, object sender, WorkflowEventArgs args)
+		{
+			ParamCode.AssertNotNull(message, "message");
+			ParamCode.AssertNotNull(args, "args");
+			WorkflowEventParameters p = new WorkflowEventParameters();
+			p.Message = message;
+			p.Sender = sender;
+			p.Args = args;
+			TimerTask task = new TimerTask(this, time, p);
+			// The hash code is the public message id; a duplicate hash makes Add throw.
+			int taskHash = task.GetHashCode();
+			// Track task for cancel
+			m_taskTable.Add(taskHash, task);
+			// Schedule task for runtime
+			AppScheduler.ScheduleTask(task);
+			return taskHash;
+		}
+		protected override void ProcessReleaseWorkflowEventMessage(int messageId)
+		{
+			// Unknown or already fired ids are ignored. This method and Stop touch the table
+			// without the lock that DispatchTimerTask takes.
+			if (m_taskTable.ContainsKey(messageId))
+			{
+				TimerTask task = m_taskTable[messageId];
+				m_taskTable.Remove(messageId);
+				// Unschedule task, in case it has not yet fired
+				AppScheduler.UnscheduleTask(task);
+			}
+		}
+
+
+		// Private members
+
+		private AppThreadPool m_threadPool;
+		private Dictionary<int, TimerTask> m_taskTable = new Dictionary<int, TimerTask>();
+
+
+		private void ThreadPool_UnhandledException(WaitCallback callback, object state, Exception e)
+		{
+			ParamCode.AssertNotNull(e, "e");
+			// WorkflowService is null after Stop, so a worker failing then would throw here.
+			this.WorkflowService.FireUnhandledException(this, e);
+		}
+		private void ThreadStartMessage(object parameter)
+		{
+			ParamCode.AssertNotNull(parameter, "parameter");
+			// Each thread entry point checks the boxed parameter type because WaitCallback passes
+			// it as object.
+			ParamCode.Assert(parameter is int, "parameter",
+				"Parameter is wrong type, expected WorkflowId (int), received {0}", parameter.GetType());
+			DispatchWorkflowStartMessage((int)parameter);
+		}
+		private void ThreadRestartMessage(object parameter)
+		{
+			ParamCode.AssertNotNull(parameter, "parameter");
+			ParamCode.Assert(parameter is RestartParameters, "parameter",
+				"Parameter is wrong type, expected RestartParameters, received {0}", parameter.GetType());
+			RestartParameters p = (RestartParameters)parameter;
+			DispatchWorkflowRestartMessage(p.WorkflowId, p.StartState);
+		}
+		private void ThreadDataExchangeMessage(object parameter)
+		{
+			ParamCode.AssertNotNull(parameter, "parameter");
+			ParamCode.Assert(parameter is DataExchangeMessage, "parameter",
+				"Parameter is wrong type, expected WorkflowMessageService.DataExchangeMessage, received {0}", parameter.GetType());
+			DispatchDataExchangeMessage((DataExchangeMessage)parameter);
+		}
+		private void ThreadWorkflowEventMessage(object parameter)
+		{
+			ParamCode.AssertNotNull(parameter, "parameter");
+			ParamCode.Assert(parameter is WorkflowEventParameters, "parameter",
+				"Parameter is wrong type, expected WorkflowEventParameters, received {0}", parameter.GetType());
+			WorkflowEventParameters p = (WorkflowEventParameters)parameter;
+			DispatchWorkflowEventMessage(p.Message, p.Sender, p.Args);
+		}
+	}
+}
