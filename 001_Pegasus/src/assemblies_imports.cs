@@ -6,6 +6,7 @@
 [assembly: global::System.Runtime.CompilerServices.InternalsVisibleTo("Pegasus.Runtime.Remoting.Ipc")]
 [assembly: global::System.Runtime.CompilerServices.InternalsVisibleTo("Pegasus.Runtime.Remoting.Prc")]
 [assembly: global::System.Runtime.CompilerServices.InternalsVisibleTo("Pegasus.Runtime.Remoting.Tcp")]
+[assembly: global::System.Runtime.CompilerServices.InternalsVisibleTo("Pegasus.UnitTests")]
 [assembly: global::System.CLSCompliant(false)]
 [assembly: global::System.Runtime.InteropServices.ComVisible(false)]
 [assembly: global::System.Reflection.AssemblyCompany("Pegasus Development, LLC")]

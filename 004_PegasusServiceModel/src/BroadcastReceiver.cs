@@ -9,7 +9,7 @@ namespace Pegasus.ServiceModel
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
     class BroadcastReceiver : IBroadcast
     {
-        private Log4Net.ILog                m_log = Log4Net.LogManager.GetLogger(typeof(BroadcastReceiver));
+        private log4net.ILog                m_log = log4net.LogManager.GetLogger(typeof(BroadcastReceiver));
         private PeerNetworkManager          m_peerNetManager;
 
         /// <summary>

@@ -18,7 +18,7 @@ namespace Pegasus.ServiceModel
     /// </summary>
     public class PeerNetworkManager : IDisposable
     {
-        private Log4Net.ILog                m_log = Log4Net.LogManager.GetLogger(typeof(PeerNetworkManager));
+        private log4net.ILog                m_log = log4net.LogManager.GetLogger(typeof(PeerNetworkManager));
         // Connection information
         private String                      m_meshName = "DefaultMesh";
         private String                      m_nodeName = String.Empty;

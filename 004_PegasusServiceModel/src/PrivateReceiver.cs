@@ -10,7 +10,7 @@ namespace Pegasus.ServiceModel
     class PrivateReceiver : IPrivate
     {
         private PeerNetworkManager      m_peerNetManager;
-        private Log4Net.ILog            m_log = Log4Net.LogManager.GetLogger(typeof(PrivateReceiver));
+        private log4net.ILog            m_log = log4net.LogManager.GetLogger(typeof(PrivateReceiver));
 
         /// <summary>
         /// Initializes a new instance of the PrivateReceiver class

@@ -5,7 +5,7 @@ using System.ServiceModel.Channels;
 
 
 using Pegasus.Utilities;
-using Pegasus.Log4Net;
+using log4net;
 
 namespace Pegasus.ServiceModel
 {

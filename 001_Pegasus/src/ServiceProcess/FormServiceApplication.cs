@@ -1,10 +1,10 @@
 using System;
-using Pegasus.Log4Net;
+using log4net;
 using System.Windows.Forms;
-using Pegasus.Log4Net.Config;
-using Pegasus.Log4Net.Core;
-using Pegasus.Log4Net.Appender;
-using Pegasus.Log4Net.Repository.Hierarchy;
+using log4net.Config;
+using log4net.Core;
+using log4net.Appender;
+using log4net.Repository.Hierarchy;
 using Pegasus.Win32.Security;
 using Pegasus.Windows.Forms.Log4Net;
 using System.Security.Principal;

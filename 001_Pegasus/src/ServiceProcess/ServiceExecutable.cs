@@ -6,7 +6,7 @@ using System.Reflection;
 using System.IO;
 
 using Pegasus.Collections.Generic;
-using Pegasus.Log4Net;
+using log4net;
 using Pegasus.Windows.Forms;
 
 namespace Pegasus.ServiceProcess
@@ -284,7 +284,7 @@ namespace Pegasus.ServiceProcess
 		#endregion Protected methods and overloads
 		#region Member Variables
 
-		private Log4Net.ILog m_log = Log4Net.LogManager.GetLogger(typeof(ServiceExecutable));
+		private log4net.ILog m_log = log4net.LogManager.GetLogger(typeof(ServiceExecutable));
 
 		/// <summary>
 		/// Variable indicates if we are running as service or not.

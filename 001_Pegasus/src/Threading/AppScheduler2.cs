@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Threading;
 using Pegasus.Diagnostics;
-using log4net = Pegasus.Log4Net;
 
 namespace Pegasus.Threading
 {

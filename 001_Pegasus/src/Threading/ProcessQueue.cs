@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Threading;
-using log4net = Pegasus.Log4Net;
 
 namespace Pegasus.Threading {
 	/// <summary>

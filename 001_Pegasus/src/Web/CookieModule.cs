@@ -1,6 +1,6 @@
 using System;
 using System.Web;
-using Pegasus.Log4Net;
+using log4net;
 
 namespace Pegasus.Web
 {

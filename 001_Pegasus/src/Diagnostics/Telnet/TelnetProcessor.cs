@@ -5,7 +5,7 @@ using System.Text;
 using System.Net.Sockets;
 using System.Threading;
 
-using Pegasus.Log4Net;
+using log4net;
 
 namespace Pegasus.Diagnostics.Telnet
 {

@@ -5,7 +5,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 
-using Pegasus.Log4Net;
+using log4net;
 using Pegasus.Diagnostics;
 
 namespace Pegasus.Diagnostics.Telnet

@@ -1,6 +1,9 @@
 using System;
 using Pegasus.Log4Net.Core;
 using Pegasus.Log4Net.Layout;
+using log4net.Core;
+using log4net.Layout;
+using log4net.Appender;
 
 namespace Pegasus.Log4Net.Appender
 {

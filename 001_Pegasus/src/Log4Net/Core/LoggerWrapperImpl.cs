@@ -1,3 +1,4 @@
+using log4net.Core;
 namespace Pegasus.Log4Net.Core {
 	/// <summary>
 	/// A strongly-typed wrapper for <see cref="ILogger"/>.

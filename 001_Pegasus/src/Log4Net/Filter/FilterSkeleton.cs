@@ -1,5 +1,7 @@
 using Pegasus.Log4Net.Core;
 using Pegasus.Log4Net.Util;
+using log4net.Core;
+using log4net.Filter;
 
 namespace Pegasus.Log4Net.Filter {
 	/// <summary>

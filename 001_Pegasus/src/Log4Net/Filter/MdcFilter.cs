@@ -1,6 +1,8 @@
 #region Using Directives
 
 using Pegasus.Log4Net.Core;
+using log4net.Core;
+using log4net.Filter;
 
 #endregion
 

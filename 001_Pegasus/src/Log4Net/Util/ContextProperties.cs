@@ -1,6 +1,6 @@
 using System;
 
-using Pegasus.Log4Net.Repository;
+using log4net.Util;
 
 namespace Pegasus.Log4Net.Util {
 	/// <summary>

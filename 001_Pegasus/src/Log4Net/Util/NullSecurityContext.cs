@@ -1,6 +1,7 @@
 using System;
 
 using Pegasus.Log4Net.Core;
+using log4net.Core;
 
 namespace Pegasus.Log4Net.Util
 {

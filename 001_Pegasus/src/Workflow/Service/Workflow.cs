@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using Pegasus.Diagnostics;
-using Pegasus.Log4Net;
+using log4net;
 
 
 namespace Pegasus.Workflow.Service

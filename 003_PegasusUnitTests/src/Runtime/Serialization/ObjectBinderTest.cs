@@ -1,7 +1,7 @@
 namespace Pegasus.UnitTests.Runtime.Serialization
 {
 	using System;
-	using Microsoft.VisualStudio.TestTools.UnitTesting;
+	using global::Microsoft.VisualStudio.TestTools.UnitTesting;
 	using pegExp = Pegasus.Expression;
 	using pegRun = Pegasus.Runtime;
 	using pegIO = Pegasus.IO;

@@ -3,7 +3,7 @@ namespace Pegasus.UnitTests.Workflow.Service
 	using System;
 	using System.Collections.Generic;
 	using System.IO;
-	using Microsoft.VisualStudio.TestTools.UnitTesting;
+	using global::Microsoft.VisualStudio.TestTools.UnitTesting;
 	using pegFS = Pegasus.Workflow.Service.FileServices;
 	using pegInterop = Pegasus.Interop;
 	using pegPD = Pegasus.Plugin.Diagnostics;

@@ -4,6 +4,9 @@ using System.IO;
 using Pegasus.Log4Net.Core;
 using Pegasus.Log4Net.Util;
 using Pegasus.Log4Net.Layout.Pattern;
+using log4net.Core;
+using log4net.Util;
+using log4net.Layout.Pattern;
 
 namespace Pegasus.Log4Net.Layout.Pattern {
 	/// <summary>

@@ -3,6 +3,7 @@
 using System;
 using System.IO;
 using Pegasus.Log4Net.Core;
+using log4net.Core;
 
 #endregion
 

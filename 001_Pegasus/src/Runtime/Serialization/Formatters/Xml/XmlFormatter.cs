@@ -5,7 +5,7 @@ using System.IO;
 using System.Xml;
 using System.Reflection;
 using System.Reflection.Emit;
-using Pegasus.Log4Net;
+using log4net;
 using System.Globalization;
 
 namespace Pegasus.Runtime.Serialization.Formatters.Xml

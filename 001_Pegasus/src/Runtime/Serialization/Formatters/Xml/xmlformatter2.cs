@@ -7,7 +7,7 @@ using System.Runtime.Serialization.Formatters;
 using System.Xml;
 
 using Pegasus.Common;
-using Pegasus.Log4Net;
+using log4net;
 using Pegasus.Reflection;
 
 namespace Pegasus.Runtime.Serialization.Formatters.Xml
@@ -34,7 +34,7 @@ namespace Pegasus.Runtime.Serialization.Formatters.Xml
   public class XmlFormatter2 : IFormatter
   {
     #region Member Variables
-    private static Pegasus.Log4Net.ILog s_logger = LogManager.GetLogger(typeof(XmlFormatter2));
+    private static log4net.ILog s_logger = LogManager.GetLogger(typeof(XmlFormatter2));
 
     private ISurrogateSelector        m_surrogateSelector = null;
     private StreamingContext          m_streamingContext = new StreamingContext(StreamingContextStates.All);

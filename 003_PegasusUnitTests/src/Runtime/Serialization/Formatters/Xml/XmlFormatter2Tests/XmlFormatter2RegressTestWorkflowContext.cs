@@ -6,7 +6,7 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
     using System.Text;
     using System.Collections.Generic;
     using System.Runtime.Serialization;
-    using Microsoft.VisualStudio.TestTools.UnitTesting;
+    using global::Microsoft.VisualStudio.TestTools.UnitTesting;
     using Pegasus.Runtime.Serialization.Formatters.Xml;
 
     /// <summary>
