@@ -2,12 +2,7 @@ namespace Pegasus.UnitTests.Runtime.Serialization
 {
 	using System;
 	using global::Microsoft.VisualStudio.TestTools.UnitTesting;
-	using pegExp = Pegasus.Expression;
 	using pegRun = Pegasus.Runtime;
-	using pegIO = Pegasus.IO;
-	using pegInterop = Pegasus.Interop;
-	using pegUtil = Pegasus.Utility;
-	using pegVar = Pegasus.Variable;
 
 	/// <summary>
 	/// Summary description for ObjectBinderTest

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Pegasus.Diagnostics;
-using Pegasus.Text;
 
 namespace Pegasus.Runtime.Serialization.Formatters {
     /// <summary>

@@ -6,7 +6,6 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters;
 using System.Xml;
 
-using Pegasus.Common;
 using log4net;
 using Pegasus.Reflection;
 
