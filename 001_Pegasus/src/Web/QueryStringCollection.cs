@@ -48,7 +48,7 @@ namespace Pegasus.Web
             {
                 foreach (string keyValue in queryString.Split(new char[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
                 {
-                    string[] keyAndValue = keyValue.Split('=');
+                    string[] keyAndValue = keyValue.Split(new char[] { '=' }, 2);
                     this.Add(keyAndValue[0], keyAndValue.Length > 1 ? HttpUtility.UrlDecode(keyAndValue[1]) : string.Empty);
                 }
             }
