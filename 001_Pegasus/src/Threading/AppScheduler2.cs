@@ -139,11 +139,12 @@ namespace Pegasus.Threading
                     tmpKey = (DateTime)m_pendingTasks.GetKey(0);
                     // The 10 ms margin makes the timer fire just after the head key, so the strict
                     // due test above sees it as expired. A head 250 ms away arms the timer for 260
-                    // ms.
+                    // ms. A head already late is given 0 ms (a negative due time would throw or,
+                    // at -1, never fire).
                     delta = (tmpKey - DateTime.Now);
 
                     // schedule the timer ..
-                    m_timer.Change((int)delta.TotalMilliseconds + 10, Timeout.Infinite);
+                    m_timer.Change(Math.Max(0, (int)delta.TotalMilliseconds + 10), Timeout.Infinite);
                 }
                 else
                 {
