@@ -1,8 +1,6 @@
 using System;
 using System.Reflection;
 using System.Data;
-using Pegasus.Common;
-using Pegasus.Security.Cryptography;
 using Pegasus.Threading;
 using Pegasus.Diagnostics;
 

@@ -5,8 +5,6 @@ namespace Pegasus.UnitTests.Workflow.Service
 	using System.IO;
 	using global::Microsoft.VisualStudio.TestTools.UnitTesting;
 	using pegFS = Pegasus.Workflow.Service.FileServices;
-	using pegInterop = Pegasus.Interop;
-	using pegPD = Pegasus.Plugin.Diagnostics;
 	using pegWFSvc = Pegasus.Workflow.Service;
 	using pegXmlSer = Pegasus.Xml.Serialization;
 	using pegWfTestSvc = Pegasus.UnitTests.Workflow.Service.Workflows;

@@ -3,8 +3,6 @@ using System.Data.SqlClient;
 
 using Pegasus.Workflow;
 using Pegasus.Workflow.Service;
-using Pegasus.Workflow.Service.WorkflowServices;
-using Pegasus.Workflow.Service.WorkflowServices.Configuration;
 using Pegasus.Runtime.Serialization;
 
 namespace Pegasus.Workflow.Service.DefaultServices

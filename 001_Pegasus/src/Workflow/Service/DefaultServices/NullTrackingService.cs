@@ -1,5 +1,3 @@
-using Pegasus.Workflow.Core;
-
 namespace Pegasus.Workflow.Service.DefaultServices
 {
     /// <summary>

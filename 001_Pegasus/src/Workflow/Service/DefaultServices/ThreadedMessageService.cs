@@ -2,10 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Threading;
-using Pegasus.Common;
 using Pegasus.Configuration;
 using Pegasus.Threading;
-using Pegasus.Threading.AppScheduler2;
 using Pegasus.Diagnostics;
 
 
@@ -29,7 +27,6 @@ namespace Pegasus.Workflow.Service.DefaultServices
 		}
 		public override void Stop()
 		{
-			base.Stop();
 			// Pending timers are cancelled before joining workers so no new work is queued during
 			// shutdown.
 			foreach (TimerTask task in m_taskTable.Values)
@@ -38,6 +35,9 @@ namespace Pegasus.Workflow.Service.DefaultServices
 			}
 			m_taskTable.Clear();
 			m_threadPool.JoinWorkers();
+			// The service is cleared only after the workers are joined, since queued messages
+			// still dispatch through it.
+			base.Stop();
 		}
 
 		void IDispatchTimerTask.DispatchTimerTask(TimerTask task, WorkflowEventParameters parameters)
