@@ -39,6 +39,15 @@ namespace Pegasus.Workflow.Service.DefaultServices
 		{
 			m_dispatcher.DispatchTimerTask(this, m_parameters);
 		}
+
+		/// <summary>
+		/// The hash code is the timer id handed to the workflow, which must not be negative; Mono's
+		/// object hash codes can be.
+		/// </summary>
+		public override int GetHashCode()
+		{
+			return base.GetHashCode() & Int32.MaxValue;
+		}
 	}
 
 	/// <summary> A workflow event message with its sender and arguments. </summary>

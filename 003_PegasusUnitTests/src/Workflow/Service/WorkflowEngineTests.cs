@@ -1,0 +1,135 @@
+namespace Pegasus.UnitTests.Workflow.Service
+{
+	using System;
+	using System.IO;
+	using System.Threading;
+	using global::Microsoft.VisualStudio.TestTools.UnitTesting;
+	using pegFS = Pegasus.Workflow.Service.FileServices;
+	using pegWFSvc = Pegasus.Workflow.Service;
+	using pegWfTestSvc = Pegasus.UnitTests.Workflow.Service.Workflows;
+
+	/// <summary> Tests for file persistence across a restart and for released timers. </summary>
+	[TestClass]
+	public class WorkflowEngineTests
+	{
+		/// <summary> Registers a timer and releases it, then registers one that completes with 10. </summary>
+		private class ReleaseTimerWorkflow : pegWFSvc.Workflow
+		{
+			public ReleaseTimerWorkflow() : base("ReleaseTimerWorkflow") { }
+
+			public override void RegisterStates()
+			{
+				RegisterState(new TimersState());
+				SetInitialState("TimersState");
+			}
+		}
+
+		private class TimersState : pegWFSvc.WorkflowState
+		{
+			public TimersState() : base("TimersState") { }
+
+			protected override void OnStateEnter(string previousState)
+			{
+				Workflow.ReleaseTimer(Workflow.RegisterTimer(DateTime.Now.AddMilliseconds(100), Released));
+				Workflow.RegisterTimer(DateTime.Now.AddMilliseconds(500), Kept);
+			}
+
+			private void Released(object sender, pegWFSvc.WorkflowEventArgs args)
+			{
+				Workflow.WorkflowComplete(-1);
+			}
+
+			private void Kept(object sender, pegWFSvc.WorkflowEventArgs args)
+			{
+				if (!Workflow.HasCompleted)
+				{
+					Workflow.WorkflowComplete(10);
+				}
+			}
+		}
+
+		[TestMethod]
+		public void ReleasedTimerDoesNotFireTest()
+		{
+			pegWFSvc.WorkflowService wfService = new pegWFSvc.WorkflowService();
+			wfService.RegisterWorkflow(typeof(ReleaseTimerWorkflow));
+			wfService.Start();
+			try
+			{
+				int workflowId = wfService.StartWorkflow(typeof(ReleaseTimerWorkflow));
+				WaitFor(wfService, workflowId, delegate(pegWFSvc.Workflow wf) { return wf.HasCompleted; });
+				using (pegWFSvc.WorkflowContext context = wfService.GetWorkflow(workflowId, true))
+				{
+					Assert.AreEqual(10, context.Workflow.ExitCode);
+				}
+			}
+			finally
+			{
+				wfService.Stop();
+			}
+		}
+
+		[TestMethod]
+		public void FilePersistenceReloadsAfterRestartTest()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "WorkflowReload" + Guid.NewGuid().ToString("N"));
+			try
+			{
+				int workflowId;
+				pegWFSvc.WorkflowService wfService = StartFileService(dir);
+				try
+				{
+					workflowId = wfService.StartWorkflow(typeof(pegWfTestSvc.TestEventWorkflow));
+					WaitFor(wfService, workflowId, delegate(pegWFSvc.Workflow wf) { return wf.CurrentState == "StateCatchFirstEvent"; });
+				}
+				finally
+				{
+					wfService.Stop();
+				}
+
+				wfService = StartFileService(dir);
+				try
+				{
+					wfService.GetService<pegWfTestSvc.TestDataExchangeService>().FireFirstEvent(
+						new pegWfTestSvc.TestingEventArgs(workflowId, 1));
+					WaitFor(wfService, workflowId, delegate(pegWFSvc.Workflow wf) { return wf.CurrentState == "StateCatchSecondEvent"; });
+					Assert.AreNotEqual(workflowId, wfService.StartWorkflow(typeof(pegWfTestSvc.TestEventWorkflow)));
+				}
+				finally
+				{
+					wfService.Stop();
+				}
+			}
+			finally
+			{
+				Directory.Delete(dir, true);
+			}
+		}
+
+		private static pegWFSvc.WorkflowService StartFileService(string dir)
+		{
+			pegWFSvc.WorkflowService wfService = new pegWFSvc.WorkflowService();
+			wfService.RegisterService(new pegFS.FilePersistenceService(dir));
+			wfService.RegisterService(new pegWfTestSvc.TestDataExchangeService());
+			wfService.RegisterWorkflow(typeof(pegWfTestSvc.TestEventWorkflow));
+			wfService.Start();
+			return wfService;
+		}
+
+		private static void WaitFor(pegWFSvc.WorkflowService wfService, int workflowId, Predicate<pegWFSvc.Workflow> condition)
+		{
+			for (int i = 0; i < 200; i++)
+			{
+				using (pegWFSvc.WorkflowContext context = wfService.GetWorkflow(workflowId, true))
+				{
+					if (condition(context.Workflow))
+					{
+						return;
+					}
+				}
+				Thread.Sleep(50);
+			}
+			Assert.Fail("Workflow {0} did not reach the expected condition", workflowId);
+		}
+	}
+}
