@@ -263,7 +263,7 @@ namespace Pegasus.ServiceModel
             m_nodeInfo = new NodeData();
             m_nodeInfo.Name = m_nodeName;
             m_nodeInfo.MachineName = Environment.MachineName;
-            m_nodeInfo.IPAddress = m_tcpAddress;
+            m_nodeInfo.IPAddress = new IPAddress(m_tcpAddress.GetAddressBytes());   // Mono cannot serialize its loopback instance
             m_nodeInfo.Port = m_tcpPort;
             if (m_nodeTag != null)
             {
@@ -355,7 +355,15 @@ namespace Pegasus.ServiceModel
                 }
                 else
                 {
-                    return (node.PrivateSender.SendPrivateMessage(m_nodeName, message));
+                    try
+                    {
+                        return (node.PrivateSender.SendPrivateMessage(m_nodeName, message));
+                    }
+                    catch (CommunicationException)
+                    {   // Mono never raises Faulted, so a failed send marks the node as failed
+                        PrivateSender_Faulted(node.PrivateSender, EventArgs.Empty);
+                        throw;
+                    }
                 }
             }
             else
@@ -407,12 +415,13 @@ namespace Pegasus.ServiceModel
         internal void ReceivedBroadcastNodeWhoIs(string sender, string nodeName)
         {
             PeerNodeInfo node = GetMemberNode(sender);
-            if ((node != null) && (node.Name != m_nodeName))
+            PeerNodeInfo askedNode = GetMemberNode(nodeName);
+            if ((node != null) && (askedNode != null) && (node.Name != m_nodeName))
             {
                 UpdateSendersTime(sender);
                 try
                 {
-                    node.PrivateSender.SendWhoIsAnswer(m_nodeName, node.Node);
+                    node.PrivateSender.SendWhoIsAnswer(m_nodeName, askedNode.Node);
                 }
                 catch (TimeoutException)
                 {   // Ignore timeouts
@@ -475,7 +484,10 @@ namespace Pegasus.ServiceModel
 
         internal void ReceivedPrivateWelcome(string sender, NodeData nodeData)
         {
-            AddNodeToMembers(nodeData);
+            if (GetMemberNode(nodeData.Name) == null)
+            {
+                AddNodeToMembers(nodeData);
+            }
             UpdateSendersTime(sender);
         }
 
@@ -540,7 +552,8 @@ namespace Pegasus.ServiceModel
                                 }
                             }
                             catch
-                            {
+                            {   // Mono never raises Faulted, so a failed ping marks the node as failed
+                                PrivateSender_Faulted(pni.PrivateSender, EventArgs.Empty);
                             }
                         }
                     }
@@ -646,6 +659,7 @@ namespace Pegasus.ServiceModel
             // Connect to the remote node
             IPrivateSender privateSender = ChannelFactory<IPrivateSender>.CreateChannel(nb, ea);
             privateSender.Faulted += new EventHandler(PrivateSender_Faulted);
+            privateSender.Open();   // Open now: two threads opening it on first use fail on Mono
 
             return (privateSender);
         }
@@ -676,7 +690,7 @@ namespace Pegasus.ServiceModel
                 m_log.Debug("Disconnet: Close the broadcast message interface.");
                 m_broadcastSender.SendNodeExit(m_nodeInfo);
 
-                m_broadcastSender.Close();
+                m_broadcastSender.Abort();  // Close never completes on Mono; the exit is already sent
                 m_broadcastSender = null;
             }
 
@@ -785,7 +799,7 @@ namespace Pegasus.ServiceModel
                 Monitor.Enter(m_members);
                 foreach (PeerNodeInfo nodeInfo in m_members.Values)
                 {
-                    if ((nodeInfo.PrivateSender != null) && (nodeInfo.PrivateSender.Equals(sender)))
+                    if ((nodeInfo.PrivateSender != null) && ((object)nodeInfo.PrivateSender == sender))
                     {
                         faultedNode = nodeInfo;
                         break;

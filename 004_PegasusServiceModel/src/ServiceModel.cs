@@ -4,7 +4,6 @@ using System.ServiceModel;
 using System.ServiceModel.Channels;
 
 
-using Pegasus.Utilities;
 using log4net;
 
 namespace Pegasus.ServiceModel
@@ -100,6 +99,13 @@ namespace Pegasus.ServiceModel
         void SendHartbeat(string sender);
     }
 
+    /// <summary>
+    /// The broadcast channel the DuplexChannelFactory creates: the contract plus the client channel.
+    /// </summary>
+    internal interface IBroadcastSender : IBroadcast, IClientChannel
+    {
+    }
+
     # endregion
 
     # region IPrivate
@@ -122,6 +128,13 @@ namespace Pegasus.ServiceModel
         [OperationContract(IsOneWay = true)]
         void SendWhoIsAnswer(string sender, NodeData nodeData);
 
+    }
+
+    /// <summary>
+    /// The private channel the ChannelFactory creates: the contract plus the client channel.
+    /// </summary>
+    internal interface IPrivateSender : IPrivate, IClientChannel
+    {
     }
     # endregion
 }
