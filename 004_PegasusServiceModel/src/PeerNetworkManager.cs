@@ -359,7 +359,7 @@ namespace Pegasus.ServiceModel
                     {
                         return (node.PrivateSender.SendPrivateMessage(m_nodeName, message));
                     }
-                    catch (CommunicationException)
+                    catch (Exception e) when ((e is TimeoutException) || ((e is CommunicationException) && !(e is FaultException)))
                     {   // Mono never raises Faulted, so a failed send marks the node as failed
                         PrivateSender_Faulted(node.PrivateSender, EventArgs.Empty);
                         throw;

@@ -155,6 +155,13 @@ namespace Pegasus.ServiceModel
             {
                 File.Delete(m_registration);
                 m_udp.Close();
+                try
+                {
+                    Directory.Delete(m_folder);     // Only when no other node is left in the mesh
+                }
+                catch (IOException)
+                {
+                }
             }
             m_inbox.CompleteAdding();
         }
