@@ -122,8 +122,7 @@ namespace Pegasus.Runtime.Serialization {
 				istr.Seek(0, SeekOrigin.Begin);					//reset the position
 				string temp = new StreamReader(istr).ReadToEnd(); //Just read whats in there for myio
 				istr.Seek(0, SeekOrigin.Begin);					//reset the position
-				formatter.Binder = new MyBinder();				//Add the Binder here
-				formatter.Binder.BindToType(destinationType.Assembly.FullName, destinationType.FullName); //Here we Bind
+				formatter.Binder = new MyBinder(source.GetType().FullName, destinationType);	//Add the Binder here; it binds the source's type to destinationType
 
 				// Do a full deserialize
 				object o = formatter.Deserialize(istr);
@@ -147,7 +146,18 @@ namespace Pegasus.Runtime.Serialization {
         }
 
         private sealed class MyBinder : SerializationBinder {
+            private string m_sourceTypeName;
+            private Type m_destinationType;
+
+            public MyBinder(string sourceTypeName, Type destinationType) {
+                m_sourceTypeName = sourceTypeName;
+                m_destinationType = destinationType;
+            }
+
             public override Type BindToType(string assemblyName, string typeName) {
+                if (typeName == m_sourceTypeName) {
+                    return m_destinationType;
+                }
                 // For the deserializer.
                 Type typeToDeserialize = Type.GetType(String.Format("{0}, {1}", typeName, assemblyName));
                 return typeToDeserialize;

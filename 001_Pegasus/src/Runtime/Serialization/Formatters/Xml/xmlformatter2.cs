@@ -58,6 +58,7 @@ namespace Pegasus.Runtime.Serialization.Formatters.Xml
       m_xmlSettings.Encoding         = new System.Text.UTF8Encoding(false);
       m_xmlSettings.Indent           = true;
       m_xmlSettings.OmitXmlDeclaration = true;
+      m_xmlSettings.NewLineHandling  = NewLineHandling.Entitize;
     }
 
     /// <summary>
@@ -758,7 +759,7 @@ namespace Pegasus.Runtime.Serialization.Formatters.Xml
       else
       {
         TypeName tempName = new TypeName(serializationInfo.AssemblyName, serializationInfo.FullTypeName);
-        serializationType = Type.GetType( tempName.FullyQualifiedAssemblyName);
+        serializationType = Type.GetType( tempName.FullyQualifiedTypeName);
       }
 
       // is yes, serialize it
@@ -890,7 +891,7 @@ namespace Pegasus.Runtime.Serialization.Formatters.Xml
       }
       else if (memberType == typeof(Char))	// System.Char	
       {
-        obj = (char)Convert.ToInt16(node.InnerText);
+        obj = (char)Convert.ToInt32(node.InnerText);
       }
       else if (memberType == typeof(UInt16))	// System.UInt16	
       {
@@ -998,12 +999,12 @@ namespace Pegasus.Runtime.Serialization.Formatters.Xml
       if (typeNode != null)
       {
         XmlNode assemblyNode = node.SelectSingleNode("./AssemblyName");
-        t = m_binder.BindToType(assemblyNode.InnerText, typeNode.InnerText);
+        t = (m_binder != null) ? m_binder.BindToType(assemblyNode.InnerText, typeNode.InnerText) : Type.GetType(typeNode.InnerText + ", " + assemblyNode.InnerText);
       }
       else
       {
         TypeName typeName = new TypeName(node.InnerText);
-        t = m_binder.BindToType(typeName.AssemblyName, typeName.FullTypeName);
+        t = (m_binder != null) ? m_binder.BindToType(typeName.AssemblyName, typeName.FullTypeName) : Type.GetType(node.InnerText);
       }
       return t;
     }

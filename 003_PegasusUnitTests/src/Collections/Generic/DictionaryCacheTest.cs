@@ -1,0 +1,32 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+using Pegasus.Collections.Generic;
+
+namespace Pegasus.UnitTests.Collections.Generic
+{
+    [TestClass]
+    public class DictionaryCacheTest
+    {
+        /// <summary>
+        /// Stores, replaces and removes values by key; the key and value lists follow the changes.
+        /// </summary>
+        [TestMethod]
+        public void StoreAndRemoveTest()
+        {
+            DictionaryCache<string, int> cache = new DictionaryCache<string, int>();
+            cache.Add("a", 1);
+            cache["b"] = 2;
+            Assert.AreEqual(2, cache.Keys.Count);
+
+            cache["a"] = 10;
+            Assert.IsTrue(cache.Remove("b"));
+
+            int value;
+            Assert.IsTrue(cache.TryGetValue("a", out value));
+            Assert.AreEqual(10, value);
+            Assert.IsFalse(cache.TryGetValue("b", out value));
+            CollectionAssert.AreEqual(new int[] { 10 }, new List<int>(cache.Values));
+        }
+    }
+}

@@ -1,0 +1,58 @@
+using System;
+using System.IO;
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+using Pegasus.Runtime.Serialization.Formatters.Xml;
+
+namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Tests
+{
+    /// <summary>
+    /// Round trips with no binder set, and version-1 streams read through the old formatter.
+    /// </summary>
+    [TestClass]
+    public class XmlFormatter2NoBinderTest
+    {
+        /// <summary>
+        /// An ISerializable object, a Type and a char from U+8000 up come back with no binder.
+        /// </summary>
+        [TestMethod]
+        public void SerializeWithoutBinderTest()
+        {
+            ISerializableObject obj = new ISerializableObject();
+            obj.Name = XmlFormatter2Helper.StringTestValue;
+            object[] graph = new object[] { '\uFFFD', typeof(SerializationRoot), obj };
+
+            XmlFormatter2 formatter = new XmlFormatter2();
+            formatter.Binder = null;
+            using (MemoryStream stream = new MemoryStream())
+            {
+                formatter.Serialize(stream, graph);
+                stream.Position = 0;
+                object[] result = (object[])formatter.Deserialize(stream);
+
+                Assert.AreEqual('\uFFFD', result[0]);
+                Assert.AreEqual(typeof(SerializationRoot), result[1]);
+                Assert.AreEqual(XmlFormatter2Helper.StringTestValue, ((ISerializableObject)result[2]).Name);
+            }
+        }
+
+        /// <summary>
+        /// A stream written by the obsolete version-1 formatter is read by XmlFormatter2.
+        /// </summary>
+        [TestMethod]
+        public void ReadVersion1StreamTest()
+        {
+            SerializationRoot obj = new SerializationRoot();
+            obj.Name = XmlFormatter2Helper.StringTestValue;
+            using (MemoryStream stream = new MemoryStream())
+            {
+#pragma warning disable 618
+                new XmlFormatter().Serialize(stream, obj);
+#pragma warning restore 618
+                stream.Position = 0;
+                SerializationRoot result = (SerializationRoot)new XmlFormatter2().Deserialize(stream);
+
+                Assert.AreEqual(XmlFormatter2Helper.StringTestValue, result.Name);
+            }
+        }
+    }
+}
