@@ -6,7 +6,6 @@ using System.Runtime.Remoting.Messaging;
 using System.Runtime.Serialization.Formatters;
 using Pegasus.Diagnostics;
 using Pegasus.Runtime.Serialization;
-using Pegasus.Runtime.Remoting.Services;
 
 namespace Pegasus.Runtime.Remoting.Messaging
 {
