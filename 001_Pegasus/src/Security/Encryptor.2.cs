@@ -41,6 +41,12 @@ namespace Pegasus.Security
                 decryptedToken = getDecryptedToken(stringToDecrypt, s_DESCryptorServiceProvider);
             }
             
+            if (decryptedToken == null)
+            {
+                decryptedString = string.Empty;
+                return false;
+            }
+
             return splitAndCheckExpiration(decryptedToken, out decryptedString);
         }
 
@@ -48,6 +54,7 @@ namespace Pegasus.Security
         /// Decrypt the string using TripleDESCryptoServiceProvider or DESCryptoServiceProvider
         /// </summary>
         /// <param name="str">string to decrypt</param>
+        /// <returns>The decrypted string, or null if the string cannot be decrypted</returns>
         private static string getDecryptedToken(string str, SymmetricAlgorithm cryptoProvider)
         {
             if (string.IsNullOrEmpty(str))
@@ -82,7 +89,7 @@ namespace Pegasus.Security
             catch (Exception ex)
             {
                 Trace.WriteLine(ex.Message);
-                return string.Empty;
+                return null;
             }
         }
 
