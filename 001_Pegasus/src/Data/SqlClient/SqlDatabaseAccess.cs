@@ -88,8 +88,9 @@ namespace Pegasus.Data.SqlClient
             command.CommandType = CommandType.StoredProcedure;
             foreach (object arg in args)
             {
-                // an unnamed parameter is passed by position
-                command.Parameters.Add(new SqlParameter(string.Empty, arg ?? DBNull.Value));
+                // an unnamed parameter is passed by position; Add names it "ParameterN", so the
+                // name is cleared after
+                command.Parameters.Add(new SqlParameter(string.Empty, arg ?? DBNull.Value)).ParameterName = string.Empty;
             }
             return command;
         }

@@ -351,7 +351,7 @@ namespace Pegasus.Data.SqlClient
                     // type to another and we can't convert between the two types, then this is
                     // definitely not a matching column.
 
-                    bool typesMatch = fieldType.Equals(dataType);
+                    bool typesMatch = fieldType.IsAssignableFrom(dataType);
                     if (typesMatch || converter.CanConvertTo(fieldType))
                     {
                         ColumnMap columnMap = new ColumnMap();
@@ -374,7 +374,7 @@ namespace Pegasus.Data.SqlClient
                     // type to another and we can't convert between the two types, then this is
                     // definitely not a matching column.
 
-                    bool typesMatch = propertyType.Equals(dataType);
+                    bool typesMatch = propertyType.IsAssignableFrom(dataType);
                     if (typesMatch || converter.CanConvertTo(propertyType))
                     {
                         ColumnMap columnMap = new ColumnMap();
