@@ -7,23 +7,21 @@ using System.Threading;
 namespace Pegasus.Stubs.SqlServer
 {
     /// <summary>
-    /// SqlServer.exe [-port N] [-db file.sqlite] [script.sql ...]: runs the scripts (batches
-    /// separated by GO lines, CREATE PROCEDURE among them), then serves until Enter is pressed.
+    /// SqlServer.exe [-port N] [script.sql ...]: runs the scripts (batches separated by GO lines,
+    /// CREATE PROCEDURE among them) on an empty database in memory, then serves until Enter is pressed.
     /// </summary>
     public static class Program
     {
         public static void Main(string[] args)
         {
             int port = 0;
-            string file = ":memory:";
-            using (SqlEngine engine = new SqlEngine(Array.IndexOf(args, "-db") >= 0 ? args[Array.IndexOf(args, "-db") + 1] : file))
+            using (SqlEngine engine = new SqlEngine(":memory:"))
             {
                 for (int i = 0; i < args.Length; i++)
                 {
-                    if (args[i] == "-port" || args[i] == "-db")
+                    if (args[i] == "-port")
                     {
-                        port = args[i] == "-port" ? int.Parse(args[i + 1]) : port;
-                        i++;
+                        port = int.Parse(args[++i]);
                     }
                     else
                     {
