@@ -590,6 +590,7 @@ namespace Pegasus.ServiceModel
             m_privateHost = new ServiceHost(new PrivateReceiver(this));
             m_privateHost.AddServiceEndpoint(typeof(IPrivate), nb, privateAddress);
             m_privateHost.Open();
+            System.Transactions.Transaction.Current = null;    // Mono's NetTcp binding leaves its own transaction scope on this thread
         }
 
         private void ConnectToPeerNetwork()
@@ -660,6 +661,7 @@ namespace Pegasus.ServiceModel
             IPrivateSender privateSender = ChannelFactory<IPrivateSender>.CreateChannel(nb, ea);
             privateSender.Faulted += new EventHandler(PrivateSender_Faulted);
             privateSender.Open();   // Open now: two threads opening it on first use fail on Mono
+            System.Transactions.Transaction.Current = null;    // Mono's NetTcp binding leaves its own transaction scope on this thread
 
             return (privateSender);
         }
