@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.InteropServices;
 
 namespace Pegasus
 {
@@ -28,7 +29,9 @@ namespace Pegasus
 			{
 				if ( m_dotNetConfigDirectory == null )
 				{
-					m_dotNetConfigDirectory = Path.Combine( DotNetSystemDirectory, "config" );
+					// The folder of machine.config: "...\Framework\v4.0.30319\Config" on Windows,
+					// "/etc/mono/4.5" under Mono.
+					m_dotNetConfigDirectory = Path.GetDirectoryName( RuntimeEnvironment.SystemConfigurationFile );
 				}
 
 				return m_dotNetConfigDirectory;

@@ -313,11 +313,13 @@ namespace Pegasus.Diagnostics
         [Conditional("DEBUG")]
         static public void Exception(Exception e)
         {
+            Debug.Write(TraceDumper.BuildDumpException(1, e, null));
         }
 
         [Conditional("DEBUG")]
         static public void Exception(Exception e, string messageFormat, params object[] args)
         {
+            Debug.Write(TraceDumper.BuildDumpException(1, e, messageFormat, args));
         }
 
         [Conditional("DEBUG")]
@@ -325,6 +327,10 @@ namespace Pegasus.Diagnostics
         {
             try
             {
+                if (condition == true)
+                {
+                    Debug.Write(TraceDumper.BuildDumpException(1, e, null));
+                }
             }
             catch (Exception exception)
             {
@@ -340,6 +346,10 @@ namespace Pegasus.Diagnostics
         {
             try
             {
+                if (condition == true)
+                {
+                    Debug.Write(TraceDumper.BuildDumpException(1, e, messageFormat, args));
+                }
             }
             catch (Exception exception)
             {
@@ -355,7 +365,7 @@ namespace Pegasus.Diagnostics
         {
             try
             {
-                String.Format(messageFormat, args);
+                Debug.Write(String.Format(messageFormat, args));
             }
             catch (Exception exception)
             {
@@ -369,6 +379,7 @@ namespace Pegasus.Diagnostics
         [Conditional("DEBUG")]
         static public void WriteLine()
         {
+            Debug.WriteLine(String.Empty);
         }
 
         [Conditional("DEBUG")]
@@ -376,7 +387,7 @@ namespace Pegasus.Diagnostics
         {
             try
             {
-                String.Format(messageFormat, args);
+                Debug.WriteLine(String.Format(messageFormat, args));
             }
             catch (Exception exception)
             {
@@ -394,7 +405,7 @@ namespace Pegasus.Diagnostics
             {
                 if (condition == true)
                 {
-                    String.Format(messageFormat, args);
+                    Debug.Write(String.Format(messageFormat, args));
                 }
             }
             catch (Exception exception)
@@ -413,7 +424,7 @@ namespace Pegasus.Diagnostics
             {
                 if (condition == true)
                 {
-                    String.Format(messageFormat, args);
+                    Debug.WriteLine(String.Format(messageFormat, args));
                 }
             }
             catch (Exception exception)
@@ -428,22 +439,27 @@ namespace Pegasus.Diagnostics
         [Conditional("DEBUG")]
         static public void Flush()
         {
+            Debug.Flush();
         }
 
         [Conditional("DEBUG")]
         static public void Indent()
         {
+            Debug.Indent();
         }       
 
         [Conditional("DEBUG")]
         static public void Unindent()
         {
+            Debug.Unindent();
         }
          
         static private void AssertFailed(string message)
         {
+            Debug.WriteLine(message);
             if (s_userInterfaceOnAssertFailure)
             {
+                Debug.Fail(message);
             }
         }
     }

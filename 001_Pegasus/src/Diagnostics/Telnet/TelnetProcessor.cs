@@ -34,7 +34,7 @@ namespace Pegasus.Diagnostics.Telnet
 		//---------------------------------------------------------------------
 		public TelnetProcessor( TcpClient tcpClient, ArrayList customCommands )
 		{
-			Code.ParamCode.AssertNotNull( tcpClient, "tcpClient" );
+			ParamCode.AssertNotNull( tcpClient, "tcpClient" );
 
 			m_tcpClient = tcpClient;
 
@@ -80,11 +80,25 @@ namespace Pegasus.Diagnostics.Telnet
 		}
 
 		//---------------------------------------------------------------------
+		public bool Stopped
+		{
+			get { return m_done; }
+		}
+
+		//---------------------------------------------------------------------
 		public void Stop()
 		{
 			// The flag is set before the stream is closed, so the loop exits instead of waiting
-			// for more input. A failing read ends in Execute's catch.
-			m_done = true;
+			// for more input. A failing read ends in Execute's catch. The session and the service
+			// may both stop it, so only the first call closes.
+			lock ( this )
+			{
+				if ( m_done )
+				{
+					return;
+				}
+				m_done = true;
+			}
 			
 			m_commandListen.Stop();
 
@@ -132,6 +146,12 @@ namespace Pegasus.Diagnostics.Telnet
 					m_outStream.Flush();
 
 					string text = HandleInputCharacters();
+					if ( text == null )
+					{
+						// The client closed its side, so the session ends.
+						break;
+					}
+
 					if ( text != null && text.Length > 0 )
 					{
 						m_log.DebugFormat( "Execute() saw command \"{0}\"", text );
@@ -149,6 +169,11 @@ namespace Pegasus.Diagnostics.Telnet
 			catch( Exception e )
 			{
 				m_log.Error( "Execute() caught a general exception", e );
+			}
+			finally
+			{
+				// However the loop ends, the connection is closed and listening stops.
+				Stop();
 			}
 		}
 

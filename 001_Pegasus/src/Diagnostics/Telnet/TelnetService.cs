@@ -34,6 +34,11 @@ namespace Pegasus.Diagnostics.Telnet
         private ArrayList m_customCommands = new ArrayList();
 
         /// <summary>
+        /// Sessions started by this service, stopped with it.
+        /// </summary>
+        private ArrayList m_processors = new ArrayList();
+
+        /// <summary>
         /// Basic Telnet service default connection port
         /// </summary>
         public TelnetService()
@@ -59,6 +64,8 @@ namespace Pegasus.Diagnostics.Telnet
         {
             if (m_listenerThread == null)
             {
+                // A service stopped before accepts again.
+                m_listening = true;
                 IPEndPoint ipep = new IPEndPoint(IPAddress.Any, m_connectionPort);
                 m_listenerSocket = new TcpListener(ipep);
 
@@ -96,6 +103,16 @@ namespace Pegasus.Diagnostics.Telnet
             }
             m_listenerSocket = null;
             m_listenerThread = null;
+
+            // end the open sessions too, their threads would keep the process alive
+            lock (m_processors)
+            {
+                foreach (TelnetProcessor processor in m_processors)
+                {
+                    processor.Stop();
+                }
+                m_processors.Clear();
+            }
         }
 
         /// <summary>
@@ -160,7 +177,18 @@ namespace Pegasus.Diagnostics.Telnet
                     TcpClient tcpClient=m_listenerSocket.AcceptTcpClient();
                     m_log.DebugFormat("Execute() Accepted new client connection - {0}", tcpClient);
 
-                    new TelnetProcessor(tcpClient, m_customCommands);
+                    lock (m_processors)
+                    {
+                        // forget the sessions that have ended since
+                        for (int i = m_processors.Count - 1; i >= 0; i--)
+                        {
+                            if (((TelnetProcessor)m_processors[i]).Stopped)
+                            {
+                                m_processors.RemoveAt(i);
+                            }
+                        }
+                        m_processors.Add(new TelnetProcessor(tcpClient, m_customCommands));
+                    }
                 }
             }
             catch (SocketException se)
