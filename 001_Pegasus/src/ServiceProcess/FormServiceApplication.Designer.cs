@@ -82,7 +82,7 @@ namespace Pegasus.ServiceProcess
             // 
             this.MenuPause.Name = "MenuPause";
             this.MenuPause.Size = new System.Drawing.Size(205, 22);
-            this.MenuPause.Text = "&Pause Service";
+            this.MenuPause.Text = "Pause Service";
             this.MenuPause.Click += new System.EventHandler(this.MenuPause_Click);
             // 
             // MenuConfig

@@ -5,7 +5,6 @@ using log4net.Config;
 using log4net.Core;
 using log4net.Appender;
 using log4net.Repository.Hierarchy;
-using Pegasus.Win32.Security;
 using Pegasus.Windows.Forms.Log4Net;
 using System.Security.Principal;
 using System.Diagnostics;
@@ -147,7 +146,7 @@ namespace Pegasus.ServiceProcess
         private void SetupLogging()
         {
             // hook up the trace listener
-            Trace.Listeners.Add(new ServiceApplicationListener(this));
+            Trace.Listeners.Add(new ListenerServiceApplication(this));
 
             // hook up Log4Net
             if (LogManager.GetRepository().Configured)
@@ -209,9 +208,9 @@ namespace Pegasus.ServiceProcess
 
                     if (logger != null)
                     {
-                        // A null stored level, saved for loggers with no own level, is passed to
-                        // Level.Parse here.
-                        logger.Level = Level.Parse((string)this.UserData[key]);
+                        // A null stored level, saved for loggers with no own level, stays null.
+                        string levelName = (string)this.UserData[key];
+                        logger.Level = levelName != null ? hierarchy.LevelMap[levelName] : null;
                     }
                 }
             }

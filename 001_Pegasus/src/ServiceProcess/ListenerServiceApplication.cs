@@ -19,12 +19,12 @@ namespace Pegasus.ServiceProcess
 
         public override void Write(string message)
         {
-            m_appForm.Write(message);
+            m_appForm.WriteText(message);
         }
 
         public override void WriteLine(string message)
         {
-            m_appForm.WriteLine(message);
+            m_appForm.WriteText(message + "\n");
         }
     }
 }

@@ -91,7 +91,7 @@ namespace Pegasus.ServiceProcess
 			// Arguments are read in order and matched without regard to case; the first install,
 			// uninstall or help option ends the run without starting the service, and unknown
 			// arguments are ignored.
-			foreach (string arg in args)
+			foreach (string arg in args ?? new string[0])
 			{
 				switch (arg.ToLower())
 				{
@@ -265,8 +265,10 @@ namespace Pegasus.ServiceProcess
 		/// </summary>
 		protected virtual void PrintHelp()
 		{
+			// A program hosted in another application domain has no entry assembly; the service's
+			// own assembly names it then.
 			MsgBox.InfoBox(
-				string.Format(m_helpTextFormat, Path.GetFileName(Assembly.GetEntryAssembly().CodeBase)));
+				string.Format(m_helpTextFormat, Path.GetFileName((Assembly.GetEntryAssembly() ?? GetType().Assembly).CodeBase)));
 		}
 
 		private const string m_helpTextFormat =

@@ -49,7 +49,8 @@ namespace Pegasus.UnitTests.Diagnostics.Telnet
         public void CommandsAnswer()
         {
             TraceSwitchEx.AllocateTraceSwitch("TelnetTest.Switch", "telnet test switch");
-            Send("version\nhelp\nhelp tr\ntr telnettest.s\ntrace telnettest warn\nbogus\n# bogus2\nlisten\n");
+            // a client's option negotiation (IAC DO ECHO, IAC SB ... IAC SE) is not part of the line
+            Send("\xFF\xFD\x01\xFF\xFA\x18\x01\xFF\xF0version\nhelp\nhelp tr\ntr telnettest.s\ntrace telnettest warn\nbogus\n# bogus2\nlisten\n");
             ReadUntil("Listening");
             Trace.WriteLine("telnet test marker");
             ReadUntil("telnet test marker");
@@ -86,7 +87,7 @@ namespace Pegasus.UnitTests.Diagnostics.Telnet
 
         private void Send(string text)
         {
-            byte[] bytes = Encoding.ASCII.GetBytes(text);
+            byte[] bytes = Encoding.GetEncoding(28591).GetBytes(text);
             m_client.GetStream().Write(bytes, 0, bytes.Length);
         }
 
