@@ -86,9 +86,9 @@ namespace Pegasus.Windows.Forms
             // create the form
             m_dialog = new FormType();
 
-            // set the event to tell blocked ShowDialog method we have
-            // created the form and are now showing it
-            m_initializeEvent.Set();
+            // once ShowDialog has created the window, set the event to tell
+            // blocked ShowDialog method we are now showing it
+            m_dialog.HandleCreated += delegate { m_initializeEvent.Set(); };
 
             // show the mode dialog.
             // this call will block until the dialog returns
@@ -103,8 +103,8 @@ namespace Pegasus.Windows.Forms
         private DialogResult m_dialogResult;
         private FormType m_dialog = null;
         /// <summary>
-        /// Starts unsignalled, so the waiting ShowDialog call is released only once the form
-        /// exists.
+        /// Starts unsignalled, so the waiting ShowDialog call is released only once the form's
+        /// window exists.
         /// </summary>
         private AutoResetEvent m_initializeEvent = new AutoResetEvent(false);
     }

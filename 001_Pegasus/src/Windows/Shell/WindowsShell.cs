@@ -133,8 +133,7 @@ namespace Pegasus.Windows.Shell
                 ref iiImageList);
 
             API.Interfaces.IImageList imageList = (API.Interfaces.IImageList)
-                Marshal.GetTypedObjectForIUnknown(iiImageList, 
-                typeof(API.Interfaces.IImageList));
+                Marshal.GetObjectForIUnknown(iiImageList);
 
             return imageList;
         }

@@ -144,6 +144,8 @@ namespace Pegasus.Windows.Forms.Explorer
             if( m_explorerNodes.ContainsKey( node.Key ) )
             {
                 TreeNode treeNode = m_explorerNodes[node.Key];
+                //Remove the descendants first so that their keys go too.
+                this.RemoveNodeChildren(node);
                 treeNode.Remove();
                 m_explorerNodes.Remove(node.Key);
             }
@@ -166,7 +168,11 @@ namespace Pegasus.Windows.Forms.Explorer
                 treeNode.Nodes.CopyTo(nodes, 0);
                 foreach (TreeNode childTreeNode in nodes)
                 {
-                    this.RemoveNode((ExplorerNode)childTreeNode.Tag);
+                    //The lazy load place holder is no ExplorerNode and stays.
+                    if (childTreeNode.Tag is ExplorerNode)
+                    {
+                        this.RemoveNode((ExplorerNode)childTreeNode.Tag);
+                    }
                 }
             }
         }
