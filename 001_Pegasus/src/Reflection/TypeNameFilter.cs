@@ -8,8 +8,6 @@ namespace Pegasus.Reflection
     [Flags]
     public enum TypeNameFilter
     {
-        /// <summary>Write the assembly name as it was parsed.</summary>
-        None = 0,
         /// <summary>Leave the version out.</summary>
         ExcludeVersion = 0x01,
         /// <summary>Write the version as 0.0.0.0.</summary>
