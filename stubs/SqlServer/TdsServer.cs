@@ -20,7 +20,6 @@ namespace Pegasus.Stubs.SqlServer
         private const int PacketSize = 4096;
         // SQL_Latin1_General_CP1_CI_AS
         private static readonly byte[] s_collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
-        private static readonly DateTime s_baseDate = new DateTime(1900, 1, 1);
 
         private SqlEngine m_engine;
         private TcpListener m_listener;
@@ -288,60 +287,31 @@ namespace Pegasus.Stubs.SqlServer
             Done(writer, 0xFE, 0, 0, 0);
         }
 
-        // Reads a parameter's TYPE_INFO and value.
+        // Reads a parameter's TYPE_INFO and value: nvarchar or int, the types the callers pass.
         private static object ReadValue(byte[] data, ref int position)
         {
             byte type = data[position++];
-            if (type == 0xE7 || type == 0xEF || type == 0xA7 || type == 0xAF || type == 0xA5 || type == 0xAD)
+            if (type == 0xE7)
             {
                 int maxLength = BitConverter.ToUInt16(data, position);
-                position += type == 0xA5 || type == 0xAD ? 2 : 7;
+                position += 7;
                 byte[] bytes = maxLength == 0xFFFF ? ReadPlp(data, ref position) : ReadShortBytes(data, ref position);
-                if (bytes == null || type == 0xA5 || type == 0xAD)
-                {
-                    return (object)bytes ?? DBNull.Value;
-                }
-                return (type == 0xE7 || type == 0xEF ? Encoding.Unicode : Encoding.GetEncoding(1252)).GetString(bytes);
+                return bytes == null ? (object)DBNull.Value : Encoding.Unicode.GetString(bytes);
+            }
+            if (type != 0x26)
+            {
+                throw new SqlStandInException(50000, string.Format("Parameter type 0x{0:X2} is not supported.", type));
             }
 
-            int scale = 0;
-            position++;
-            if (type == 0x6A || type == 0x6C)
-            {
-                scale = data[position + 1];
-                position += 2;
-            }
-            int length = data[position++];
-            int start = position;
-            position += length;
+            int length = data[position + 1];
+            int start = position + 2;
+            position = start + length;
             if (length == 0)
             {
                 return DBNull.Value;
             }
-            switch (type)
-            {
-                case 0x26:
-                    return length == 1 ? data[start] : length == 2 ? BitConverter.ToInt16(data, start)
-                        : length == 4 ? BitConverter.ToInt32(data, start) : (object)BitConverter.ToInt64(data, start);
-                case 0x68:
-                    return data[start] != 0;
-                case 0x6D:
-                    return length == 4 ? BitConverter.ToSingle(data, start) : (object)BitConverter.ToDouble(data, start);
-                case 0x6F:
-                    return length == 4
-                        ? s_baseDate.AddDays(BitConverter.ToUInt16(data, start)).AddMinutes(BitConverter.ToUInt16(data, start + 2))
-                        : s_baseDate.AddDays(BitConverter.ToInt32(data, start)).AddMilliseconds(BitConverter.ToUInt32(data, start + 4) * 10 / 3.0);
-                case 0x6A:
-                case 0x6C:
-                    int[] parts = new int[3];
-                    Buffer.BlockCopy(data, start + 1, parts, 0, Math.Min(length - 1, 12));
-                    return new decimal(parts[0], parts[1], parts[2], data[start] == 0, (byte)scale);
-                case 0x24:
-                    byte[] guid = new byte[16];
-                    Buffer.BlockCopy(data, start, guid, 0, 16);
-                    return new Guid(guid);
-            }
-            throw new SqlStandInException(50000, string.Format("Parameter type 0x{0:X2} is not supported.", type));
+            return length == 1 ? data[start] : length == 2 ? BitConverter.ToInt16(data, start)
+                : length == 4 ? BitConverter.ToInt32(data, start) : (object)BitConverter.ToInt64(data, start);
         }
 
         private static byte[] ReadShortBytes(byte[] data, ref int position)
@@ -395,18 +365,15 @@ namespace Pegasus.Stubs.SqlServer
                     Type type = result.Types[i] = ColumnType(result.Types[i]);
                     writer.Write(0);
                     writer.Write((ushort)0x0001);
-                    if (type == typeof(string) || type == typeof(byte[]))
+                    if (type == typeof(string))
                     {
-                        writer.Write(type == typeof(string) ? (byte)0xE7 : (byte)0xA5);
+                        writer.Write((byte)0xE7);
                         writer.Write((ushort)0xFFFF);
-                        if (type == typeof(string))
-                        {
-                            writer.Write(s_collation);
-                        }
+                        writer.Write(s_collation);
                     }
                     else
                     {
-                        writer.Write(type == typeof(bool) ? (byte)0x68 : type == typeof(double) ? (byte)0x6D : type == typeof(DateTime) ? (byte)0x6F : (byte)0x26);
+                        writer.Write((byte)0x26);
                         writer.Write((byte)ValueLength(type));
                     }
                     BVarChar(writer, result.Names[i]);
@@ -424,15 +391,10 @@ namespace Pegasus.Stubs.SqlServer
             }
         }
 
-        // The column types sent: ints, bit, float, datetime, nvarchar(max) and varbinary(max).
+        // The column types sent, those the callers read: ints, and nvarchar(max) for the others.
         private static Type ColumnType(Type type)
         {
-            if (type == typeof(float) || type == typeof(decimal))
-            {
-                return typeof(double);
-            }
-            if (type == typeof(int) || type == typeof(long) || type == typeof(short) || type == typeof(byte)
-                || type == typeof(bool) || type == typeof(double) || type == typeof(DateTime) || type == typeof(byte[]))
+            if (type == typeof(int) || type == typeof(long) || type == typeof(short) || type == typeof(byte))
             {
                 return type;
             }
@@ -441,19 +403,19 @@ namespace Pegasus.Stubs.SqlServer
 
         private static int ValueLength(Type type)
         {
-            return type == typeof(byte) || type == typeof(bool) ? 1 : type == typeof(short) ? 2 : type == typeof(int) ? 4 : 8;
+            return type == typeof(byte) ? 1 : type == typeof(short) ? 2 : type == typeof(int) ? 4 : 8;
         }
 
         private static void WriteValue(BinaryWriter writer, Type type, object value)
         {
-            if (type == typeof(string) || type == typeof(byte[]))
+            if (type == typeof(string))
             {
                 if (value is DBNull)
                 {
                     writer.Write(ulong.MaxValue);
                     return;
                 }
-                byte[] bytes = value as byte[] ?? Encoding.Unicode.GetBytes(Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture));
+                byte[] bytes = Encoding.Unicode.GetBytes(Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture));
                 writer.Write((ulong)bytes.Length);
                 if (bytes.Length > 0)
                 {
@@ -471,19 +433,8 @@ namespace Pegasus.Stubs.SqlServer
             }
             value = Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
             writer.Write((byte)ValueLength(type));
-            if (type == typeof(DateTime))
-            {
-                TimeSpan time = (DateTime)value - s_baseDate;
-                writer.Write((int)time.TotalDays);
-                writer.Write((uint)Math.Round(time.Subtract(TimeSpan.FromDays((int)time.TotalDays)).TotalMilliseconds * 0.3));
-            }
-            else
-            {
-                byte[] bytes = type == typeof(byte) ? new byte[] { (byte)value } : type == typeof(bool) ? BitConverter.GetBytes((bool)value)
-                    : type == typeof(short) ? BitConverter.GetBytes((short)value) : type == typeof(int) ? BitConverter.GetBytes((int)value)
-                    : type == typeof(long) ? BitConverter.GetBytes((long)value) : BitConverter.GetBytes((double)value);
-                writer.Write(bytes);
-            }
+            writer.Write(type == typeof(byte) ? new byte[] { (byte)value } : type == typeof(short) ? BitConverter.GetBytes((short)value)
+                : type == typeof(int) ? BitConverter.GetBytes((int)value) : BitConverter.GetBytes((long)value));
         }
 
         private static void Error(BinaryWriter writer, Exception e)

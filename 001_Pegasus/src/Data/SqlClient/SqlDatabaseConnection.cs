@@ -20,14 +20,6 @@ namespace Pegasus.Data.SqlClient
         }
 
         /// <summary>
-        /// Gets the connection string of the database.
-        /// </summary>
-        public string ConnectionString
-        {
-            get { return m_connectionString; }
-        }
-
-        /// <summary>
         /// Opens a new connection to the database.
         /// </summary>
         public SqlDatabaseAccess CreateDatabaseAccess()
