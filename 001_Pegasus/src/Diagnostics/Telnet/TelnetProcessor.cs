@@ -102,7 +102,8 @@ namespace Pegasus.Diagnostics.Telnet
 			
 			m_commandListen.Stop();
 
-			m_tcpClient.GetStream().Close();
+			// Closing the client closes its stream too; GetStream would throw once a reset
+			// connection has left the socket unconnected.
 			m_tcpClient.Close();
 		}
 
