@@ -87,7 +87,7 @@ namespace Pegasus.Windows.Forms.Explorer
 		}
 
 		/// <summary>
-		/// Gets or sets the tree the child nodes are loaded into; child nodes get their parent's.
+		/// Gets or sets the tree the child nodes are loaded into; the tree's AddNode sets it.
 		/// </summary>
 		public IExplorerTree Tree
 		{
@@ -118,7 +118,6 @@ namespace Pegasus.Windows.Forms.Explorer
 			foreach( ExplorerNode node in m_childNodes )
 			{
 				node.Parent = this;
-				node.Tree = m_tree;
 				m_tree.AddNode( node );
 			}
 			m_childrenLoadded = true;

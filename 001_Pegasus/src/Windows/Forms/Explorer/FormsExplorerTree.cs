@@ -73,6 +73,7 @@ namespace Pegasus.Windows.Forms.Explorer
         {
             if (!m_explorerNodes.ContainsKey(node.Key))
             {
+                node.Tree = this;   // its children load into this tree
                 if (node.ShowInTree)
                 {
                     //Create a new TreeNode base on this ExplorerNode and 

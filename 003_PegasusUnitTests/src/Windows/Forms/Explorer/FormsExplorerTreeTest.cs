@@ -13,11 +13,11 @@ namespace Pegasus.UnitTests.Windows.Forms.Explorer
         {
             using (FormsExplorerTree tree = new FormsExplorerTree())
             {
-                ExplorerNode root = NewNode(tree, "root", "Root");
+                ExplorerNode root = NewNode("root", "Root");
                 root.LoadingChildNodes += delegate(object sender, ExplorerEventArgs args)
                 {
-                    args.Node.ChildNodes.Add(NewNode(tree, "a", "A"));
-                    args.Node.ChildNodes.Add(NewNode(tree, "b", "B"));
+                    args.Node.ChildNodes.Add(NewNode("a", "A"));
+                    args.Node.ChildNodes.Add(NewNode("b", "B"));
                 };
                 tree.AddNode(root);
                 Assert.IsNull(tree.GetNodeByKey("a"));
@@ -42,18 +42,17 @@ namespace Pegasus.UnitTests.Windows.Forms.Explorer
         {
             using (FormsExplorerTree tree = new FormsExplorerTree())
             {
-                tree.AddNode(NewNode(tree, "a", "A"));
-                tree.AddNode(NewNode(tree, "a", "A"));
+                tree.AddNode(NewNode("a", "A"));
+                tree.AddNode(NewNode("a", "A"));
             }
         }
 
-        private static ExplorerNode NewNode(FormsExplorerTree tree, string key, string text)
+        private static ExplorerNode NewNode(string key, string text)
         {
             ExplorerNode node = new ExplorerNode();
             node.Key = key;
             node.Text = text;
             node.LoadChildrenOnDemand = true;
-            node.Tree = tree;
             return node;
         }
     }
