@@ -14,7 +14,7 @@ namespace Pegasus.Threading
     public class AppScheduler2
     {
         // Fields - Private Static - Class Protected 
-        private static AppScheduler2 s_appScheduler;
+        private static AppScheduler2 s_appScheduler = new AppScheduler2();
 
         // Fields - Private - Instance
         private object m_lock;
@@ -27,13 +27,8 @@ namespace Pegasus.Threading
         {
             get
             {
-                // The instance is created on first read. Every later read returns that same
-                // instance.
-                if (s_appScheduler == null)
-                {
-                    s_appScheduler = new AppScheduler2();
-                }
-
+                // The instance is created with the class, so threads that read it first at the
+                // same time share that one instance.
                 return s_appScheduler;
             }
         }

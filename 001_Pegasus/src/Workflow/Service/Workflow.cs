@@ -578,6 +578,8 @@ namespace Pegasus.Workflow.Service
 			// reports no current state and a later Initialize accepts the empty state without a
 			// state-table check.
 			m_currentState = string.Empty;
+			// Saved before the handlers are sent, so a parent's handler reads the child completed.
+			Save();
 
 			// fire all completed event handlers
 			if (m_context.ContainsKey(ContextCompletedEventHandlers))

@@ -8,7 +8,7 @@ namespace Pegasus.UnitTests.Workflow.Service
 	using pegWFSvc = Pegasus.Workflow.Service;
 	using pegWfTestSvc = Pegasus.UnitTests.Workflow.Service.Workflows;
 
-	/// <summary> Tests for file persistence across a restart and for released timers. </summary>
+	/// <summary> Tests for file persistence across a restart, timers and child workflows. </summary>
 	[TestClass]
 	public class WorkflowEngineTests
 	{
@@ -45,6 +45,129 @@ namespace Pegasus.UnitTests.Workflow.Service
 				{
 					Workflow.WorkflowComplete(10);
 				}
+			}
+		}
+
+		/// <summary> Works 200 ms, then registers a 300 ms timer. </summary>
+		private class LateTimerWorkflow : pegWFSvc.Workflow
+		{
+			public LateTimerWorkflow() : base("LateTimerWorkflow") { }
+
+			public override void RegisterStates()
+			{
+				RegisterState(new LateTimerState());
+				SetInitialState("LateTimerState");
+			}
+		}
+
+		private class LateTimerState : pegWFSvc.WorkflowState
+		{
+			public LateTimerState() : base("LateTimerState") { }
+
+			protected override void OnStateEnter(string previousState)
+			{
+				Thread.Sleep(200);
+				Workflow.RegisterTimer(DateTime.Now.AddMilliseconds(300), Fired);
+			}
+
+			private void Fired(object sender, pegWFSvc.WorkflowEventArgs args)
+			{
+				Workflow.WorkflowComplete();
+			}
+		}
+
+		/// <summary> Completes with 10 and works on for 300 ms. </summary>
+		private class SlowChildWorkflow : pegWFSvc.Workflow
+		{
+			public SlowChildWorkflow() : base("SlowChildWorkflow") { }
+
+			public override void RegisterStates()
+			{
+				RegisterState(new CompleteThenWorkState());
+				SetInitialState("CompleteThenWorkState");
+			}
+		}
+
+		private class CompleteThenWorkState : pegWFSvc.WorkflowState
+		{
+			public CompleteThenWorkState() : base("CompleteThenWorkState") { }
+
+			protected override void OnStateEnter(string previousState)
+			{
+				Workflow.WorkflowComplete(10);
+				Thread.Sleep(300);
+			}
+		}
+
+		/// <summary> Completes with the child's exit code as its completion handler reads it, -1 if not completed. </summary>
+		private class ReadChildWorkflow : pegWFSvc.Workflow
+		{
+			public ReadChildWorkflow() : base("ReadChildWorkflow") { }
+
+			public override void RegisterStates()
+			{
+				RegisterState(new ReadChildState());
+				SetInitialState("ReadChildState");
+			}
+		}
+
+		private class ReadChildState : pegWFSvc.WorkflowState
+		{
+			public ReadChildState() : base("ReadChildState") { }
+
+			protected override void OnStateEnter(string previousState)
+			{
+				Workflow.StartChildWorkflowEx(typeof(SlowChildWorkflow), ChildCompleted);
+			}
+
+			private void ChildCompleted(object sender, pegWFSvc.WorkflowEventArgs args)
+			{
+				using (pegWFSvc.WorkflowContext child = Workflow.Context.WorkflowService.GetWorkflow(args.WorkflowId, true))
+				{
+					Workflow.WorkflowComplete(child.Workflow.HasCompleted ? child.Workflow.ExitCode : -1);
+				}
+			}
+		}
+
+		[TestMethod]
+		public void StopCancelsTimersRegisteredDuringStopTest()
+		{
+			pegWFSvc.WorkflowService wfService = new pegWFSvc.WorkflowService();
+			wfService.RegisterWorkflow(typeof(LateTimerWorkflow));
+			wfService.Start();
+			for (int i = 0; i < 3; i++)
+			{
+				wfService.StartWorkflow(typeof(LateTimerWorkflow));
+			}
+			wfService.Stop();
+			// Started again, the service reports a timer that fires after the Stop: its workflow is gone.
+			int failures = 0;
+			wfService.UnhandledException += delegate { Interlocked.Increment(ref failures); };
+			wfService.Start();
+			Thread.Sleep(1500);
+			wfService.Stop();
+			Assert.AreEqual(0, failures);
+		}
+
+		[TestMethod]
+		public void ParentCompletionHandlerSeesChildCompletedTest()
+		{
+			pegWFSvc.WorkflowService wfService = new pegWFSvc.WorkflowService();
+			wfService.RegisterWorkflow(typeof(ReadChildWorkflow));
+			wfService.RegisterWorkflow(typeof(SlowChildWorkflow));
+			wfService.Start();
+			try
+			{
+				int workflowId = wfService.StartWorkflow(typeof(ReadChildWorkflow));
+				WaitFor(wfService, workflowId, delegate(pegWFSvc.Workflow wf) { return wf.HasCompleted; });
+				using (pegWFSvc.WorkflowContext context = wfService.GetWorkflow(workflowId, true))
+				{
+					Assert.AreEqual(10, context.Workflow.ExitCode);
+				}
+			}
+			finally
+			{
+				wfService.Stop();
 			}
 		}
 

@@ -27,16 +27,21 @@ namespace Pegasus.Workflow.Service.DefaultServices
 		}
 		public override void Stop()
 		{
-			// Pending timers are cancelled before joining workers so no new work is queued during
-			// shutdown.
-			foreach (TimerTask task in m_taskTable.Values)
-			{
-				AppScheduler.UnscheduleTask(task);
-			}
-			m_taskTable.Clear();
+			// Pending timers are cancelled after the workers are joined, so a timer that a last
+			// worker registered does not fire once the service is cleared.
 			m_threadPool.JoinWorkers();
-			// The service is cleared only after the workers are joined, since queued messages
-			// still dispatch through it.
+			lock (m_taskTable)
+			{
+				foreach (TimerTask task in m_taskTable.Values)
+				{
+					AppScheduler.UnscheduleTask(task);
+				}
+				m_taskTable.Clear();
+			}
+			// The service is cleared only after the workers are joined, since queued messages,
+			// also those of a timer that fired just before the table was cleared, still
+			// dispatch through it.
+			m_threadPool.JoinWorkers();
 			base.Stop();
 		}
 
@@ -47,10 +52,12 @@ namespace Pegasus.Workflow.Service.DefaultServices
 			lock (m_taskTable)
 			{
 				// Fired tasks drop out of the table so a later release of the same id does
-				// nothing.
-				m_taskTable.Remove(task.GetHashCode());
+				// nothing; a task that a release or Stop took out already is not run.
+				if (m_taskTable.Remove(task.GetHashCode()))
+				{
+					m_threadPool.QueueUserWorkItem(new WaitCallback(ThreadWorkflowEventMessage), parameters);
+				}
 			}
-			m_threadPool.QueueUserWorkItem(new WaitCallback(ThreadWorkflowEventMessage), parameters);
 		}
 
 
@@ -104,22 +111,27 @@ namespace Pegasus.Workflow.Service.DefaultServices
 			TimerTask task = new TimerTask(this, time, p);
 			// The hash code is the public message id; a duplicate hash makes Add throw.
 			int taskHash = task.GetHashCode();
-			// Track task for cancel
-			m_taskTable.Add(taskHash, task);
+			// Track task for cancel; workers register at the same time, so under the table's lock
+			lock (m_taskTable)
+			{
+				m_taskTable.Add(taskHash, task);
+			}
 			// Schedule task for runtime
 			AppScheduler.ScheduleTask(task);
 			return taskHash;
 		}
 		protected override void ProcessReleaseWorkflowEventMessage(int messageId)
 		{
-			// Unknown or already fired ids are ignored. This method and Stop touch the table
-			// without the lock that DispatchTimerTask takes.
-			if (m_taskTable.ContainsKey(messageId))
+			// Unknown or already fired ids are ignored.
+			lock (m_taskTable)
 			{
-				TimerTask task = m_taskTable[messageId];
-				m_taskTable.Remove(messageId);
-				// Unschedule task, in case it has not yet fired
-				AppScheduler.UnscheduleTask(task);
+				if (m_taskTable.ContainsKey(messageId))
+				{
+					TimerTask task = m_taskTable[messageId];
+					m_taskTable.Remove(messageId);
+					// Unschedule task, in case it has not yet fired
+					AppScheduler.UnscheduleTask(task);
+				}
 			}
 		}
 
@@ -133,7 +145,6 @@ namespace Pegasus.Workflow.Service.DefaultServices
 		private void ThreadPool_UnhandledException(WaitCallback callback, object state, Exception e)
 		{
 			ParamCode.AssertNotNull(e, "e");
-			// WorkflowService is null after Stop, so a worker failing then would throw here.
 			this.WorkflowService.FireUnhandledException(this, e);
 		}
 		private void ThreadStartMessage(object parameter)
