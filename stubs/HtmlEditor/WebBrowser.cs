@@ -1,7 +1,8 @@
 // Stand-in for System.Windows.Forms.WebBrowser on Linux, where Mono's WebBrowser needs a browser engine
 // that Debian does not ship. It renders nothing: it shows the document's markup in an editable text box
-// and keeps DocumentText. Its Document runs Cut, Copy, Paste and Undo on the text box; the formatting
-// commands toggle the state that queryCommandState reports (RemoveFormat clears them).
+// and keeps DocumentText. Its Document runs Cut, Copy and Paste on the text box, and Undo and Redo on the
+// text kept from before the last Cut or Paste (Mono's TextBox.Undo takes one character too many); the
+// formatting commands toggle the state that queryCommandState reports (RemoveFormat clears them).
 using System.Collections.Generic;
 using mshtml;
 
@@ -44,6 +45,8 @@ namespace System.Windows.Forms
 	{
 		private TextBox m_textBox;
 		private HashSet<string> m_states = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+		private string m_undo;
+		private string m_redo;
 
 		public WebBrowserDocument(TextBox textBox)
 		{
@@ -59,10 +62,11 @@ namespace System.Windows.Forms
 		{
 			switch (command)
 			{
-				case "Cut": m_textBox.Cut(); break;
+				case "Cut": m_undo = m_textBox.Text; m_redo = null; m_textBox.Cut(); break;
 				case "Copy": m_textBox.Copy(); break;
-				case "Paste": m_textBox.Paste(); break;
-				case "Undo": m_textBox.Undo(); break;
+				case "Paste": m_undo = m_textBox.Text; m_redo = null; m_textBox.Paste(); break;
+				case "Undo": Restore(ref m_undo, ref m_redo); break;
+				case "Redo": Restore(ref m_redo, ref m_undo); break;
 				case "RemoveFormat": m_states.Clear(); break;
 				default:
 					if (!m_states.Remove(command))
@@ -70,6 +74,17 @@ namespace System.Windows.Forms
 						m_states.Add(command);
 					}
 					break;
+			}
+		}
+
+		// Puts back the kept text and keeps the one it replaces in other, so that Redo undoes Undo and back.
+		private void Restore(ref string text, ref string other)
+		{
+			if (text != null)
+			{
+				other = m_textBox.Text;
+				m_textBox.Text = text;
+				text = null;
 			}
 		}
 

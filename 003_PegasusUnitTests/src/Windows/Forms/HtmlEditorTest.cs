@@ -46,5 +46,22 @@ namespace Pegasus.UnitTests.Windows.Forms
                 Assert.IsTrue( editor.Bold );
             }
         }
+
+        [TestMethod]
+        public void UndoRedoPasteTest()
+        {
+            using ( Form form = new Form() )
+            {
+                HtmlEditor editor = ShowEditor( form );
+                editor.DocumentHtml = "<p>formatting world</p>";
+                Clipboard.SetText( "pasted " );
+
+                editor.Paste();
+                editor.Undo();
+                Assert.AreEqual( "<p>formatting world</p>", editor.DocumentHtml );
+                editor.Redo();
+                StringAssert.Contains( editor.DocumentHtml, "pasted " );
+            }
+        }
     }
 }
