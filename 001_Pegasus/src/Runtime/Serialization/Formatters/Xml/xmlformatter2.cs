@@ -530,6 +530,8 @@ namespace Pegasus.Runtime.Serialization.Formatters.Xml
     {
       m_xmlWriter.WriteStartElement(XmlConvert.EncodeName(name));
       WriteTypeRefAttribute(value.GetType());
+      // keeps a string of white space only from being dropped when the document is loaded
+      m_xmlWriter.WriteAttributeString("xml", "space", null, "preserve");
       m_xmlWriter.WriteValue(value);
       m_xmlWriter.WriteEndElement();
     }

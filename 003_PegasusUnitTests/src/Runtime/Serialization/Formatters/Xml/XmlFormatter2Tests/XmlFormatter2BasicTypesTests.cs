@@ -258,6 +258,12 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
                 Assert.AreEqual((string)XmlFormatter2Helper.SerializeDeserialize(testString), testString,
                     "String \"{0}\"did not serialize correctly", testString);
             }
+
+            // Strings made only of white space come back exactly, not empty.
+            foreach (string whiteSpace in new string[] { " ", "\t", "\r\n", "  " })
+            {
+                Assert.AreEqual(whiteSpace, (string)XmlFormatter2Helper.SerializeDeserialize(whiteSpace));
+            }
         }
     }
 }
