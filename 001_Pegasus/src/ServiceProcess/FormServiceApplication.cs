@@ -151,17 +151,18 @@ namespace Pegasus.ServiceProcess
             // hook up Log4Net
             if (LogManager.GetRepository().Configured)
             {
-                // hookup to all configured loggers
+                // hookup to the root, which every logger passes its lines up to, also one
+                // first used later, and to the configured loggers that do not pass them up
+                ((Hierarchy)LogManager.GetRepository()).Root.AddAppender(m_appAppender);
                 ILogger[] loggers = LogManager.GetRepository().GetCurrentLoggers();
                 foreach (ILogger logger in loggers)
                 {
                     Logger l = logger as Logger;
-                    if (l != null)
+                    if (l != null && !l.Additivity)
                     {
                         try
                         {
-                            // Added to each existing logger so their output shows here; loggers
-                            // created later get it only through the hierarchy they inherit from.
+                            // Its lines stop before the root, so it gets the appender itself.
                             l.AddAppender(m_appAppender);
                         }
                         catch (NotSupportedException)

@@ -68,6 +68,8 @@ namespace Pegasus.UnitTests.ServiceProcess
         public void WindowShowsOutputAndKeepsLevels()
         {
             Logger logger = (Logger)LogManager.GetLogger("ServiceExecutableTest").Logger;
+            // configured before the window opens, as a program's log4net section does
+            log4net.Config.BasicConfigurator.Configure(new log4net.Appender.MemoryAppender());
             FormServiceApplication form = new FormServiceApplication(m_service);
             // the stores of the window and of the dialog, all named after the service
             string[] stores = {
@@ -81,6 +83,10 @@ namespace Pegasus.UnitTests.ServiceProcess
                 string text = form.Controls["TextTrace"].Text;
                 StringAssert.Contains(text, "INFO  ServiceExecutableTest - from log4net\n");
                 StringAssert.Contains(text, "from trace\n");
+                // a logger first used after the window opened shows there too, once
+                LogManager.GetLogger("FirstUsedAfterTheWindowOpened").Info("from a new logger");
+                text = form.Controls["TextTrace"].Text;
+                Assert.AreEqual(1, text.Split(new string[] { "from a new logger" }, StringSplitOptions.None).Length - 1);
 
                 // choose WARN in the dialog, which the menu opens and the window saves
                 m_timer.Stop();
