@@ -359,8 +359,8 @@ namespace Pegasus.ServiceModel
                     {
                         return (node.PrivateSender.SendPrivateMessage(m_nodeName, message));
                     }
-                    catch (Exception e) when ((e is TimeoutException) || ((e is CommunicationException) && !(e is FaultException)))
-                    {   // Mono never raises Faulted, so a failed send marks the node as failed
+                    catch (Exception e) when ((e is TimeoutException) || (e is System.IO.IOException) || ((e is CommunicationException) && !(e is FaultException)))
+                    {   // Mono never raises Faulted, so a failed send marks the node as failed (on Mono an IOException when its process died)
                         PrivateSender_Faulted(node.PrivateSender, EventArgs.Empty);
                         throw;
                     }
@@ -730,8 +730,8 @@ namespace Pegasus.ServiceModel
                     nodeInfo.PrivateSender.Close();
                 }
             }
-            catch (CommunicationException)
-            {   // This typically occurs when the node is already disconnected.  Since we are trying to disconnect (close the interface), swallow the exception.
+            catch (Exception e) when ((e is CommunicationException) || (e is System.IO.IOException))
+            {   // This typically occurs when the node is already disconnected (on Mono an IOException when its process died).  Since we are trying to disconnect (close the interface), swallow the exception.
             }
             finally
             {
@@ -773,13 +773,14 @@ namespace Pegasus.ServiceModel
         {
             // Remove node from members
             string nodeName = nodeData.Name;
+            bool removed = false;
             try
             {
                 Monitor.Enter(m_members);
                 if (m_members.ContainsKey(nodeName))
                 {
                     DisconnetFromNode(m_members[nodeName]);
-                    m_members.Remove(nodeName);
+                    removed = m_members.Remove(nodeName);
                 }
             }
             finally
@@ -787,7 +788,7 @@ namespace Pegasus.ServiceModel
                 Monitor.Exit(m_members);
             }
 
-            if (OnNodeExit != null)
+            if ((OnNodeExit != null) && removed)    // Once: the nodes that saw it die each broadcast the fault
             {
                 OnNodeExit(this, new EventArgsNodeInfo(nodeData));
             }

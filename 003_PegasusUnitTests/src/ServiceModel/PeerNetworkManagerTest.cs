@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.ServiceModel;
 using System.Threading;
 using Pegasus.ServiceModel;
@@ -36,6 +37,40 @@ namespace Pegasus.UnitTests.ServiceModel
 
                 nodeB.Disconnet();
                 Assert.AreEqual("NodeA exit NodeB", NextEvent());
+            }
+        }
+
+        [TestMethod]
+        public void DeadNodeLeavesOnceTest()
+        {
+            using (PeerNetworkManager nodeA = CreateNode("NodeA"))
+            using (PeerNetworkManager nodeB = CreateNode("NodeB"))
+            {
+                PeerNetworkManager nodeC = CreateNode("NodeC");
+                nodeA.IgnoreMessagesFromSelf = false;   // NodeA hears its own fault broadcast, as each node hears the others' when several saw NodeC die
+                nodeA.Connect();
+                nodeB.Connect();
+                nodeC.Connect();
+                Assert.IsTrue(SpinWait.SpinUntil(() => nodeA.GetMemberNodes().Length == 3 && nodeB.GetMemberNodes().Length == 3, 20000));
+
+                // NodeC dies: its timer and listeners stop without the exit broadcast
+                BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+                ((Timer)typeof(PeerNetworkManager).GetField("m_hartbeatTimer", flags).GetValue(nodeC)).Dispose();
+                ((ServiceHost)typeof(PeerNetworkManager).GetField("m_privateHost", flags).GetValue(nodeC)).Close();
+                ((IClientChannel)typeof(PeerNetworkManager).GetField("m_broadcastSender", flags).GetValue(nodeC)).Abort();
+
+                try
+                {
+                    nodeA.SendPrivateMessage("NodeC", "lost");
+                    Assert.Fail("sent to a dead node");
+                }
+                catch (Exception e) when ((e is TimeoutException) || (e is System.IO.IOException))
+                {   // which of the two depends on how far the connection had gone down
+                }
+                Assert.AreEqual("NodeA exit NodeC,NodeB exit NodeC", string.Join(",", new[] { NextEvent(), NextEvent() }.OrderBy(t => t)));
+                string extra;
+                Assert.IsFalse(m_events.TryTake(out extra, 2000), extra);
+                Assert.IsTrue(Tags(nodeA) == "NodeA:tag NodeA,NodeB:tag NodeB" && Tags(nodeB) == Tags(nodeA), Tags(nodeA) + " / " + Tags(nodeB));
             }
         }
 
