@@ -12,18 +12,20 @@ namespace Pegasus.UnitTests.Workflow.Service
 	[TestClass]
 	public class WorkflowEngineTests
 	{
-		/// <summary> Registers a timer and releases it, then registers one that completes with 10. </summary>
-		private class ReleaseTimerWorkflow : pegWFSvc.Workflow
+		/// <summary> A workflow of the one state TState, which is also its initial state. </summary>
+		private class OneStateWorkflow<TState> : pegWFSvc.Workflow where TState : pegWFSvc.WorkflowState, new()
 		{
-			public ReleaseTimerWorkflow() : base("ReleaseTimerWorkflow") { }
+			public OneStateWorkflow() : base(typeof(TState).Name + "Workflow") { }
 
 			public override void RegisterStates()
 			{
-				RegisterState(new TimersState());
-				SetInitialState("TimersState");
+				TState state = new TState();
+				RegisterState(state);
+				SetInitialState(state.Name);
 			}
 		}
 
+		/// <summary> Registers a timer and releases it, then registers one that completes with 10. </summary>
 		private class TimersState : pegWFSvc.WorkflowState
 		{
 			public TimersState() : base("TimersState") { }
@@ -49,17 +51,6 @@ namespace Pegasus.UnitTests.Workflow.Service
 		}
 
 		/// <summary> Works 200 ms, then registers a 300 ms timer. </summary>
-		private class LateTimerWorkflow : pegWFSvc.Workflow
-		{
-			public LateTimerWorkflow() : base("LateTimerWorkflow") { }
-
-			public override void RegisterStates()
-			{
-				RegisterState(new LateTimerState());
-				SetInitialState("LateTimerState");
-			}
-		}
-
 		private class LateTimerState : pegWFSvc.WorkflowState
 		{
 			public LateTimerState() : base("LateTimerState") { }
@@ -77,17 +68,6 @@ namespace Pegasus.UnitTests.Workflow.Service
 		}
 
 		/// <summary> Completes with 10 and works on for 300 ms. </summary>
-		private class SlowChildWorkflow : pegWFSvc.Workflow
-		{
-			public SlowChildWorkflow() : base("SlowChildWorkflow") { }
-
-			public override void RegisterStates()
-			{
-				RegisterState(new CompleteThenWorkState());
-				SetInitialState("CompleteThenWorkState");
-			}
-		}
-
 		private class CompleteThenWorkState : pegWFSvc.WorkflowState
 		{
 			public CompleteThenWorkState() : base("CompleteThenWorkState") { }
@@ -100,24 +80,13 @@ namespace Pegasus.UnitTests.Workflow.Service
 		}
 
 		/// <summary> Completes with the child's exit code as its completion handler reads it, -1 if not completed. </summary>
-		private class ReadChildWorkflow : pegWFSvc.Workflow
-		{
-			public ReadChildWorkflow() : base("ReadChildWorkflow") { }
-
-			public override void RegisterStates()
-			{
-				RegisterState(new ReadChildState());
-				SetInitialState("ReadChildState");
-			}
-		}
-
 		private class ReadChildState : pegWFSvc.WorkflowState
 		{
 			public ReadChildState() : base("ReadChildState") { }
 
 			protected override void OnStateEnter(string previousState)
 			{
-				Workflow.StartChildWorkflowEx(typeof(SlowChildWorkflow), ChildCompleted);
+				Workflow.StartChildWorkflowEx(typeof(OneStateWorkflow<CompleteThenWorkState>), ChildCompleted);
 			}
 
 			private void ChildCompleted(object sender, pegWFSvc.WorkflowEventArgs args)
@@ -133,11 +102,11 @@ namespace Pegasus.UnitTests.Workflow.Service
 		public void StopCancelsTimersRegisteredDuringStopTest()
 		{
 			pegWFSvc.WorkflowService wfService = new pegWFSvc.WorkflowService();
-			wfService.RegisterWorkflow(typeof(LateTimerWorkflow));
+			wfService.RegisterWorkflow(typeof(OneStateWorkflow<LateTimerState>));
 			wfService.Start();
 			for (int i = 0; i < 3; i++)
 			{
-				wfService.StartWorkflow(typeof(LateTimerWorkflow));
+				wfService.StartWorkflow(typeof(OneStateWorkflow<LateTimerState>));
 			}
 			wfService.Stop();
 			// Started again, the service reports a timer that fires after the Stop: its workflow is gone.
@@ -153,12 +122,12 @@ namespace Pegasus.UnitTests.Workflow.Service
 		public void ParentCompletionHandlerSeesChildCompletedTest()
 		{
 			pegWFSvc.WorkflowService wfService = new pegWFSvc.WorkflowService();
-			wfService.RegisterWorkflow(typeof(ReadChildWorkflow));
-			wfService.RegisterWorkflow(typeof(SlowChildWorkflow));
+			wfService.RegisterWorkflow(typeof(OneStateWorkflow<ReadChildState>));
+			wfService.RegisterWorkflow(typeof(OneStateWorkflow<CompleteThenWorkState>));
 			wfService.Start();
 			try
 			{
-				int workflowId = wfService.StartWorkflow(typeof(ReadChildWorkflow));
+				int workflowId = wfService.StartWorkflow(typeof(OneStateWorkflow<ReadChildState>));
 				WaitFor(wfService, workflowId, delegate(pegWFSvc.Workflow wf) { return wf.HasCompleted; });
 				using (pegWFSvc.WorkflowContext context = wfService.GetWorkflow(workflowId, true))
 				{
@@ -175,11 +144,11 @@ namespace Pegasus.UnitTests.Workflow.Service
 		public void ReleasedTimerDoesNotFireTest()
 		{
 			pegWFSvc.WorkflowService wfService = new pegWFSvc.WorkflowService();
-			wfService.RegisterWorkflow(typeof(ReleaseTimerWorkflow));
+			wfService.RegisterWorkflow(typeof(OneStateWorkflow<TimersState>));
 			wfService.Start();
 			try
 			{
-				int workflowId = wfService.StartWorkflow(typeof(ReleaseTimerWorkflow));
+				int workflowId = wfService.StartWorkflow(typeof(OneStateWorkflow<TimersState>));
 				WaitFor(wfService, workflowId, delegate(pegWFSvc.Workflow wf) { return wf.HasCompleted; });
 				using (pegWFSvc.WorkflowContext context = wfService.GetWorkflow(workflowId, true))
 				{
