@@ -121,44 +121,13 @@ namespace Pegasus.UnitTests.Workflow.Service
 		[TestMethod]
 		public void ParentCompletionHandlerSeesChildCompletedTest()
 		{
-			pegWFSvc.WorkflowService wfService = new pegWFSvc.WorkflowService();
-			wfService.RegisterWorkflow(typeof(OneStateWorkflow<ReadChildState>));
-			wfService.RegisterWorkflow(typeof(OneStateWorkflow<CompleteThenWorkState>));
-			wfService.Start();
-			try
-			{
-				int workflowId = wfService.StartWorkflow(typeof(OneStateWorkflow<ReadChildState>));
-				WaitFor(wfService, workflowId, delegate(pegWFSvc.Workflow wf) { return wf.HasCompleted; });
-				using (pegWFSvc.WorkflowContext context = wfService.GetWorkflow(workflowId, true))
-				{
-					Assert.AreEqual(10, context.Workflow.ExitCode);
-				}
-			}
-			finally
-			{
-				wfService.Stop();
-			}
+			Assert.AreEqual(10, ExitCodeOf(typeof(OneStateWorkflow<ReadChildState>), typeof(OneStateWorkflow<CompleteThenWorkState>)));
 		}
 
 		[TestMethod]
 		public void ReleasedTimerDoesNotFireTest()
 		{
-			pegWFSvc.WorkflowService wfService = new pegWFSvc.WorkflowService();
-			wfService.RegisterWorkflow(typeof(OneStateWorkflow<TimersState>));
-			wfService.Start();
-			try
-			{
-				int workflowId = wfService.StartWorkflow(typeof(OneStateWorkflow<TimersState>));
-				WaitFor(wfService, workflowId, delegate(pegWFSvc.Workflow wf) { return wf.HasCompleted; });
-				using (pegWFSvc.WorkflowContext context = wfService.GetWorkflow(workflowId, true))
-				{
-					Assert.AreEqual(10, context.Workflow.ExitCode);
-				}
-			}
-			finally
-			{
-				wfService.Stop();
-			}
+			Assert.AreEqual(10, ExitCodeOf(typeof(OneStateWorkflow<TimersState>)));
 		}
 
 		[TestMethod]
@@ -206,6 +175,30 @@ namespace Pegasus.UnitTests.Workflow.Service
 			wfService.RegisterWorkflow(typeof(pegWfTestSvc.TestEventWorkflow));
 			wfService.Start();
 			return wfService;
+		}
+
+		/// <summary> Registers the workflows, runs the first to completion and returns its exit code. </summary>
+		private static int ExitCodeOf(params Type[] workflowTypes)
+		{
+			pegWFSvc.WorkflowService wfService = new pegWFSvc.WorkflowService();
+			foreach (Type workflowType in workflowTypes)
+			{
+				wfService.RegisterWorkflow(workflowType);
+			}
+			wfService.Start();
+			try
+			{
+				int workflowId = wfService.StartWorkflow(workflowTypes[0]);
+				WaitFor(wfService, workflowId, delegate(pegWFSvc.Workflow wf) { return wf.HasCompleted; });
+				using (pegWFSvc.WorkflowContext context = wfService.GetWorkflow(workflowId, true))
+				{
+					return context.Workflow.ExitCode;
+				}
+			}
+			finally
+			{
+				wfService.Stop();
+			}
 		}
 
 		private static void WaitFor(pegWFSvc.WorkflowService wfService, int workflowId, Predicate<pegWFSvc.Workflow> condition)
