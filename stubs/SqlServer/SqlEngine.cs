@@ -77,9 +77,9 @@ namespace Pegasus.Stubs.SqlServer
         }
 
         /// <summary>
-        /// Runs a batch: a CREATE PROCEDURE, or statements.
+        /// Runs a batch: a CREATE PROCEDURE, or statements with the given @parameters.
         /// </summary>
-        public List<SqlResult> ExecuteBatch(string sql)
+        public List<SqlResult> ExecuteBatch(string sql, params KeyValuePair<string, object>[] args)
         {
             List<string> tokens = Tokenize(sql);
             List<SqlResult> results = new List<SqlResult>();
@@ -95,7 +95,12 @@ namespace Pegasus.Stubs.SqlServer
                 }
                 else
                 {
-                    Run(tokens, new Dictionary<string, object>(), results);
+                    Dictionary<string, object> variables = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+                    foreach (KeyValuePair<string, object> arg in args)
+                    {
+                        variables[arg.Key] = arg.Value;
+                    }
+                    Run(tokens, variables, results);
                 }
             }
             return results;

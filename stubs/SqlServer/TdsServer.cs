@@ -1,7 +1,7 @@
 // Stand-in for SQL Server on Linux: a listener on a loopback port speaking enough of TDS 7.4 for
 // System.Data.SqlClient (pre-login without encryption, login with any SQL login, SQL batches,
-// RPC calls of stored procedures with a return status, result sets and errors). The work is done
-// by a SqlEngine on SQLite.
+// SQL with parameters, RPC calls of stored procedures with a return status, result sets and
+// errors). The work is done by a SqlEngine on SQLite.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -264,12 +264,14 @@ namespace Pegasus.Stubs.SqlServer
         {
             int position = BitConverter.ToInt32(message, 0);
             int nameLength = BitConverter.ToUInt16(message, position);
-            if (nameLength == 0xFFFF)
+            // sp_executesql (number 10) is how SQL with parameters comes: the SQL, their declarations, their values
+            bool executeSql = nameLength == 0xFFFF && BitConverter.ToUInt16(message, position + 2) == 10;
+            if (nameLength == 0xFFFF && !executeSql)
             {
                 throw new SqlStandInException(50000, "Special procedures by number are not supported.");
             }
-            string name = Encoding.Unicode.GetString(message, position + 2, nameLength * 2);
-            position += 2 + nameLength * 2 + 2;
+            string name = executeSql ? null : Encoding.Unicode.GetString(message, position + 2, nameLength * 2);
+            position += executeSql ? 6 : 2 + nameLength * 2 + 2;
 
             List<KeyValuePair<string, object>> args = new List<KeyValuePair<string, object>>();
             while (position < message.Length && message[position] != 0x80 && message[position] != 0xFF)
@@ -280,8 +282,9 @@ namespace Pegasus.Stubs.SqlServer
                 args.Add(new KeyValuePair<string, object>(parameter, ReadValue(message, ref position)));
             }
 
-            int status;
-            WriteResults(writer, m_engine.ExecuteProcedure(name, args, out status), 0xFF);
+            int status = 0;
+            WriteResults(writer, executeSql ? m_engine.ExecuteBatch((string)args[0].Value, args.GetRange(2, args.Count - 2).ToArray())
+                : m_engine.ExecuteProcedure(name, args, out status), 0xFF);
             writer.Write((byte)0x79);
             writer.Write(status);
             Done(writer, 0xFE, 0, 0, 0);

@@ -23,19 +23,19 @@ namespace Pegasus.Data.SqlClient
         }
 
         /// <summary>
-        /// Runs the SQL and returns a reader over its results.
+        /// Runs the SQL, with the arguments as its parameters @p0, @p1, ..., and returns a reader over its results.
         /// </summary>
-        public SqlDataReader SqlReader(string sql)
+        public SqlDataReader SqlReader(string sql, params object[] args)
         {
-            return new SqlCommand(sql, m_connection).ExecuteReader();
+            return CreateSqlCommand(sql, args).ExecuteReader();
         }
 
         /// <summary>
-        /// Runs the SQL and returns its results as a table.
+        /// Runs the SQL, with the arguments as its parameters @p0, @p1, ..., and returns its results as a table.
         /// </summary>
-        public DataTable SqlDataTable(string sql)
+        public DataTable SqlDataTable(string sql, params object[] args)
         {
-            return FillTable(new SqlCommand(sql, m_connection));
+            return FillTable(CreateSqlCommand(sql, args));
         }
 
         /// <summary>
@@ -91,6 +91,16 @@ namespace Pegasus.Data.SqlClient
                 // an unnamed parameter is passed by position; Add names it "ParameterN", so the
                 // name is cleared after
                 command.Parameters.Add(new SqlParameter(string.Empty, arg ?? DBNull.Value)).ParameterName = string.Empty;
+            }
+            return command;
+        }
+
+        private SqlCommand CreateSqlCommand(string sql, object[] args)
+        {
+            SqlCommand command = new SqlCommand(sql, m_connection);
+            for (int i = 0; i < args.Length; i++)
+            {
+                command.Parameters.AddWithValue("@p" + i, args[i] ?? DBNull.Value);
             }
             return command;
         }

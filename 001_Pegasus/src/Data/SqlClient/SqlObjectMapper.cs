@@ -82,18 +82,23 @@ namespace Pegasus.Data.SqlClient
         public System.Collections.Generic.List<TMappedType> ExecuteSql(
             SqlDatabaseAccess access, string sqlFormat, params object[] args)
         {
-            string sql = string.Format(sqlFormat, args);
+            // Each argument goes to the server as the parameter @p0, @p1, ... written in its place.
+            object[] names = new object[args.Length];
+            for (int i = 0; i < args.Length; i++)
+                names[i] = "@p" + i;
+            string sql = string.Format(sqlFormat, names);
 
+            System.Collections.Generic.List<ColumnMap> columnMapList;
             lock (m_lock)
             {
-                if (!m_mappingTable.ContainsKey(sql))
+                if (!m_mappingTable.TryGetValue(sql, out columnMapList))
                 {
                     // If we don't already have a column map for the given lookup key, build one.
-                    return BuildColumnMapForSql(access, sql);
+                    return BuildColumnMapForSql(access, sql, args);
                 }
             }
 
-            return ExecuteSql(access, m_mappingTable[sql], sql);
+            return ExecuteSql(access, columnMapList, sql, args);
         }
 
         /// <summary>
@@ -269,9 +274,10 @@ namespace Pegasus.Data.SqlClient
         private System.Collections.Generic.List<TMappedType> ExecuteSql(
             SqlDatabaseAccess access, 
             System.Collections.Generic.List<ColumnMap> columnMapList, 
-            string sql)
+            string sql,
+            params object[] args)
         {
-            using (SqlDataReader reader = access.SqlReader(sql))
+            using (SqlDataReader reader = access.SqlReader(sql, args))
             {
                 return BuildTypedObjects(columnMapList, reader);
             }
@@ -302,9 +308,9 @@ namespace Pegasus.Data.SqlClient
         /// </summary>
         /// <param name="sql"></param>
         private System.Collections.Generic.List<TMappedType> BuildColumnMapForSql(
-            SqlDatabaseAccess access, string sql)
+            SqlDatabaseAccess access, string sql, params object[] args)
         {
-            DataTable dataTable = access.SqlDataTable(sql);
+            DataTable dataTable = access.SqlDataTable(sql, args);
             System.Collections.Generic.List<ColumnMap> columnMapList = BuildColumnMap(sql, dataTable);
             return BuildTypedObjects(columnMapList, dataTable);
         }

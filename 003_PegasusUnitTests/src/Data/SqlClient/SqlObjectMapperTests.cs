@@ -11,6 +11,7 @@ namespace Pegasus.UnitTests.Data.SqlClient
 CREATE TABLE People (Id int NOT NULL, Name nvarchar(50) NOT NULL, Age int NULL)
 INSERT INTO People VALUES (1, N'Ann', 30)
 INSERT INTO People VALUES (2, N'Bob', NULL)
+INSERT INTO People VALUES (3, N'Dan O''Neil', 40)
 GO
 CREATE PROCEDURE PersonByName @Name nvarchar(50), @Id int
 AS
@@ -55,6 +56,14 @@ GO";
                 Assert.AreEqual(30, people[0].Age);
                 Assert.AreEqual(-1, people[1].Age, "a NULL column leaves the member as it is");
             }
+        }
+
+        [TestMethod]
+        public void ExecuteSqlPassesArgumentsAsValues()
+        {
+            Person person = new SqlObjectMapper<Person>(m_server.Connection).ExecuteSqlEx("SELECT Id, Name FROM People WHERE Name = {0}", "Dan O'Neil");
+
+            Assert.AreEqual(3, person.Id);
         }
 
         [TestMethod]
