@@ -33,9 +33,9 @@ namespace Pegasus.Data.SqlTypes
 			}
 			
 			byte[] other = ((SqlTimeStamp) obj ).m_value;
-			if ( other == null && m_value == null )
+			if ( other == null || m_value == null )
 			{
-				return true;
+				return other == m_value;
 			}
 
 			int length = m_value.Length;
@@ -59,7 +59,16 @@ namespace Pegasus.Data.SqlTypes
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode ();
+			// Built from the bytes, so equal stamps hash alike.
+			int hash = 0;
+			if ( m_value != null )
+			{
+				foreach ( byte b in m_value )
+				{
+					hash = hash * 31 + b;
+				}
+			}
+			return hash;
 		}
 
 		public static bool operator == ( SqlTimeStamp a, SqlTimeStamp b )
