@@ -8,7 +8,7 @@ namespace Pegasus.Collections.Generic
 {
     /// <summary>
     /// Generic dictionary that associates keys with values and records
-    /// an expiry timestamp for each entry
+    /// an expiry timestamp for each entry; an entry past its expiry is dropped
     /// </summary>
     public class DictionaryCache<TKey, TValue> : IDictionary<TKey, TValue>
     {
@@ -47,6 +47,7 @@ namespace Pegasus.Collections.Generic
             {
                 lock (m_dictionary)
                 {
+                    RemoveExpired();
                     if (m_cachedKeyList == null)
                     {
                         m_cachedKeyList = new List<TKey>();
@@ -66,6 +67,7 @@ namespace Pegasus.Collections.Generic
         {
             lock (m_dictionary)
             {
+                RemoveExpired();
                 m_dictionary.Add(key, new DataNode<TValue>(value));
                 ClearCachedLists();
             }
@@ -77,10 +79,27 @@ namespace Pegasus.Collections.Generic
             m_cachedValueList = null;
         }
 
+        void RemoveExpired()
+        {
+            List<TKey> expired = new List<TKey>();
+            foreach (KeyValuePair<TKey, DataNode<TValue>> pair in m_dictionary)
+            {
+                if (pair.Value.IsExpired)
+                    expired.Add(pair.Key);
+            }
+
+            foreach (TKey key in expired)
+                m_dictionary.Remove(key);
+
+            if (expired.Count > 0)
+                ClearCachedLists();
+        }
+
         public bool ContainsKey(TKey key)
         {
             lock (m_dictionary)
             {
+                RemoveExpired();
                 return m_dictionary.ContainsKey(key);
             }
         }
@@ -99,6 +118,7 @@ namespace Pegasus.Collections.Generic
         {
             lock (m_dictionary)
             {
+                RemoveExpired();
                 value = default(TValue);
 
                 DataNode<TValue> node;
@@ -119,6 +139,7 @@ namespace Pegasus.Collections.Generic
             {
                 lock (m_dictionary)
                 {
+                    RemoveExpired();
                     if (m_cachedValueList == null)
                     {
                         m_cachedValueList = new List<TValue>();
@@ -138,6 +159,7 @@ namespace Pegasus.Collections.Generic
             {
                 lock (m_dictionary)
                 {
+                    RemoveExpired();
                     // A missing key throws KeyNotFoundException here. TryGetValue is the
                     // non-throwing path.
                     DataNode<TValue> node = m_dictionary[key];
@@ -166,6 +188,7 @@ namespace Pegasus.Collections.Generic
         {
             lock (m_dictionary)
             {
+                RemoveExpired();
                 m_dictionary.Add(item.Key, new DataNode<TValue>(item.Value));
                 ClearCachedLists();
             }
@@ -184,6 +207,7 @@ namespace Pegasus.Collections.Generic
         {
             lock (m_dictionary)
             {
+                RemoveExpired();
                 // Only the key is compared. The value in the pair is ignored.
                 return m_dictionary.ContainsKey(item.Key);
             }
@@ -193,6 +217,7 @@ namespace Pegasus.Collections.Generic
         {
             lock (m_dictionary)
             {
+                RemoveExpired();
                 // The array needs room for Count entries starting at arrayIndex, or indexing
                 // throws partway through.
                 foreach (KeyValuePair<TKey, DataNode<TValue>> pair in m_dictionary)
@@ -206,6 +231,7 @@ namespace Pegasus.Collections.Generic
             {
                 lock (m_dictionary)
                 {
+                    RemoveExpired();
                     return m_dictionary.Count;
                 }
             }
@@ -233,6 +259,7 @@ namespace Pegasus.Collections.Generic
 
             lock (m_dictionary)
             {
+                RemoveExpired();
                 foreach (KeyValuePair<TKey, DataNode<TValue>> pair in m_dictionary)
                     items.Add(new KeyValuePair<TKey, TValue>(pair.Key, pair.Value.Value));
             }

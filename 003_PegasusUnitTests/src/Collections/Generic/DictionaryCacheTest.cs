@@ -28,5 +28,21 @@ namespace Pegasus.UnitTests.Collections.Generic
             Assert.IsFalse(cache.TryGetValue("b", out value));
             CollectionAssert.AreEqual(new int[] { 10 }, new List<int>(cache.Values));
         }
+
+        /// <summary>
+        /// An entry past its time to live is no longer found, listed or counted.
+        /// </summary>
+        [TestMethod]
+        public void ExpiryTest()
+        {
+            DictionaryCache<int, string> cache = new DictionaryCache<int, string>(0);
+            cache.Add(1, "one");
+            System.Threading.Thread.Sleep(20);
+
+            string value;
+            Assert.IsFalse(cache.TryGetValue(1, out value));
+            Assert.AreEqual(0, cache.Values.Count);
+            Assert.AreEqual(0, cache.Count);
+        }
     }
 }
