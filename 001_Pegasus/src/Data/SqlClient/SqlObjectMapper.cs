@@ -171,16 +171,17 @@ namespace Pegasus.Data.SqlClient
         public System.Collections.Generic.List<TMappedType> ExecuteStoredProc(
             SqlDatabaseAccess access, string storedProc, params object[] args)
         {
+            System.Collections.Generic.List<ColumnMap> columnMapList;
             lock (m_lock)
             {
-                if (!m_mappingTable.ContainsKey(storedProc))
+                if (!m_mappingTable.TryGetValue(storedProc, out columnMapList))
                 {
                     // If we don't already have a column map for the given lookup key, build one.
                     return BuildColumnMapForStoredProc(access, storedProc, args);
                 }
             }
 
-            return ExecuteStoredProc(access, m_mappingTable[storedProc], storedProc, args);
+            return ExecuteStoredProc(access, columnMapList, storedProc, args);
         }
 
         /// <summary>
