@@ -29,8 +29,8 @@ namespace Pegasus.Web
                 Int32 firstDot = hostName.IndexOf(DOT);
                 Int32 lastDot = hostName.LastIndexOf(DOT);
 
-                //no inner dots e.g. "localhost" or dev machine name
-                if (firstDot == lastDot)
+                //no inner dots e.g. "localhost" or dev machine name, or an IP address such as "127.0.0.1"
+                if (firstDot == lastDot || ctx.Request.Url.HostNameType == UriHostNameType.IPv4)
                     return;
 
                 String domain = hostName.Substring(firstDot);

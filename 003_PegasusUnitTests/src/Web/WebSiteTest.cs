@@ -49,6 +49,10 @@ namespace Pegasus.UnitTests.Web
 
                     StringAssert.Contains( Request( "", null, out cookie ), ">stranger</span>" );
 
+                    // addressed by IP address, the cookie keeps the host's own domain
+                    using ( WebResponse response = WebRequest.Create( m_url + "?name=Ada" ).GetResponse() )
+                        StringAssert.Contains( response.Headers[ "Set-Cookie" ], "name=Ada; path=/" );
+
                     string form = "ctl00%24Main%24PostButton=Post+back";
                     foreach ( Match field in Regex.Matches( page, "name=\"(__\\w+)\" id=\"\\w+\" value=\"([^\"]*)\"" ) )
                         form += "&" + field.Groups[ 1 ].Value + "=" + Uri.EscapeDataString( field.Groups[ 2 ].Value );
