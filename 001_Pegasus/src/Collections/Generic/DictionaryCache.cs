@@ -19,12 +19,11 @@ namespace Pegasus.Collections.Generic
         {
         }
         private Dictionary<TKey, DataNode<TValue>> m_dictionary = new Dictionary<TKey, DataNode<TValue>>();
+        private int m_ttl;
 
         public DictionaryCache(int ttl)
         {
-            // TTL is static in the nested node type, so it is shared by every cache with the same
-            // TKey and TValue. Constructing another such cache resets it for all of them.
-            DataNode<TValue>.TTL = ttl;
+            m_ttl = ttl;
         }
 
         /// <summary>
@@ -32,10 +31,10 @@ namespace Pegasus.Collections.Generic
         /// </summary>
         public int TTL
         {
-            get { return DataNode<TValue>.TTL;}
+            get { return m_ttl;}
             // The new lifetime applies only to entries created afterwards. Existing nodes keep the
             // expiry they were given.
-            set { DataNode<TValue>.TTL = value; }
+            set { m_ttl = value; }
         }
         List<TKey> m_cachedKeyList;
         /// <summary>
@@ -68,7 +67,7 @@ namespace Pegasus.Collections.Generic
             lock (m_dictionary)
             {
                 RemoveExpired();
-                m_dictionary.Add(key, new DataNode<TValue>(value));
+                m_dictionary.Add(key, new DataNode<TValue>(value, m_ttl));
                 ClearCachedLists();
             }
         }
@@ -178,7 +177,7 @@ namespace Pegasus.Collections.Generic
                 {
                     // Assigning always makes a new node, so overwriting a key restarts its
                     // lifetime.
-                    m_dictionary[key] = new DataNode<TValue>(value);
+                    m_dictionary[key] = new DataNode<TValue>(value, m_ttl);
                     ClearCachedLists();
                 }
             }
@@ -189,7 +188,7 @@ namespace Pegasus.Collections.Generic
             lock (m_dictionary)
             {
                 RemoveExpired();
-                m_dictionary.Add(item.Key, new DataNode<TValue>(item.Value));
+                m_dictionary.Add(item.Key, new DataNode<TValue>(item.Value, m_ttl));
                 ClearCachedLists();
             }
         }
@@ -208,8 +207,8 @@ namespace Pegasus.Collections.Generic
             lock (m_dictionary)
             {
                 RemoveExpired();
-                // Only the key is compared. The value in the pair is ignored.
-                return m_dictionary.ContainsKey(item.Key);
+                DataNode<TValue> node;
+                return m_dictionary.TryGetValue(item.Key, out node) && EqualityComparer<TValue>.Default.Equals(node.Value, item.Value);
             }
         }
 
@@ -246,6 +245,8 @@ namespace Pegasus.Collections.Generic
         {
             lock (m_dictionary)
             {
+                if (!Contains(item))
+                    return false;
                 ClearCachedLists();
                 return m_dictionary.Remove(item.Key);
             }
@@ -273,15 +274,14 @@ namespace Pegasus.Collections.Generic
         }
         private class DataNode<TNodeValue>
         {
-            private static int s_ttl = 300;
             private DateTime m_expirers;
             private TNodeValue m_value;
 
-            public DataNode(TNodeValue value)
+            public DataNode(TNodeValue value, int ttl)
             {
                 // The expiry is fixed at creation. With TTL 300, a node created at time T expires
                 // at T plus five minutes.
-                m_expirers = DateTime.Now.AddSeconds(s_ttl);
+                m_expirers = DateTime.Now.AddSeconds(ttl);
                 m_value = value;
             }
 
@@ -301,12 +301,6 @@ namespace Pegasus.Collections.Generic
             {
                 get { return m_value; }
                 set { m_value = value; }
-            }
-
-            public static int TTL
-            {
-                get { return s_ttl; }
-                set { s_ttl = value; }
             }
         }
 
