@@ -25,7 +25,9 @@ namespace Pegasus {
         }
 
         public static UriEx ReplaceHost(Uri uri, string newHost) {
-            return new UriEx(String.Format("{0}://{1}{2}", uri.Scheme, newHost, uri.PathAndQuery));
+            UriBuilder builder = new UriBuilder(uri);
+            builder.Host = newHost;
+            return new UriEx(builder.Uri.AbsoluteUri);
         }
     }
 }
