@@ -8,7 +8,7 @@ namespace Pegasus.Collections.Generic
 {
     /// <summary>
     /// Generic dictionary that associates keys with values and records
-    /// an expiry timestamp for each entry
+    /// an expiry timestamp for each entry; an entry past its expiry is dropped
     /// </summary>
     public class DictionaryCache<TKey, TValue> : IDictionary<TKey, TValue>
     {
@@ -19,12 +19,11 @@ namespace Pegasus.Collections.Generic
         {
         }
         private Dictionary<TKey, DataNode<TValue>> m_dictionary = new Dictionary<TKey, DataNode<TValue>>();
+        private int m_ttl;
 
         public DictionaryCache(int ttl)
         {
-            // TTL is static in the nested node type, so it is shared by every cache with the same
-            // TKey and TValue. Constructing another such cache resets it for all of them.
-            DataNode<TValue>.TTL = ttl;
+            m_ttl = ttl;
         }
 
         /// <summary>
@@ -32,10 +31,10 @@ namespace Pegasus.Collections.Generic
         /// </summary>
         public int TTL
         {
-            get { return DataNode<TValue>.TTL;}
+            get { return m_ttl;}
             // The new lifetime applies only to entries created afterwards. Existing nodes keep the
             // expiry they were given.
-            set { DataNode<TValue>.TTL = value; }
+            set { m_ttl = value; }
         }
         List<TKey> m_cachedKeyList;
         /// <summary>
@@ -47,6 +46,7 @@ namespace Pegasus.Collections.Generic
             {
                 lock (m_dictionary)
                 {
+                    RemoveExpired();
                     if (m_cachedKeyList == null)
                     {
                         m_cachedKeyList = new List<TKey>();
@@ -66,7 +66,8 @@ namespace Pegasus.Collections.Generic
         {
             lock (m_dictionary)
             {
-                m_dictionary.Add(key, new DataNode<TValue>(value));
+                RemoveExpired();
+                m_dictionary.Add(key, new DataNode<TValue>(value, m_ttl));
                 ClearCachedLists();
             }
         }
@@ -77,10 +78,27 @@ namespace Pegasus.Collections.Generic
             m_cachedValueList = null;
         }
 
+        void RemoveExpired()
+        {
+            List<TKey> expired = new List<TKey>();
+            foreach (KeyValuePair<TKey, DataNode<TValue>> pair in m_dictionary)
+            {
+                if (pair.Value.IsExpired)
+                    expired.Add(pair.Key);
+            }
+
+            foreach (TKey key in expired)
+                m_dictionary.Remove(key);
+
+            if (expired.Count > 0)
+                ClearCachedLists();
+        }
+
         public bool ContainsKey(TKey key)
         {
             lock (m_dictionary)
             {
+                RemoveExpired();
                 return m_dictionary.ContainsKey(key);
             }
         }
@@ -99,6 +117,7 @@ namespace Pegasus.Collections.Generic
         {
             lock (m_dictionary)
             {
+                RemoveExpired();
                 value = default(TValue);
 
                 DataNode<TValue> node;
@@ -119,6 +138,7 @@ namespace Pegasus.Collections.Generic
             {
                 lock (m_dictionary)
                 {
+                    RemoveExpired();
                     if (m_cachedValueList == null)
                     {
                         m_cachedValueList = new List<TValue>();
@@ -138,6 +158,7 @@ namespace Pegasus.Collections.Generic
             {
                 lock (m_dictionary)
                 {
+                    RemoveExpired();
                     // A missing key throws KeyNotFoundException here. TryGetValue is the
                     // non-throwing path.
                     DataNode<TValue> node = m_dictionary[key];
@@ -156,7 +177,7 @@ namespace Pegasus.Collections.Generic
                 {
                     // Assigning always makes a new node, so overwriting a key restarts its
                     // lifetime.
-                    m_dictionary[key] = new DataNode<TValue>(value);
+                    m_dictionary[key] = new DataNode<TValue>(value, m_ttl);
                     ClearCachedLists();
                 }
             }
@@ -166,7 +187,8 @@ namespace Pegasus.Collections.Generic
         {
             lock (m_dictionary)
             {
-                m_dictionary.Add(item.Key, new DataNode<TValue>(item.Value));
+                RemoveExpired();
+                m_dictionary.Add(item.Key, new DataNode<TValue>(item.Value, m_ttl));
                 ClearCachedLists();
             }
         }
@@ -184,8 +206,9 @@ namespace Pegasus.Collections.Generic
         {
             lock (m_dictionary)
             {
-                // Only the key is compared. The value in the pair is ignored.
-                return m_dictionary.ContainsKey(item.Key);
+                RemoveExpired();
+                DataNode<TValue> node;
+                return m_dictionary.TryGetValue(item.Key, out node) && EqualityComparer<TValue>.Default.Equals(node.Value, item.Value);
             }
         }
 
@@ -193,6 +216,7 @@ namespace Pegasus.Collections.Generic
         {
             lock (m_dictionary)
             {
+                RemoveExpired();
                 // The array needs room for Count entries starting at arrayIndex, or indexing
                 // throws partway through.
                 foreach (KeyValuePair<TKey, DataNode<TValue>> pair in m_dictionary)
@@ -206,6 +230,7 @@ namespace Pegasus.Collections.Generic
             {
                 lock (m_dictionary)
                 {
+                    RemoveExpired();
                     return m_dictionary.Count;
                 }
             }
@@ -220,6 +245,8 @@ namespace Pegasus.Collections.Generic
         {
             lock (m_dictionary)
             {
+                if (!Contains(item))
+                    return false;
                 ClearCachedLists();
                 return m_dictionary.Remove(item.Key);
             }
@@ -233,6 +260,7 @@ namespace Pegasus.Collections.Generic
 
             lock (m_dictionary)
             {
+                RemoveExpired();
                 foreach (KeyValuePair<TKey, DataNode<TValue>> pair in m_dictionary)
                     items.Add(new KeyValuePair<TKey, TValue>(pair.Key, pair.Value.Value));
             }
@@ -246,15 +274,14 @@ namespace Pegasus.Collections.Generic
         }
         private class DataNode<TNodeValue>
         {
-            private static int s_ttl = 300;
             private DateTime m_expirers;
             private TNodeValue m_value;
 
-            public DataNode(TNodeValue value)
+            public DataNode(TNodeValue value, int ttl)
             {
                 // The expiry is fixed at creation. With TTL 300, a node created at time T expires
                 // at T plus five minutes.
-                m_expirers = DateTime.Now.AddSeconds(s_ttl);
+                m_expirers = DateTime.Now.AddSeconds(ttl);
                 m_value = value;
             }
 
@@ -274,12 +301,6 @@ namespace Pegasus.Collections.Generic
             {
                 get { return m_value; }
                 set { m_value = value; }
-            }
-
-            public static int TTL
-            {
-                get { return s_ttl; }
-                set { s_ttl = value; }
             }
         }
 
