@@ -78,9 +78,8 @@ namespace Pegasus.Diagnostics
         /// <returns>true or false</returns>
         public bool TraceInstance(TraceLevel traceLevel, string instance)
         {
-            // This is an exact match on the level, not the usual "at or above" test, so a switch
-            // set to Verbose does not pass Info or Error messages.
-            if (traceLevel == Level)
+            // The usual "at or above" test: a switch set to Verbose passes Info and Error messages too.
+            if (traceLevel <= Level)
             {
                 if (m_instanceName == null || m_instanceName == instance)
                 {

@@ -45,7 +45,7 @@ namespace Pegasus.Reflection
 
 
         /// <summary>
-        /// Parsing replaces this with null for names without generic arguments.
+        /// Parsing leaves this empty for names without generic arguments.
         /// </summary>
         private TypeName[] m_genericParameterTypeNames = new TypeName[0];
         private string m_displayName;
@@ -336,7 +336,7 @@ namespace Pegasus.Reflection
             typeName = null;
             assemblyName = null;
             isArray = false;
-            genericParameters = null;
+            genericParameters = new TypeName[0];
 
             string[] genericParameterStrings = null;
             int nlength = name.Length;
@@ -363,6 +363,11 @@ namespace Pegasus.Reflection
                         // the backtick, giving "Outer".
                         baseTypeName = name.Substring(0, i).Trim();
                         numberofparams = this.GetGenericNumberOfParameters(name, i + 1, out i);
+                        if (numberofparams == 0)
+                        {
+                            // An open generic name such as "List`1" has no arguments.
+                            break;
+                        }
                         genericParameterStrings = new string[numberofparams];
                         // i comes back pointing just before the closing generic bracket. The loop
                         // increment then lands on that bracket, which no case handles.
@@ -474,11 +479,17 @@ namespace Pegasus.Reflection
             }
 
             // For nested names the count ends at '+', so this moves endOffset on to the '[' that
-            // opens the arguments.
-            while (ch != GenericParameterLeader && endOffset < nameLength) // move to next bracket
+            // opens the arguments. Without one the name is an open generic: no arguments, and the
+            // caller's scan goes on from the count.
+            while (ch != GenericParameterLeader && endOffset < nameLength - 1) // move to next bracket
             {
                 endOffset++;
                 ch = name[endOffset];
+            }
+            if (ch != GenericParameterLeader)
+            {
+                endOffset = startOffset;
+                numberofparameters = 0;
             }
             return numberofparameters;
         }

@@ -21,5 +21,17 @@ namespace Pegasus.UnitTests.Diagnostics
             Assert.AreEqual(TraceLevel.Warning, net.Level);
             Assert.AreEqual(TraceLevel.Off, ui.Level);
         }
+
+        [TestMethod]
+        public void TraceInstancePassesLevelsAtOrAbove()
+        {
+            TraceSwitchEx ts = TraceSwitchEx.AllocateTraceSwitch("InstanceTest", "instance");
+            ts.Level = TraceLevel.Info;
+            ts.InstanceName = "one";
+            Assert.IsTrue(ts.TraceInstance(TraceLevel.Error, "one"));
+            Assert.IsTrue(ts.TraceInstance(TraceLevel.Info, "one"));
+            Assert.IsFalse(ts.TraceInstance(TraceLevel.Verbose, "one"));
+            Assert.IsFalse(ts.TraceInstance(TraceLevel.Error, "two"));
+        }
     }
 }
