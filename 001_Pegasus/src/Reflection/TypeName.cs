@@ -282,8 +282,8 @@ namespace Pegasus.Reflection
                 typename.AppendFormat("{0}{1}", ArrayLeader, ArrayTrailer);
             }
 
-            // The new name keeps this type's assembly. Only the generic arguments change.
-            return new TypeName(this.m_fullAssemblyName, typename.ToString());
+            // The new name keeps this type's assembly part, if any. Only the generic arguments change.
+            return this.m_fullAssemblyName.Length == 0 ? new TypeName(typename.ToString()) : new TypeName(this.m_fullAssemblyName, typename.ToString());
         }
 
 
@@ -386,6 +386,11 @@ namespace Pegasus.Reflection
                         // generic arguments throws.
                         if (name[i + 1] == ArrayTrailer)
                         {
+                            // An array's base name stops before its brackets.
+                            if (baseTypeName == null)
+                            {
+                                baseTypeName = name.Substring(0, i).Trim();
+                            }
                             m_isArray = true;
                             i++;
                         }

@@ -21,5 +21,22 @@ namespace Pegasus.UnitTests.Reflection
             Assert.AreEqual(0, open.GenericParameters.Count);
             Assert.AreEqual("System.Collections.Generic.List`1", new TypeName("System.Collections.Generic.List`1").FullTypeName);
         }
+
+        [TestMethod]
+        public void ArrayNames()
+        {
+            TypeName array = new TypeName("System.Int32[], mscorlib");
+            Assert.AreEqual("System.Int32", array.BaseTypeName);
+            Assert.AreEqual("System.Int32[]", array.DisplayName);
+        }
+
+        [TestMethod]
+        public void ReplaceArgumentsOfNameWithoutAssembly()
+        {
+            TypeName list = new TypeName("System.Collections.Generic.List`1[[System.Int32, mscorlib]]");
+            TypeName replaced = list.ReplaceGenericParameters(new TypeName[] { new TypeName("System.String, mscorlib") });
+            Assert.AreEqual("System.Collections.Generic.List`1[[System.String, mscorlib]]", replaced.FullTypeName);
+            Assert.AreEqual(string.Empty, replaced.AssemblyName);
+        }
     }
 }

@@ -247,7 +247,7 @@ namespace Pegasus.Diagnostics.Telnet
 							}
 						}
 					}
-					else if ( c != 13 ) //Handle ENTER
+					else if ( c != 13 && c != 8 ) //Handle ENTER; a BackSpace on an empty line is dropped
 					{
 						ch.Append( (char) c );
 

@@ -49,8 +49,9 @@ namespace Pegasus.UnitTests.Diagnostics.Telnet
         public void CommandsAnswer()
         {
             TraceSwitchEx.AllocateTraceSwitch("TelnetTest.Switch", "telnet test switch");
-            // a client's option negotiation (IAC DO ECHO, IAC SB ... IAC SE) is not part of the line
-            Send("\xFF\xFD\x01\xFF\xFA\x18\x01\xFF\xF0version\nhelp\nhelp tr\ntr telnettest.s\ntrace telnettest warn\nbogus\n# bogus2\nlisten\n");
+            // a client's option negotiation (IAC DO ECHO, IAC SB ... IAC SE) and a backspace on the
+            // empty line are not part of the line
+            Send("\xFF\xFD\x01\xFF\xFA\x18\x01\xFF\xF0\bversion\nhelp\nhelp tr\ntr telnettest.s\ntrace telnettest warn\nbogus\n# bogus2\nlisten\n");
             ReadUntil("Listening");
             Trace.WriteLine("telnet test marker");
             ReadUntil("telnet test marker");
