@@ -94,7 +94,7 @@ namespace Pegasus.Diagnostics
         public static void AssertNotEmpty(IPAddress ipAddress, string paramName)
         {
             // Both null and IPAddress.None fail this check.
-            if (ipAddress == null || ipAddress == IPAddress.None) {
+            if (ipAddress == null || IPAddress.None.Equals(ipAddress)) {
                 string message = string.Format("IPAddress parameter {0} is null or empty (IPAddress.None), at {1}" , paramName, TraceDumper.GetCallingMethod(new StackFrame(1, true)));
                      Trace.WriteLine(message);
                 throw new ArgumentException(message);

@@ -100,19 +100,22 @@ namespace Pegasus.Diagnostics
         /// <returns>Returns an instance of TraceSwitchEx.</returns>
         public static TraceSwitchEx AllocateTraceSwitch(string switchName, string description)
         {
-            // see if this switch has already been defined
-            TraceSwitchEx ts = (TraceSwitchEx)s_traceSwitchList[switchName];
-            // The lookup and the add are separate steps, so two threads allocating the same new
-            // name at once can both reach Add, and the second Add throws for the duplicate key.
-            if (ts == null)
+            // The lookup and the add share the lock, so two threads allocating the same new name
+            // at once get the same switch.
+            lock (s_traceSwitchList.SyncRoot)
             {
-                ts = new TraceSwitchEx(switchName, description);
-                ts.Level = s_defaultLevel;
-                // Names are compared by the SortedList's default comparer, so the lookup is
-                // case-sensitive.
-                s_traceSwitchList.Add(switchName, ts);
+                // see if this switch has already been defined
+                TraceSwitchEx ts = (TraceSwitchEx)s_traceSwitchList[switchName];
+                if (ts == null)
+                {
+                    ts = new TraceSwitchEx(switchName, description);
+                    ts.Level = s_defaultLevel;
+                    // Names are compared by the SortedList's default comparer, so the lookup is
+                    // case-sensitive.
+                    s_traceSwitchList.Add(switchName, ts);
+                }
+                return ts;
             }
-            return ts;
         }
 
         /// <summary>

@@ -372,13 +372,15 @@ namespace Pegasus.Monitoring
 				IPAddress ipAddress = ipEntry.AddressList[0];
 				string path = String.Format("FORMATNAME:DIRECT=TCP:{0}\\private$\\monitoring",ipAddress.ToString());
 				TraceCode.WriteLineIf(traceSwitch.TraceInfo,"Opening queue {0}",path);
-				s_queue = new MessageQueue(path);
-				s_queue.Formatter			= new BinaryMessageFormatter();
-				s_queue.DefaultPropertiesToSend.Priority			= MessagePriority.Normal;
+				// Set up before it is shared, so another thread never sends on a half-set queue.
+				MessageQueue queue = new MessageQueue(path);
+				queue.Formatter			= new BinaryMessageFormatter();
+				queue.DefaultPropertiesToSend.Priority			= MessagePriority.Normal;
 				// Messages that cannot reach the queue within 5 minutes, or are not received
 				// within 24 hours, expire.
-				s_queue.DefaultPropertiesToSend.TimeToReachQueue	= TimeSpan.FromMinutes(5);
-				s_queue.DefaultPropertiesToSend.TimeToBeReceived	= TimeSpan.FromHours(24);
+				queue.DefaultPropertiesToSend.TimeToReachQueue	= TimeSpan.FromMinutes(5);
+				queue.DefaultPropertiesToSend.TimeToBeReceived	= TimeSpan.FromHours(24);
+				s_queue = queue;
 			}
 			catch (Exception e)
 			{

@@ -101,6 +101,7 @@ namespace Pegasus.ServiceProcess
         {
             FormConfigLog4Net form = new FormConfigLog4Net(m_service.ServiceName, m_appAppender);
             form.ShowDialog(this);
+            form.Dispose();
             // Levels are saved after the dialog closes, whether it was confirmed or cancelled.
             SaveLogLevels();
         }
