@@ -424,8 +424,9 @@ namespace Pegasus.Windows.Forms
 			set
 			{
 				// Setting DocumentText replaces the whole document, including the designMode
-				// setting made in the constructor.
+				// setting made in the constructor, so it is made again for the new one.
 				WebEditor.DocumentText = value;
+				((IHTMLDocument2) WebEditor.Document.DomDocument).designMode = "On";
 				SetControlState();
 			}
 		}
@@ -520,9 +521,10 @@ namespace Pegasus.Windows.Forms
 			}
 			set
 			{
-				// The assigned value is never read. Each set runs the toggle command on the
-				// selection, so assigning false to text that is not bold makes it bold.
-				WebEditor.Document.ExecCommand ( "Bold", false, null );
+				if ( value != Bold )
+				{
+					WebEditor.Document.ExecCommand ( "Bold", false, null );
+				}
 				SetControlState();
 			}
 		}
@@ -536,7 +538,10 @@ namespace Pegasus.Windows.Forms
 			}
 			set
 			{
-				WebEditor.Document.ExecCommand ( "Italic", false, null );
+				if ( value != Italic )
+				{
+					WebEditor.Document.ExecCommand ( "Italic", false, null );
+				}
 				SetControlState();
 			}
 		}
@@ -550,7 +555,10 @@ namespace Pegasus.Windows.Forms
 			}
 			set
 			{
-				WebEditor.Document.ExecCommand ( "Underline", false, null );
+				if ( value != Underline )
+				{
+					WebEditor.Document.ExecCommand ( "Underline", false, null );
+				}
 				SetControlState();
 			}
 		}
@@ -564,7 +572,10 @@ namespace Pegasus.Windows.Forms
 			}
 			set
 			{
-				WebEditor.Document.ExecCommand ( "StrikeThrough", false, null );
+				if ( value != StrikeThrough )
+				{
+					WebEditor.Document.ExecCommand ( "StrikeThrough", false, null );
+				}
 				SetControlState();
 			}
 		}
@@ -578,7 +589,10 @@ namespace Pegasus.Windows.Forms
 			}
 			set
 			{
-				WebEditor.Document.ExecCommand ( "JustifyLeft", false, null );
+				if ( value != JustifyLeft )
+				{
+					WebEditor.Document.ExecCommand ( "JustifyLeft", false, null );
+				}
 				SetControlState();
 			}
 		}
@@ -592,7 +606,10 @@ namespace Pegasus.Windows.Forms
 			}
 			set
 			{
-				WebEditor.Document.ExecCommand ( "JustifyCenter", false, null );
+				if ( value != JustifyCenter )
+				{
+					WebEditor.Document.ExecCommand ( "JustifyCenter", false, null );
+				}
 				SetControlState();
 			}
 		}
@@ -606,7 +623,10 @@ namespace Pegasus.Windows.Forms
 			}
 			set
 			{
-				WebEditor.Document.ExecCommand ( "JustifyRight", false, null );
+				if ( value != JustifyRight )
+				{
+					WebEditor.Document.ExecCommand ( "JustifyRight", false, null );
+				}
 				SetControlState();
 			}
 		}
@@ -620,7 +640,10 @@ namespace Pegasus.Windows.Forms
 			}
 			set
 			{
-				WebEditor.Document.ExecCommand ( "JustifyFull", false, null );
+				if ( value != JustifyFull )
+				{
+					WebEditor.Document.ExecCommand ( "JustifyFull", false, null );
+				}
 				SetControlState();
 			}
 		}
@@ -634,7 +657,10 @@ namespace Pegasus.Windows.Forms
 			}
 			set
 			{
-				WebEditor.Document.ExecCommand ( "InsertUnorderedList", false, null );
+				if ( value != UnorderedList )
+				{
+					WebEditor.Document.ExecCommand ( "InsertUnorderedList", false, null );
+				}
 				SetControlState();
 			}
 		}
@@ -648,7 +674,10 @@ namespace Pegasus.Windows.Forms
 			}
 			set
 			{
-				WebEditor.Document.ExecCommand ( "InsertOrderedList", false, null );
+				if ( value != OrderedList )
+				{
+					WebEditor.Document.ExecCommand ( "InsertOrderedList", false, null );
+				}
 				SetControlState();
 			}
 		}
@@ -728,7 +757,7 @@ namespace Pegasus.Windows.Forms
 
 		private void ToolButtonBold_Click(object sender, EventArgs args)
 		{
-			// The flip gives immediate feedback. The setter then toggles the document, and
+			// The flip gives immediate feedback. The setter then applies it to the document, and
 			// SetControlState replaces this guess with the real state.
 			ToolButtonBold.Checked = ! ToolButtonBold.Checked;
 			Bold = ToolButtonBold.Checked;

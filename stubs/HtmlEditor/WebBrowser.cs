@@ -32,7 +32,8 @@ namespace System.Windows.Forms
 		public string DocumentText
 		{
 			get { return m_textBox.Text; }
-			set { m_textBox.Text = value; }
+			// A new document is not in design mode, as in the browser.
+			set { m_textBox.Text = value; m_textBox.ReadOnly = true; }
 		}
 
 		public WebBrowserDocument Document

@@ -35,12 +35,41 @@ namespace Pegasus.UnitTests.Windows.Forms
         }
 
         [TestMethod]
+        public void NewDocumentStaysEditableTest()
+        {
+            using ( Form form = new Form() )
+            {
+                HtmlEditor editor = ShowEditor( form );
+
+                editor.DocumentXHtmlBody = "<p>one</p>";
+
+                // On Linux the browser shows the document in a text box, editable in design mode.
+                Assert.IsFalse( FindTextBox( editor ).ReadOnly );
+            }
+        }
+
+        private static TextBox FindTextBox( Control parent )
+        {
+            foreach ( Control child in parent.Controls )
+            {
+                TextBox text = ( child as TextBox ) ?? FindTextBox( child );
+                if ( text != null )
+                {
+                    return text;
+                }
+            }
+            return null;
+        }
+
+        [TestMethod]
         public void BoldTest()
         {
             using ( Form form = new Form() )
             {
                 HtmlEditor editor = ShowEditor( form );
 
+                Assert.IsFalse( editor.Bold );
+                editor.Bold = false;
                 Assert.IsFalse( editor.Bold );
                 editor.Bold = true;
                 Assert.IsTrue( editor.Bold );
