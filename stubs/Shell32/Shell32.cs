@@ -1,6 +1,6 @@
 // Stand-in for shell32.dll on Linux: the desktop folder is the root of the file system, an item
 // identifier list (pidl) is the item's path as a UTF-16 string in CoTaskMem memory, and the icons
-// are plain placeholder folder and file pictures.
+// are plain placeholder folder and file pictures (libgdiplus bitmaps, which DestroyIcon frees).
 #region References
 using System;
 using System.IO;
@@ -75,6 +75,15 @@ namespace Pegasus.Windows.API
 			}
 			return new IntPtr ( 1 );
 		}
+
+	    /// <summary> Destroys an icon handed out here: a libgdiplus bitmap made by Bitmap.GetHicon. </summary>
+		public static bool DestroyIcon ( IntPtr hIcon )
+		{
+			return GdipDisposeImage ( hIcon ) == 0;
+		}
+
+		[DllImport ( "gdiplus" ) ]
+		private static extern int GdipDisposeImage ( IntPtr image );
 
 		/// <summary> The path of the desktop folder. </summary>
 		internal static readonly string RootPath = Path.GetPathRoot ( Environment.CurrentDirectory );

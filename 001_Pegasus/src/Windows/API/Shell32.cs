@@ -10,7 +10,8 @@ using Pegasus.Windows.API.Structures;
 namespace Pegasus.Windows.API
 {
 	/// <summary>
-	///   Declarations of the shell32.dll functions (Windows; the Linux build uses the stand-in in stubs/Shell32).
+	///   Declarations of the shell32.dll functions, and of user32.dll's DestroyIcon for the icons they hand out
+	///   (Windows; the Linux build uses the stand-in in stubs/Shell32).
 	/// </summary>
 	public static class Shell32
 	{
@@ -29,5 +30,9 @@ namespace Pegasus.Windows.API
 	    /// <summary> Retrieves information about a file system object. </summary>
 		[DllImport ( "shell32.dll", CharSet = CharSet.Unicode ) ]
 		public static extern IntPtr SHGetFileInfo ( IntPtr pszPath, FILE_ATTRIBUTE dwFileAttributes, ref SHFILEINFO psfi, int cbFileInfo, SHGFI uFlags );
+
+	    /// <summary> Destroys an icon that SHGetFileInfo or a system image list handed out. </summary>
+		[DllImport ( "user32.dll" ) ]
+		public static extern bool DestroyIcon ( IntPtr hIcon );
 	}
 }

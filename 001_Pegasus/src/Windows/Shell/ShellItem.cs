@@ -50,7 +50,9 @@ namespace Pegasus.Windows.Shell
 			m_name = shFileInfo.DisplayName;
 			// Attributes are valid because SHGFI.ATTRIBUTES is requested.
 			m_isHidden = ((shFileInfo.Attributes & SFGAO.HIDDEN) != 0);
-			m_icon = Icon.FromHandle(shFileInfo.hIcon);
+			// The copy owns a handle of its own, so the one the shell handed out is destroyed here.
+			m_icon = (Icon)Icon.FromHandle(shFileInfo.hIcon).Clone();
+			Shell32.DestroyIcon(shFileInfo.hIcon);
 			m_imageIndex = shFileInfo.IconIndex;
 			WindowsShell.NewShellItem(this);
 		}
