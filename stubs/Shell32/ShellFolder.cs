@@ -56,7 +56,7 @@ namespace Pegasus.Windows.API
 			return Marshal.GetIUnknownForObject ( new EnumIDList ( names, 0 ) );
 		}
 
-		public IntPtr BindToObject ( IntPtr pidl, IntPtr bindContext, Guid riid )
+		public IntPtr BindToObject ( IntPtr pidl, IntPtr bindContext, ref Guid riid )
 		{
 			string path = GetPath ( pidl );
 			if ( riid != IID.IShellFolder || !Directory.Exists ( path ) )
@@ -78,7 +78,7 @@ namespace Pegasus.Windows.API
 			return ( ushort ) Math.Sign ( string.CompareOrdinal ( GetPath ( pidl1 ), GetPath ( pidl2 ) ) );
 		}
 
-		public int CreateViewObject ( IntPtr hwndOwner, Guid riid, out IntPtr ppv )
+		public int CreateViewObject ( IntPtr hwndOwner, ref Guid riid, out IntPtr ppv )
 		{
 			ppv = IntPtr.Zero;
 			return Shell32.E_NOTIMPL;

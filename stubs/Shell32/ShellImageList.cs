@@ -93,7 +93,7 @@ namespace Pegasus.Windows.API
 		public uint SetDragCursorImage ( IntPtr unk, int iDrag, int dxHotspot, int dyHotspot ) { return NotImplemented; }
 		public uint DragShowNolock ( int fShow ) { return NotImplemented; }
 		public uint GetDragImage ( IntPtr pt, IntPtr ptHotspot, Guid riid, ref IntPtr pv ) { return NotImplemented; }
-		public uint GetItemFlags ( int i, ulong dwFlags ) { return NotImplemented; }
+		public uint GetItemFlags ( int i, ref uint dwFlags ) { return NotImplemented; }
 		public uint GetOverlayImage ( int iOverlay, ref int iIndex ) { return NotImplemented; }
 
 		private const uint NotImplemented = unchecked ( ( uint ) Shell32.E_NOTIMPL );

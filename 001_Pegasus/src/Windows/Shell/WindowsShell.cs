@@ -152,7 +152,9 @@ namespace Pegasus.Windows.Shell
             {
                 IntPtr hIcon = systemImageList.GetIcon(i,
                     API.Enumerations.ILD.NORMAL);
+                // The image list keeps a copy, so the handle handed out is destroyed here.
                 netImageList.Images.Add(System.Drawing.Icon.FromHandle(hIcon));
+                API.Shell32.DestroyIcon(hIcon);
             }
         }
 

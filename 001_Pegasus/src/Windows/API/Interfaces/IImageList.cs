@@ -20,6 +20,7 @@ namespace Pegasus.Windows.API.Interfaces
 	public interface IImageList
 	{
 	    /// <summary>The native Add method.</summary>
+		[PreserveSig]
 		uint Add ( IntPtr hImage, IntPtr hMask, ref int index );
 
 	    /// <summary>The native ReplaceIcon method.</summary>
@@ -127,7 +128,7 @@ namespace Pegasus.Windows.API.Interfaces
 
 	    /// <summary>The native GetItemFlags method.</summary>
 		[PreserveSig]
-		uint GetItemFlags ( int i, ulong dwFlags );
+		uint GetItemFlags ( int i, ref uint dwFlags );
 
 	    /// <summary>The native GetOverlatyImage method.</summary>
 		[PreserveSig]

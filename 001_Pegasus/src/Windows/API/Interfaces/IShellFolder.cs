@@ -40,7 +40,7 @@ namespace Pegasus.Windows.API.Interfaces
 		///   of the parent. This function returns a handler for the subfolder, but that handler may expose
 		///   properties and methods in addition to those defined for the Shell folder object.
 	    /// </summary>
-	    IntPtr BindToObject ( IntPtr pidl, IntPtr bindContext, Guid riid );
+	    IntPtr BindToObject ( IntPtr pidl, IntPtr bindContext, ref Guid riid );
 
 	    /// <summary>
 		///   The BindToStorage method returns an interface pointer to the specified interface for a non-file
@@ -61,7 +61,7 @@ namespace Pegasus.Windows.API.Interfaces
 		///   to manipulate the view.
 	    /// </summary>
 		[PreserveSig]
-		int CreateViewObject ( IntPtr hwndOwner, Guid riid, out IntPtr ppv );
+		int CreateViewObject ( IntPtr hwndOwner, ref Guid riid, out IntPtr ppv );
 
 	    /// <summary>
 		///  The ISF.GetAttributesOf method request the file attributes of a set of items in a folder. The attributes
@@ -69,6 +69,7 @@ namespace Pegasus.Windows.API.Interfaces
 		/// any item in the folder whether the caller requested it or not, so the caller must still test for those
 		/// attributes they are interested in.
 	    /// </summary>
+		[PreserveSig]
 		UInt32 GetAttributesOf ( UInt32 cidl, [ MarshalAs ( UnmanagedType.LPArray ) ] IntPtr[ ] apidl, ref SFGAO attributes );
 
 	    /// <summary>

@@ -53,6 +53,11 @@ namespace Pegasus.Windows.Forms.Explorer
          set
          {
             ThrowIfReadOnly();
+            // The key table follows the list: the old node's key goes and the new node's comes.
+            if (null != m_nodeList[index])
+               RemoveKeyTable(m_nodeList[index]);
+            if (null != value)
+               AddKeyTable(value);
             m_nodeList[index] = value;
          }
       }
@@ -67,7 +72,11 @@ namespace Pegasus.Windows.Forms.Explorer
          set
          {
             ThrowIfReadOnly();
-            m_nodeKeyTable[key] = value;
+            // The node goes into the list too: in place of the node with the key, else at the end.
+            if (m_nodeKeyTable.ContainsKey(key))
+               this[IndexOf(key)] = value;
+            else
+               Add(value);
          }
       }
 

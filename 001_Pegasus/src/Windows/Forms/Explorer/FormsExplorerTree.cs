@@ -116,7 +116,8 @@ namespace Pegasus.Windows.Forms.Explorer
                     if (node.LoadChildrenOnDemand)
                     {
                         //Then add the Place holder pseudo child so that
-                        //the node will be expandable.
+                        //the node will be expandable, and its children load again.
+                        node.ChildrenLoadded = false;
                         TreeNode dummy = new TreeNode();
                         dummy.Tag = DUMMY_CHILD_NODE;
                         dummy.Text = DUMMY_CHILD_NODE;

@@ -33,6 +33,7 @@ namespace Pegasus.UnitTests.Windows.Forms.Explorer
                 Assert.IsNull(tree.GetNodeByKey("a"));
                 Assert.IsNull(tree.GetNodeByPath(@"\Root"));
                 tree.AddNode(root);
+                Assert.AreEqual("b", tree.GetNodeByPath(@"\Root\B").Key);
             }
         }
 
@@ -45,6 +46,23 @@ namespace Pegasus.UnitTests.Windows.Forms.Explorer
                 tree.AddNode(NewNode("a", "A"));
                 tree.AddNode(NewNode("a", "A"));
             }
+        }
+
+        [TestMethod]
+        public void CollectionIndexersKeepListAndKeysTest()
+        {
+            ExplorerNodeCollection nodes = new ExplorerNodeCollection();
+            nodes.Add(NewNode("a", "A"));
+
+            nodes[0] = NewNode("b", "B");
+            Assert.IsFalse(nodes.ContainsKey("a"));
+            Assert.AreSame(nodes[0], nodes["b"]);
+
+            nodes["c"] = NewNode("c", "C");
+            nodes["b"] = NewNode("b", "B2");
+            Assert.AreEqual(2, nodes.Count);
+            Assert.AreEqual("B2", nodes[0].Text);
+            Assert.AreEqual(1, nodes.IndexOf("c"));
         }
 
         private static ExplorerNode NewNode(string key, string text)
