@@ -135,11 +135,12 @@ namespace Pegasus.Threading
                     // The 10 ms margin makes the timer fire just after the head key, so the strict
                     // due test above sees it as expired. A head 250 ms away arms the timer for 260
                     // ms. A head already late is given 0 ms (a negative due time would throw or,
-                    // at -1, never fire).
+                    // at -1, never fire). A head more than Int32.MaxValue ms (about 24 days) away
+                    // arms the timer for Int32.MaxValue ms, and it is armed again then.
                     delta = (tmpKey - DateTime.Now);
 
                     // schedule the timer ..
-                    m_timer.Change(Math.Max(0, (int)delta.TotalMilliseconds + 10), Timeout.Infinite);
+                    m_timer.Change(Math.Max(0, (int)Math.Min(delta.TotalMilliseconds + 10, Int32.MaxValue)), Timeout.Infinite);
                 }
                 else
                 {

@@ -119,14 +119,14 @@ namespace Pegasus.Threading {
 					}
 				}
 				// A queued null is taken off the queue but never passed to the handler. The worker
-				// then waits for the next signal.
+				// then waits for the next signal only when nothing is left queued.
 				if (obj != null) {
 					try {
                         m_processHandler(obj);
 					} catch (Exception e) {
                         m_log.Error("Unhandled exception while processing object in ProcessQueue class", e);
 					}
-				} else {
+				} else if (m_objectQueue.Count == 0) {
 					// nothing to do, so sleep the thread ..
 					m_newObjEvent.WaitOne();
 				}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Threading;
 using Pegasus.Threading;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
@@ -10,15 +11,16 @@ namespace Pegasus.UnitTests.Threading
 	[TestClass]
 	public class ThreadingTests
 	{
-		/// <summary> Recurs every 50 ms until it has run twice. </summary>
+		/// <summary> Recurs every Delay (50 ms) until it has run twice. </summary>
 		private class CountingTask : IScheduleTask
 		{
 			public int Count;
+			public TimeSpan Delay = TimeSpan.FromMilliseconds(50);
 			public ManualResetEvent RanTwice = new ManualResetEvent(false);
 
 			public string Name { get { return "CountingTask"; } }
 			public bool ReoccurringTask { get { return Count < 2; } }
-			public DateTime GetNextReoccurrence() { return DateTime.Now.AddMilliseconds(50); }
+			public DateTime GetNextReoccurrence() { return DateTime.Now.Add(Delay); }
 
 			public void RunTask()
 			{
@@ -36,6 +38,26 @@ namespace Pegasus.UnitTests.Threading
 			new AppScheduler2().ScheduleTask(task);
 
 			Assert.IsTrue(task.RanTwice.WaitOne(5000), "The task did not run twice");
+		}
+
+		[TestMethod]
+		public void AppSchedulerWaitsIdleForTaskMonthsAheadTest()
+		{
+			CountingTask task = new CountingTask();
+			task.Delay = TimeSpan.FromDays(30);
+			AppScheduler2 scheduler = new AppScheduler2();
+			scheduler.ScheduleTask(task);
+			try
+			{
+				// a timer armed to fire at once would fire over and over, and burn the processor
+				TimeSpan before = Process.GetCurrentProcess().TotalProcessorTime;
+				Thread.Sleep(500);
+				Assert.IsTrue((Process.GetCurrentProcess().TotalProcessorTime - before).TotalMilliseconds < 100, "The scheduler does not wait idle");
+			}
+			finally
+			{
+				scheduler.UnscheduleTask(task);
+			}
 		}
 
 		[TestMethod]
@@ -66,6 +88,26 @@ namespace Pegasus.UnitTests.Threading
 				queue.Stop();
 			}
 			CollectionAssert.AreEqual(new object[] { 1, 2, 3 }, processed);
+		}
+
+		[TestMethod]
+		public void ProcessQueueRunsItemQueuedAfterNullTest()
+		{
+			ManualResetEvent processed = new ManualResetEvent(false);
+			ProcessQueue queue = new ProcessQueue();
+			queue.RegisterCallback(delegate(object obj) { processed.Set(); });
+			queue.Enqueue(null);
+			queue.Enqueue(1);
+
+			queue.Start();
+			try
+			{
+				Assert.IsTrue(processed.WaitOne(5000), "The item after the null was not processed");
+			}
+			finally
+			{
+				queue.Stop(false);
+			}
 		}
 
 		[TestMethod]
