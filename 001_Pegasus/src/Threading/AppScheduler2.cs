@@ -228,40 +228,54 @@ namespace Pegasus.Threading
             // rescheduled below.
             IScheduleTask task = (IScheduleTask)state;
 
-            // ensure that no 2 machines work on this ..
-            if (getDatabaseLock(task.Name))
+            try
             {
-                // run the task ..
-                try
+                // ensure that no 2 machines work on this ..
+                if (getDatabaseLock(task.Name))
                 {
-                    // execute the logical part of the task ..
-                    task.RunTask();
-                }
-                catch (Exception e)
-                {
-                    // handle unhandled exceptions in the task ..
-                    m_log.Error(String.Format("Unhandled Exception in task {0}", task.Name), e);
-                }
-                finally
-                {
-                    // A recurring task only releases its lock, so any machine may take the next
-                    // run. A one-shot task deletes its lock row instead.
-                    if (task.ReoccurringTask == true)
+                    // run the task ..
+                    try
                     {
-                        releaseDatabaseLock(task.Name);
+                        // execute the logical part of the task ..
+                        task.RunTask();
                     }
-                    else
+                    catch (Exception e)
                     {
-                        deleteDatabaseLock(task.Name);
+                        // handle unhandled exceptions in the task ..
+                        m_log.Error(String.Format("Unhandled Exception in task {0}", task.Name), e);
                     }
+                    finally
+                    {
+                        // A recurring task only releases its lock, so any machine may take the next
+                        // run. A one-shot task deletes its lock row instead.
+                        if (task.ReoccurringTask == true)
+                        {
+                            releaseDatabaseLock(task.Name);
+                        }
+                        else
+                        {
+                            deleteDatabaseLock(task.Name);
+                        }
+                    }
+
                 }
 
+                // only reoccurring tasks in the set ..
+                if (task.ReoccurringTask == true && base.IsScheduledTask(task) == false)
+                {
+                    ScheduleTask(task);
+                }
             }
-
-            // only reoccurring tasks in the set ..
-            if (task.ReoccurringTask == true && base.IsScheduledTask(task) == false)
+            catch (Exception e)
             {
-                ScheduleTask(task);
+                // A database call failed (or returned an unexpected code): it is logged, and a
+                // recurring task goes back in the list without its lock row added, so a lost
+                // database does not drop it; its next run tries the database again.
+                m_log.Error(String.Format("Database call failed for task {0}", task.Name), e);
+                if (task.ReoccurringTask == true)
+                {
+                    base.ScheduleTask(task);
+                }
             }
         }
 
@@ -303,8 +317,8 @@ namespace Pegasus.Threading
                 return true;
             }
 
-            // This throw reaches TaskThreadProc outside its try block. The task is then neither
-            // run nor rescheduled.
+            // TaskThreadProc logs this throw. The task is not run this time; a recurring task
+            // is still rescheduled.
             throw new Exception(String.Format("Invalid response code in getDatabaseLock for task name {0}, returned {1}, expected 0 or 1.", taskName, returnCode));
         }
 

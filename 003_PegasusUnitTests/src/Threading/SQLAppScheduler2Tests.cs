@@ -38,9 +38,7 @@ namespace Pegasus.UnitTests.Threading
         [TestMethod]
         public void SecondSchedulerIsRefusedTheLockTest()
         {
-            string schema = File.ReadAllText(Path.Combine(
-                Path.GetDirectoryName(typeof(SQLAppScheduler2Tests).Assembly.Location), "AppScheduler2.sql"));
-            using (SqlServerStandIn server = new SqlServerStandIn(schema))
+            using (SqlServerStandIn server = new SqlServerStandIn(Schema()))
             {
                 LockedTask held = new LockedTask();
                 held.Repeat = 2;
@@ -69,6 +67,44 @@ namespace Pegasus.UnitTests.Threading
                 Assert.AreEqual(2, held.Runs);
                 Assert.AreEqual(0, LockCount(server.Connection));
             }
+        }
+
+        [TestMethod]
+        public void RecurringTaskOutlivesFailingDatabaseTest()
+        {
+            LockedTask task = new LockedTask();
+            task.Repeat = int.MaxValue;
+            using (SqlServerStandIn server = new SqlServerStandIn(Schema()))
+            {
+                SQLAppScheduler2 scheduler = new SQLAppScheduler2(server.Connection);
+                scheduler.ScheduleTask(task);
+                try
+                {
+                    Assert.IsTrue(task.Started.WaitOne(5000), "The task did not run");
+                    // releasing the lock after the run fails, and so does every call after it
+                    using (SqlDatabaseAccess access = server.Connection.CreateDatabaseAccess())
+                    {
+                        access.SqlDataTable("DROP TABLE AppSchedulerLocks");
+                    }
+                    task.Release.Set();
+                    for (int i = 0; i < 500 && !scheduler.IsScheduledTask(task); i++)
+                    {
+                        Thread.Sleep(10);
+                    }
+                    Assert.IsTrue(scheduler.IsScheduledTask(task), "The recurring task was dropped");
+                }
+                finally
+                {
+                    task.Repeat = 0;
+                    scheduler.UnscheduleTask(task);
+                }
+            }
+        }
+
+        private static string Schema()
+        {
+            return File.ReadAllText(Path.Combine(
+                Path.GetDirectoryName(typeof(SQLAppScheduler2Tests).Assembly.Location), "AppScheduler2.sql"));
         }
 
         private static int LockCount(SqlDatabaseConnection connection)

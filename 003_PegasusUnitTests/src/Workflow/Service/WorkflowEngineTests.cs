@@ -119,6 +119,22 @@ namespace Pegasus.UnitTests.Workflow.Service
 		}
 
 		[TestMethod]
+		public void MessageToStoppedServiceFailsOnlyItsWorkerTest()
+		{
+			pegWFSvc.WorkflowService wfService = new pegWFSvc.WorkflowService();
+			wfService.Start();
+			wfService.Stop();
+			pegWFSvc.DefaultServices.ThreadedMessageService messageService =
+				wfService.GetService<pegWFSvc.DefaultServices.ThreadedMessageService>();
+			// a handler after the service's own is reached only when that one returns
+			Exception reported = null;
+			messageService.ThreadPool.UnhandledException += delegate(WaitCallback callback, object state, Exception e) { reported = e; };
+			messageService.SendWorkflowStartMessage(1);
+			messageService.ThreadPool.JoinWorkers();
+			Assert.IsNotNull(reported);
+		}
+
+		[TestMethod]
 		public void ParentCompletionHandlerSeesChildCompletedTest()
 		{
 			Assert.AreEqual(10, ExitCodeOf(typeof(OneStateWorkflow<ReadChildState>), typeof(OneStateWorkflow<CompleteThenWorkState>)));

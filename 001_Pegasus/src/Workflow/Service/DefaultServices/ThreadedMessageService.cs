@@ -138,6 +138,7 @@ namespace Pegasus.Workflow.Service.DefaultServices
 
 		// Private members
 
+		private log4net.ILog m_log = log4net.LogManager.GetLogger(typeof(ThreadedMessageService));
 		private AppThreadPool m_threadPool;
 		private Dictionary<int, TimerTask> m_taskTable = new Dictionary<int, TimerTask>();
 
@@ -145,7 +146,17 @@ namespace Pegasus.Workflow.Service.DefaultServices
 		private void ThreadPool_UnhandledException(WaitCallback callback, object state, Exception e)
 		{
 			ParamCode.AssertNotNull(e, "e");
-			this.WorkflowService.FireUnhandledException(this, e);
+			// A message sent once Stop has cleared the service fails with no service to report
+			// to, so it is logged here.
+			WorkflowService workflowService = this.WorkflowService;
+			if (workflowService != null)
+			{
+				workflowService.FireUnhandledException(this, e);
+			}
+			else
+			{
+				m_log.Error("Unhandled exception in workflow message service after stop", e);
+			}
 		}
 		private void ThreadStartMessage(object parameter)
 		{
