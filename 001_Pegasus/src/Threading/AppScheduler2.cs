@@ -172,11 +172,11 @@ namespace Pegasus.Threading
             finally
             {
                 // only reoccurring tasls in the set ..
-                if (task.ReoccurringTask && AppScheduler.IsScheduledTask(task) == false)
+                if (task.ReoccurringTask && IsScheduledTask(task) == false)
                 {
-                    // The task is re-added through the shared static instance, not through this
-                    // object. GetNextReoccurrence is asked again, after the run.
-                    AppScheduler.ScheduleTask(task);
+                    // The task is re-added to this scheduler. GetNextReoccurrence is asked again,
+                    // after the run.
+                    ScheduleTask(task);
                 }
             }
 

@@ -483,6 +483,11 @@ namespace Pegasus.Workflow.Service
 		/// </remarks>
 		public void RestartWorkflow( string startState )
 		{
+			if (!m_hasCompleted)
+			{
+				throw new WorkflowException("Workflow {0} has not completed and can not be restarted", m_workflowId);
+			}
+
 			// mark the workflow active again
 			m_exitCode = 0;
 			// The exit code and completed flag are reset in memory and saved before the restart

@@ -398,9 +398,8 @@ namespace Pegasus.Workflow.Service
 			}
 			else
 			{
-				// objectType here is System.Object after the walk, not the original type.
 				throw new WorkflowException("Unable to find method {0} on type {1} to deliver workflow event",
-					methodName, objectType);
+					methodName, objectToCall.GetType());
 			}
 		}
 	}
