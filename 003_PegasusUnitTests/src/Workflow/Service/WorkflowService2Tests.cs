@@ -308,9 +308,7 @@ namespace Pegasus.UnitTests.Workflow.Service
 			} while (sleepCount < m_timeoutSec &&
 				currentState != state);
 
-			// Also throws when the state is reached on the last allowed poll, since only the count
-			// is checked.
-			if (sleepCount >= m_timeoutSec)
+			if (currentState != state)
 			{
 				throw new TimeoutException("Workflow didn't complete within " +
 					"timeout value");
@@ -337,8 +335,7 @@ namespace Pegasus.UnitTests.Workflow.Service
 				
 			} while (sleepCount < m_timeoutSec && !hasCompleted);
 
-			// Same rule as above: completion on the final poll is still reported as a timeout.
-			if (sleepCount >= m_timeoutSec)
+			if (!hasCompleted)
 			{
 				throw new TimeoutException("Workflow didn't complete within " +
 					"timeout value");

@@ -18,7 +18,6 @@ namespace Pegasus.UnitTests.Workflow.Service.Workflows
 		/// </summary>
 		public override void SetStartupArgs(object[] args)
 		{
-			base.SetStartupArgs(args);
 			pegDiag.ParamCode.AssertNotNull(args, "args");
 			pegDiag.ParamCode.Assert(args.Length == 2, "args",
 				"Wrong number of args");
