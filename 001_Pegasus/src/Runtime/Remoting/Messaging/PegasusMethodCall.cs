@@ -167,6 +167,11 @@ namespace Pegasus.Runtime.Remoting.Messaging
 
             // Use the Pegasus Serialization Binder to get type information
             string methodName = info.GetString("MethodName");
+            if (methodName == null)
+            {
+                // a message that is not a method message has no method
+                return;
+            }
             string typeName = info.GetString("TypeName");
             string AssemblyName = info.GetString("AssemblyName");
             
@@ -182,9 +187,10 @@ namespace Pegasus.Runtime.Remoting.Messaging
                     typeName, AssemblyName));
             }
 
-            // Looks the method up by name only, so an overloaded name throws
-            // AmbiguousMatchException, and non-public methods are not found.
-            m_methodInfo = pType.GetMethod(methodName);
+            // Looks the public method up by name and parameter types, so overloads are told
+            // apart; non-public methods are not found.
+            Type[] signature = (Type[])info.GetValue("MethodSignature", typeof(Type[]));
+            m_methodInfo = pType.GetMethod(methodName, signature);
             if (m_methodInfo == null)
             {
                 throw new SerializationException(string.Format(
@@ -441,8 +447,16 @@ namespace Pegasus.Runtime.Remoting.Messaging
             info.AddValue("m_logicalCallContext", m_logicalCallContext);
             info.AddValue("m_methodUri", m_methodUri);
 
+            if (m_methodInfo == null)
+            {
+                // a message that is not a method message has no method to store
+                info.AddValue("MethodName", null);
+                return;
+            }
+
             // Store MethodInfo as strings so it can be resolved through the binder on deserialization
             info.AddValue("MethodName", m_methodInfo.Name);
+            info.AddValue("MethodSignature", MethodSignature);
             // Uses the declaring type, so a method inherited from a base type is looked up on that
             // base type when deserialized.
             info.AddValue("TypeName", m_methodInfo.DeclaringType.FullName);
