@@ -364,11 +364,16 @@ namespace Pegasus.Runtime.Remoting
                     byte[] subnetBytes = IPAddress.Parse(subnet).GetAddressBytes();
                     if (machineBytes.Length == subnetBytes.Length)
                     {
-                        bool match = true;
-                        for (int i = 0; i < machineBytes.Length; i++)
+                        //the subnet's trailing zero bytes are its host part; the bytes before them must be equal
+                        int length = subnetBytes.Length;
+                        while (length > 0 && subnetBytes[length - 1] == 0)
                         {
-                            int subnetOr = machineBytes[i] | subnetBytes[i];
-                            match = match && (machineBytes[i] == subnetOr);
+                            length--;
+                        }
+                        bool match = true;
+                        for (int i = 0; i < length; i++)
+                        {
+                            match = match && (machineBytes[i] == subnetBytes[i]);
                         }
                         if (match)
                         {

@@ -26,6 +26,12 @@ namespace Pegasus.Runtime.Serialization {
         /// destination's input therefore agree on the root even when the type names differ.
         /// </summary>
         private static XmlRootAttribute xRoot = new XmlRootAttribute("MyVery_CustomRoot");
+        /// <summary>
+        /// Per thread, each source object being mapped by reflection paired with the object made
+        /// for it, so a back reference in the source graph maps to that object.
+        /// </summary>
+        [ThreadStatic]
+        private static ArrayList reflectionMapping;
 
 		private DataMapper() { }
 
@@ -185,8 +191,21 @@ namespace Pegasus.Runtime.Serialization {
                 return ctorString.Invoke(new object[] { source.ToString() });
             }
 
+            // A source object already being mapped to this type (a back reference) maps to the
+            // object made for it.
+            if (reflectionMapping == null) {
+                reflectionMapping = new ArrayList();
+            }
+            foreach (object[] pair in reflectionMapping) {
+                if (pair[0] == source && pair[1].GetType() == destinationType) {
+                    return pair[1];
+                }
+            }
+            int depth = reflectionMapping.Count;
+
             try {
                 object target_instance = ctor.Invoke(new object[] { });
+                reflectionMapping.Add(new object[] { source, target_instance });
                 // Fields are copied before properties. A destination member matched by both a
                 // source field and a source property ends with the property's value.
                 ReflectFields(source, target_instance);
@@ -194,6 +213,8 @@ namespace Pegasus.Runtime.Serialization {
                 return target_instance;
             } catch (Exception) {
                 throw;
+            } finally {
+                reflectionMapping.RemoveRange(depth, reflectionMapping.Count - depth);
             }
 		}
 
@@ -304,6 +325,12 @@ namespace Pegasus.Runtime.Serialization {
                 return;
             }
 
+            // Simple types such as int, long and string are converted.
+            if (source_value is IConvertible && !dest_type.IsEnum && typeof(IConvertible).IsAssignableFrom(dest_type)) {
+                DoSetValue(destination, destination_info, Convert.ChangeType(source_value, dest_type));
+                return;
+            }
+
             // Any other type pair is mapped recursively, member by member. A null source value
             // sets null.
             object value2 = MapIt_Reflection(source_value, dest_type);
@@ -311,12 +338,13 @@ namespace Pegasus.Runtime.Serialization {
         }
 
         /// <summary>
-        /// Eitehr assigns to a field or a property based on the parameters.
+        /// Eitehr assigns to a field or a property based on the parameters. A property without
+        /// a setter is left as it is.
         /// </summary>
         protected static void DoSetValue(object destination, MemberInfo destination_info, object new_value) {
             if (destination_info is FieldInfo) {
                 ((FieldInfo)destination_info).SetValue(destination, new_value);
-            } else {
+            } else if (((PropertyInfo)destination_info).CanWrite) {
                 ((PropertyInfo)destination_info).SetValue(destination, new_value, null);
             }
         }

@@ -79,18 +79,41 @@ namespace Pegasus.UnitTests.Runtime.Remoting
         }
 
         /// <summary>
-        /// A message that is not a method message, carried as XML.
+        /// A constructor call and a message that is not a method message, carried as XML.
         /// </summary>
         [TestMethod]
         public void PegasusMethodCallXmlTest()
         {
-            foreach (IMessage message in new IMessage[] { new PlainMessage() })
+            string type = typeof(Calculator).AssemblyQualifiedName;
+            IMessage construction = new ConstructionCall(new Header[] { new Header("__MethodName", ".ctor"), new Header("__TypeName", type),
+                new Header("__ActivationTypeName", type), new Header("__MethodSignature", Type.EmptyTypes), new Header("__Args", new object[0]) });
+            foreach (IMessage message in new IMessage[] { construction, new PlainMessage() })
             {
                 MemoryStream stream = new MemoryStream();
                 new XmlFormatter2().Serialize(stream, new PegasusMethodCall(message));
                 stream.Position = 0;
                 IMethodMessage result = (IMethodMessage)new XmlFormatter2().Deserialize(stream);
                 Assert.AreEqual((message is IMethodMessage) ? typeof(Calculator).GetConstructor(Type.EmptyTypes) : null, result.MethodBase);
+            }
+        }
+
+        /// <summary>
+        /// A server set up for a subnet binds to a machine address inside it, else to the loopback address.
+        /// </summary>
+        [TestMethod]
+        public void SetupAsServerSubnetTest()
+        {
+            byte[] address = Array.Find(Dns.GetHostEntry(Environment.MachineName).AddressList,
+                delegate(IPAddress a) { return a.AddressFamily == AddressFamily.InterNetwork; }).GetAddressBytes();
+            // the first byte less one of its bits: a subnet whose set bits the address has, yet outside it
+            string outside = new IPAddress(new byte[] { (byte)(address[0] & (address[0] - 1)), 0, 0, 0 }).ToString();
+            string inside = new IPAddress(new byte[] { address[0], address[1], address[2], 0 }).ToString();
+
+            foreach (string subnet in new string[] { outside, inside })
+            {
+                string server = RemoteHelper.SetupAsServer(RemoteChannelType.Tcp, RemoteFormatterType.Binary, 0, new string[] { subnet });
+                RemoteHelper.ShutDownChannel(server);
+                StringAssert.Contains(server, "Address" + (subnet == inside ? new IPAddress(address) : IPAddress.Loopback) + "Port");
             }
         }
     }

@@ -41,7 +41,7 @@ namespace Pegasus.Runtime.Remoting.Messaging
         
         private LogicalCallContext m_logicalCallContext;
         
-        private MethodInfo m_methodInfo;
+        private MethodBase m_methodInfo;
         
         private string m_methodUri;
         
@@ -92,9 +92,8 @@ namespace Pegasus.Runtime.Remoting.Messaging
 
                 m_hasVarArgs = mm.HasVarArgs;
                 m_logicalCallContext = mm.LogicalCallContext;
-                // This cast throws for a constructor call, whose MethodBase is a ConstructorInfo
-                // rather than a MethodInfo.
-                m_methodInfo = (MethodInfo)mm.MethodBase;
+                // A MethodBase, as a constructor call's is a ConstructorInfo rather than a MethodInfo.
+                m_methodInfo = mm.MethodBase;
                 m_methodUri = mm.Uri;
 
                 // One message may be both a call and a return, so both branches can run.
@@ -187,10 +186,11 @@ namespace Pegasus.Runtime.Remoting.Messaging
                     typeName, AssemblyName));
             }
 
-            // Looks the public method up by name and parameter types, so overloads are told
-            // apart; non-public methods are not found.
+            // Looks the public method or constructor up by name and parameter types, so
+            // overloads are told apart; non-public methods are not found.
             Type[] signature = (Type[])info.GetValue("MethodSignature", typeof(Type[]));
-            m_methodInfo = pType.GetMethod(methodName, signature);
+            m_methodInfo = (methodName == ConstructorInfo.ConstructorName) ?
+                (MethodBase)pType.GetConstructor(signature) : pType.GetMethod(methodName, signature);
             if (m_methodInfo == null)
             {
                 throw new SerializationException(string.Format(
