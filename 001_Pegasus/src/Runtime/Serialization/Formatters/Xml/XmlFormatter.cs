@@ -394,7 +394,9 @@ namespace Pegasus.Runtime.Serialization.Formatters.Xml
 
         private void ReadObjectRef(XmlNode node, ref object theObject, Type memberType)
         {
-            if (node.InnerText != "NULL")
+            // only a null object has the marker as its whole content; a member that holds null
+            // or the text "NULL" writes it inside a child node
+            if (node.InnerXml != "NULL")
             {
                 if (memberType == typeof(string))
                 {

@@ -54,5 +54,27 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
                 Assert.AreEqual(XmlFormatter2Helper.StringTestValue, result.Name);
             }
         }
+
+        /// <summary>
+        /// An object whose only member holds null, or the text of the null marker, is not read as null.
+        /// </summary>
+        [TestMethod]
+        public void ReadVersion1NullMemberTest()
+        {
+            Assert.IsNull(((Tuple<string>)ReadVersion1(new Tuple<string>(null))).Item1);
+            Assert.AreEqual("NULL", ((Tuple<string>)ReadVersion1(new Tuple<string>("NULL"))).Item1);
+        }
+
+        private static object ReadVersion1(object graph)
+        {
+            using (MemoryStream stream = new MemoryStream())
+            {
+#pragma warning disable 618
+                new XmlFormatter().Serialize(stream, graph);
+#pragma warning restore 618
+                stream.Position = 0;
+                return new XmlFormatter2().Deserialize(stream);
+            }
+        }
     }
 }
