@@ -194,7 +194,7 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
         public void SerializeDoubleTest()
         {
             // Test Values
-            double step = double.PositiveInfinity;
+            double step = 3.5953862697246313E+306;
             double val = double.MinValue;
             for (long i = 0; i < 100; i++)
             {

@@ -46,13 +46,11 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
             {
                 XmlFormatter2 formatter = new XmlFormatter2(selector, context);
                 formatter.Serialize(stream, obj);
-                // GetBuffer returns the whole internal buffer, which can be longer than the
-                // written data; the reader then sees trailing zero bytes after the document.
-                buffer = stream.GetBuffer();
+                // ToArray copies only the written data, so the reader sees the document and
+                // nothing after it.
+                buffer = stream.ToArray();
             }
 
-            // The buffer stays readable after the first stream is disposed, because GetBuffer
-            // handed out the array itself.
             using (MemoryStream stream = new MemoryStream(buffer))
             {
                 XmlFormatter2 formatter = new XmlFormatter2(selector, context);

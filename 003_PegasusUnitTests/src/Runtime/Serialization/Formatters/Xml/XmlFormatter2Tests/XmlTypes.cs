@@ -516,7 +516,7 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
             Assert.IsTrue( testObject.Serialized, "The OnSerialized event was not called in serializliation phase" );
             Assert.IsFalse( testObject.Deserializing, "The OnDeserializing event was called in serializliation phase" );
             Assert.IsFalse( testObject.Deserialized, "The OnDeserialized event was called in serializliation phase." );
-            Assert.IsFalse( testObject.Deserialized, "The IDeserializationCallback event was called in serializliation phase." );
+            Assert.IsFalse( testObject.DeserializeProcessComplete, "The IDeserializationCallback event was called in serializliation phase." );
             
             Assert.IsNotNull( deObject, "Deserialize return null object" );
             Assert.AreEqual( deObject.Name, "TestStringValue<αΩ>", "Name value is not right" );
@@ -526,7 +526,7 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
             Assert.IsFalse( deObject.Serialized, "The OnSerialized event was called in deserializliation phase" );
             Assert.IsTrue ( deObject.Deserializing, "The OnDeserializing event was not called in deserializliation phase" );
             Assert.IsTrue ( deObject.Deserialized, "The OnDeserialized event was not called in deserializliation phase." );
-            Assert.IsTrue ( deObject.Deserialized, "The IDeserializationCallback event was not called in deserializliation phase." );
+            Assert.IsTrue ( deObject.DeserializeProcessComplete, "The IDeserializationCallback event was not called in deserializliation phase." );
         }
         #endregion
 
