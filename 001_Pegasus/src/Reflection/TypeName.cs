@@ -377,8 +377,12 @@ namespace Pegasus.Reflection
                         break;
 
                     case ArrayLeader:
-                        // Only "[]" is taken as an array marker. Any other bracket content outside
-                        // generic arguments throws.
+                        // Only "[]", or "[,]" and so on for more than one dimension, is taken as an
+                        // array marker. Any other bracket content outside generic arguments throws.
+                        while (name[i + 1] == ',')
+                        {
+                            i++;
+                        }
                         if (name[i + 1] == ArrayTrailer)
                         {
                             m_isArray = true;

@@ -92,10 +92,10 @@ namespace Pegasus.Runtime.Serialization.Formatters {
 		public long GetObjectId(object value) {
 			ParamCode.AssertNotNull(value, "value");
 
-            // Linear scan matched by Equals, so two distinct objects that compare equal resolve to
-            // the same id. Not found returns 0, which no id uses because ids start at 1.
+            // Linear scan matched by reference, so two distinct objects that compare equal keep
+            // their own ids. Not found returns 0, which no id uses because ids start at 1.
             foreach(KeyValuePair<long, object> pair in m_objectTable) {
-                if(pair.Value.Equals(value))
+                if(Object.ReferenceEquals(pair.Value, value))
                     return pair.Key;
             }
 
@@ -124,10 +124,9 @@ namespace Pegasus.Runtime.Serialization.Formatters {
 
             firstTime = false;
 
-            // ContainsValue also scans every entry, so a known object costs two full scans.
-            if(m_objectTable.ContainsValue(value))
-                objectId = GetObjectId(value);
-            else {
+            // Matched by reference as in GetObjectId, where 0 means the object has no id yet.
+            objectId = GetObjectId(value);
+            if(objectId == 0) {
                 firstTime = true;
 
                 // New ids come from the running counter, e.g. after Reset the first new object
@@ -241,6 +240,19 @@ namespace Pegasus.Runtime.Serialization.Formatters {
                 else
                     FixupObjectGraphArray((ObjectFixupInfoArray)objectFixupInfo);
             }
+        }
+
+        /// <summary>
+        /// Sets the element at a position counted in the order the array's elements are enumerated
+        /// (the last dimension fastest), so it serves an array of any rank.
+        /// </summary>
+        public static void SetArrayValue(Array array, object value, int index) {
+            int[] indices = new int[array.Rank];
+            for(int dimension = array.Rank - 1; dimension >= 0; dimension--) {
+                indices[dimension] = index % array.GetLength(dimension);
+                index /= array.GetLength(dimension);
+            }
+            array.SetValue(value, indices);
         }
 
         public void FireOnSerializingEvent(object value) {
@@ -373,8 +385,7 @@ namespace Pegasus.Runtime.Serialization.Formatters {
             IObjectReference objectReference = (IObjectReference)m_objectTable[fixupInfo.ObjectId];
             object realObject = objectReference.GetRealObject(m_context);
 
-            // The single-int SetValue works only on one-dimensional arrays.
-            fixupInfo.Array.SetValue(realObject, fixupInfo.Index);
+            SetArrayValue(fixupInfo.Array, realObject, fixupInfo.Index);
         }
 
         #endregion

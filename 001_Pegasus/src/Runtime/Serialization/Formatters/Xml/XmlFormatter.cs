@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using System.Runtime.Serialization;
 using System.IO;
@@ -17,6 +19,12 @@ namespace Pegasus.Runtime.Serialization.Formatters.Xml
     public class XmlFormatter : IFormatter
     {
         public static ILog s_logger = LogManager.GetLogger(typeof(XmlFormatter));
+
+        /// <summary>
+        /// The objects whose members are being written, outermost first; this format holds no
+        /// references, so a graph that leads back to one of them (a cycle) cannot be written.
+        /// </summary>
+        private List<object> m_parents = new List<object>();
 
         /// <summary>
         /// Initializes a new instance of the <see cref="XmlFormatter"/> class.
@@ -90,6 +98,7 @@ namespace Pegasus.Runtime.Serialization.Formatters.Xml
             xmlSettings.OmitXmlDeclaration = true;
 
             XmlWriter xmlWriter = XmlWriter.Create(serializationStream, xmlSettings);
+            m_parents.Clear();
 
             try
             {
@@ -191,7 +200,16 @@ namespace Pegasus.Runtime.Serialization.Formatters.Xml
         {
             xmlWriter.WriteStartElement(XmlConvert.EncodeName(name));
             xmlWriter.WriteAttributeString("Type", val.GetType().AssemblyQualifiedName);
-            xmlWriter.WriteValue(val.ToString());
+            // a DateTime is written whole (fractions of a second and kind) in one form for every
+            // culture, and a floating point value with all the digits that give it back exactly
+            if (val is DateTime)
+            {
+                xmlWriter.WriteValue(((DateTime)val).ToString("o", CultureInfo.InvariantCulture));
+            }
+            else
+            {
+                xmlWriter.WriteValue((val is Double || val is Single) ? ((IFormattable)val).ToString("R", null) : val.ToString());
+            }
             xmlWriter.WriteEndElement();
         }
 
@@ -205,6 +223,12 @@ namespace Pegasus.Runtime.Serialization.Formatters.Xml
             xmlWriter.WriteAttributeString("Type", memberType.AssemblyQualifiedName);
 
             Array array = (Array)obj;
+            // an array of more than one dimension writes the length of each, so it is read back
+            // with its rank
+            if (array.Rank > 1)
+            {
+                xmlWriter.WriteAttributeString("Lengths", string.Join(",", Enumerable.Range(0, array.Rank).Select(array.GetLength)));
+            }
             foreach (object elem in array)
             {
                 this.WriteMember(xmlWriter, name, elem);
@@ -242,6 +266,11 @@ namespace Pegasus.Runtime.Serialization.Formatters.Xml
             {
                 if (memberType != typeof(string))
                 {
+                    if (m_parents.Exists(parent => Object.ReferenceEquals(parent, obj)))
+                    {
+                        throw new SerializationException("The object graph leads back to an object of type " + memberType.FullName + " that holds it; use XmlFormatter2 for a graph with cycles.");
+                    }
+                    m_parents.Add(obj);
 
                     MemberInfo[] members = FormatterServices.GetSerializableMembers(memberType);
                     object[] data = FormatterServices.GetObjectData(obj, members);
@@ -250,6 +279,7 @@ namespace Pegasus.Runtime.Serialization.Formatters.Xml
                     {
                         this.WriteMember(xmlWriter, members[i].Name, data[i]);
                     }
+                    m_parents.RemoveAt(m_parents.Count - 1);
                 }
                 else
                 {
@@ -342,7 +372,7 @@ namespace Pegasus.Runtime.Serialization.Formatters.Xml
             }
             else if (memberType == typeof(DateTime))
             {
-                obj = Convert.ToDateTime(node.InnerText, CultureInfo.InvariantCulture);
+                obj = DateTime.Parse(node.InnerText, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
             }
             else if (memberType.IsArray)
             {
@@ -363,11 +393,12 @@ namespace Pegasus.Runtime.Serialization.Formatters.Xml
         private void ReadArray(XmlNode node, ref object theObject, Type memberType)
         {
             int nodeCount = node.ChildNodes.Count;
-            Array retVal = Array.CreateInstance(memberType.GetElementType(), nodeCount);
+            XmlAttribute lengthsAttribute = node.Attributes["Lengths"];
+            Array retVal = Array.CreateInstance(memberType.GetElementType(), (lengthsAttribute != null) ? Array.ConvertAll(lengthsAttribute.Value.Split(','), int.Parse) : new int[] { nodeCount });
 
             for (int i = 0; i < nodeCount; i++)
             {
-                retVal.SetValue(ReadMember(node.ChildNodes[i]), i);
+                FormatterObjectManager.SetArrayValue(retVal, ReadMember(node.ChildNodes[i]), i);
             }
             theObject = retVal;
         }

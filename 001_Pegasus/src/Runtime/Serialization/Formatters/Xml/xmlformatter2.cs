@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters;
@@ -575,6 +576,12 @@ namespace Pegasus.Runtime.Serialization.Formatters.Xml
       WriteTypeRefAttribute(obj.GetType());
       string memberName = name + "_element";
       Array array = (Array)obj;
+      // an array of more than one dimension writes the length of each, so it is read back
+      // with its rank
+      if (array.Rank > 1)
+      {
+        m_xmlWriter.WriteAttributeString("Lengths", string.Join(",", Enumerable.Range(0, array.Rank).Select(array.GetLength)));
+      }
       foreach( object item in array )
       {
         WriteMember(memberName, item);
@@ -1020,9 +1027,11 @@ namespace Pegasus.Runtime.Serialization.Formatters.Xml
     private object ReadArray(XmlNode node, Type memberType)
     {
       int count = node.ChildNodes.Count;
+      XmlAttribute lengthsAttrib = node.Attributes["Lengths"];
 
-      // create the array instance to return
-      Array array = Array.CreateInstance(memberType.GetElementType(), count);
+      // create the array instance to return, with the length of each dimension
+      // when it has more than one
+      Array array = Array.CreateInstance(memberType.GetElementType(), (lengthsAttrib != null) ? Array.ConvertAll(lengthsAttrib.Value.Split(','), int.Parse) : new int[] { count });
 
       // process the list of object in the array
       for (int i = 0; i < count; i++)
@@ -1039,7 +1048,7 @@ namespace Pegasus.Runtime.Serialization.Formatters.Xml
         }
         else
         {
-          array.SetValue(obj, i);
+          FormatterObjectManager.SetArrayValue(array, obj, i);
         }
       }
 

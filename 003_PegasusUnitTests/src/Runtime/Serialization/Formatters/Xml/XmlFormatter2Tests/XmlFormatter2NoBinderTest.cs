@@ -1,5 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Runtime.Serialization;
+using System.Threading;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using Pegasus.Runtime.Serialization.Formatters.Xml;
 
@@ -63,6 +66,45 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
         {
             Assert.IsNull(((Tuple<string>)ReadVersion1(new Tuple<string>(null))).Item1);
             Assert.AreEqual("NULL", ((Tuple<string>)ReadVersion1(new Tuple<string>("NULL"))).Item1);
+        }
+
+        /// <summary>
+        /// Under a culture other than the invariant one, a DateTime keeps its milliseconds and kind,
+        /// a double all its digits and a two-dimensional array its rank.
+        /// </summary>
+        [TestMethod]
+        public void ReadVersion1ValuesTest()
+        {
+            DateTime time = new DateTime(2020, 12, 31, 13, 0, 0, 123, DateTimeKind.Utc);
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                DateTime result = (DateTime)ReadVersion1(time);
+                Assert.AreEqual(time, result);
+                Assert.AreEqual(DateTimeKind.Utc, result.Kind);
+                Assert.AreEqual(0.1 + 0.2, (double)ReadVersion1(0.1 + 0.2));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+
+            int[,] grid = ((Tuple<int[,]>)ReadVersion1(Tuple.Create(new int[,] { { 1, 2, 3 }, { 4, 5, 6 } }))).Item1;
+            Assert.AreEqual(3, grid.GetLength(1));
+            Assert.AreEqual(4, grid[1, 0]);
+        }
+
+        /// <summary>
+        /// A graph that leads back to an object being written is refused, not recursed into without end.
+        /// </summary>
+        [TestMethod]
+        [ExpectedException(typeof(SerializationException))]
+        public void WriteVersion1CycleTest()
+        {
+            SerializationChild obj = new SerializationChild();
+            obj.OtherObject = obj;
+            ReadVersion1(obj);
         }
 
         private static object ReadVersion1(object graph)

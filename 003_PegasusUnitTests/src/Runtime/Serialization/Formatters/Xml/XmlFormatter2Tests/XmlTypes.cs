@@ -395,6 +395,21 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
                 Assert.AreEqual( rootObj.Description, "TestStringValue<αΩ>"+idx, "Description value is not right" );
             }
         }
+
+        /// <summary>
+        /// A two-dimensional array comes back with its rank, as a member and with elements that
+        /// are fixed up after reading.
+        /// </summary>
+        [TestMethod]
+        public void SerializeArrayTwoDimensionsTest()
+        {
+            int[,] grid = ((Tuple<int[,]>) XmlFormatter2Helper.SerializeDeserialize( Tuple.Create( new int[,] { { 1, 2, 3 }, { 4, 5, 6 } } ) )).Item1;
+            Assert.AreEqual( 3, grid.GetLength( 1 ), "Array length is not correct" );
+            Assert.AreEqual( 4, grid[1, 0], "Array value did not serialize correctly" );
+
+            Singleton[,] singArray = (Singleton[,]) XmlFormatter2Helper.SerializeDeserialize( new Singleton[,] { { null, Singleton.GetInstance() } } );
+            Assert.AreSame( Singleton.GetInstance(), singArray[0, 1], "Array element is not the singleton" );
+        }
         #endregion
 
         #region Non-public members
@@ -502,6 +517,16 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
             // entries share one reference rather than holding equal copies.
             firstObj.Name = "New Name";
             Assert.AreEqual( lastObj.Name, "New Name", "The object values did not change as expected." );
+        }
+
+        /// <summary>
+        /// Two distinct objects that are equal by Equals stay two objects.
+        /// </summary>
+        [TestMethod]
+        public void SerializeEqualObjectsTest()
+        {
+            object[] array = (object[]) XmlFormatter2Helper.SerializeDeserialize( new object[] { Tuple.Create( "a" ), Tuple.Create( "a" ) } );
+            Assert.AreNotSame( array[0], array[1], "Equal objects came back as one" );
         }
 
         [TestMethod]
