@@ -323,11 +323,9 @@ namespace Pegasus.Runtime.Serialization.Formatters {
 		private TypeEventInfo RegisterType(Type type) {
 			TypeEventInfo typeEventInfo = null;
 
-            // Results are cached so reflection over a type's methods happens once.
-            int hashCode = type.GetHashCode();
-
-            if(m_typeTable.ContainsKey(hashCode))
-                typeEventInfo = m_typeTable[hashCode];
+            // Results are cached by type so reflection over a type's methods happens once.
+            if(m_typeTable.ContainsKey(type))
+                typeEventInfo = m_typeTable[type];
             else {
                 typeEventInfo = new TypeEventInfo();
 
@@ -337,7 +335,7 @@ namespace Pegasus.Runtime.Serialization.Formatters {
                 typeEventInfo.OnDeserializingMethod = GetMethodWithAttribute(type, typeof(OnDeserializingAttribute));
                 typeEventInfo.OnDeserializedMethod = GetMethodWithAttribute(type, typeof(OnDeserializedAttribute));
 
-                m_typeTable.Add(hashCode, typeEventInfo);
+                m_typeTable.Add(type, typeEventInfo);
             }
 
             return typeEventInfo;
@@ -397,7 +395,7 @@ namespace Pegasus.Runtime.Serialization.Formatters {
 		/// </summary>
 		private long m_objectIndex = 1;
         private long m_rootObjectId;
-		private Dictionary<int, TypeEventInfo> m_typeTable = new Dictionary<int, TypeEventInfo>();
+		private Dictionary<Type, TypeEventInfo> m_typeTable = new Dictionary<Type, TypeEventInfo>();
 		private Dictionary<long, object> m_objectTable = new Dictionary<long, object>();
         private StreamingContext m_context = new StreamingContext();
         private Stack<ObjectFixupInfo> m_objectFixupStack = new Stack<ObjectFixupInfo>();

@@ -1295,7 +1295,6 @@ namespace Pegasus.Runtime.Serialization.Formatters.Xml
     /// <param name="data">Array of member values.</param>
     private void ConvertDataTypes(object target, MemberInfo[] members, object[] data)
     {
-      Type t = target.GetType();
       for (int i = 0; i < members.Length; i++)
       {
         MemberInfo mi = members[i];
@@ -1304,7 +1303,7 @@ namespace Pegasus.Runtime.Serialization.Formatters.Xml
           Type datatype = null;
           if (mi.MemberType == MemberTypes.Field)
           {
-            FieldInfo fi = t.GetField(mi.Name);
+            FieldInfo fi = mi as FieldInfo;
             if (fi != null)
             {
               datatype = fi.FieldType;
@@ -1312,7 +1311,7 @@ namespace Pegasus.Runtime.Serialization.Formatters.Xml
           }
           else if (mi.MemberType == MemberTypes.Property)
           {
-            PropertyInfo pi = t.GetProperty(mi.Name);
+            PropertyInfo pi = mi as PropertyInfo;
             if (pi != null)
             {
               datatype = pi.PropertyType;
