@@ -96,6 +96,7 @@ namespace Pegasus.Runtime.Serialization.Formatters.Xml
             xmlSettings.Encoding = Encoding.UTF8;
             xmlSettings.Indent = true;
             xmlSettings.OmitXmlDeclaration = true;
+            xmlSettings.NewLineHandling = NewLineHandling.Entitize;
 
             XmlWriter xmlWriter = XmlWriter.Create(serializationStream, xmlSettings);
             m_parents.Clear();
@@ -200,6 +201,11 @@ namespace Pegasus.Runtime.Serialization.Formatters.Xml
         {
             xmlWriter.WriteStartElement(XmlConvert.EncodeName(name));
             xmlWriter.WriteAttributeString("Type", val.GetType().AssemblyQualifiedName);
+            if (val is Char)
+            {
+                // keeps a char of white space from being dropped when the document is loaded
+                xmlWriter.WriteAttributeString("xml", "space", null, "preserve");
+            }
             // a DateTime is written whole (fractions of a second and kind) in one form for every
             // culture, and a floating point value with all the digits that give it back exactly
             if (val is DateTime)
@@ -283,6 +289,8 @@ namespace Pegasus.Runtime.Serialization.Formatters.Xml
                 }
                 else
                 {
+                    // keeps a string of white space only from being dropped when the document is loaded
+                    xmlWriter.WriteAttributeString("xml", "space", null, "preserve");
                     xmlWriter.WriteValue((string)obj);
                 }
             }

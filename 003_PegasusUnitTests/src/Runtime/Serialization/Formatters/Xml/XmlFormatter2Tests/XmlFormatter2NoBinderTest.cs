@@ -70,7 +70,8 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
 
         /// <summary>
         /// Under a culture other than the invariant one, a DateTime keeps its milliseconds and kind,
-        /// a double all its digits and a two-dimensional array its rank.
+        /// a double all its digits and a two-dimensional array its rank; a char or string of white
+        /// space and a carriage return come back exactly.
         /// </summary>
         [TestMethod]
         public void ReadVersion1ValuesTest()
@@ -93,6 +94,8 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
             int[,] grid = ((Tuple<int[,]>)ReadVersion1(Tuple.Create(new int[,] { { 1, 2, 3 }, { 4, 5, 6 } }))).Item1;
             Assert.AreEqual(3, grid.GetLength(1));
             Assert.AreEqual(4, grid[1, 0]);
+            Assert.AreEqual(' ', (char)ReadVersion1(' '));
+            Assert.AreEqual(" \r\n", ((Tuple<string>)ReadVersion1(Tuple.Create(" \r\n"))).Item1);
         }
 
         /// <summary>
