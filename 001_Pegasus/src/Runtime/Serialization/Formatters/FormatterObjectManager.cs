@@ -92,10 +92,10 @@ namespace Pegasus.Runtime.Serialization.Formatters {
 		public long GetObjectId(object value) {
 			ParamCode.AssertNotNull(value, "value");
 
-            // Linear scan matched by Equals, so two distinct objects that compare equal resolve to
-            // the same id. Not found returns 0, which no id uses because ids start at 1.
+            // Linear scan matched by reference, so two distinct objects that compare equal keep
+            // their own ids. Not found returns 0, which no id uses because ids start at 1.
             foreach(KeyValuePair<long, object> pair in m_objectTable) {
-                if(pair.Value.Equals(value))
+                if(Object.ReferenceEquals(pair.Value, value))
                     return pair.Key;
             }
 
@@ -124,10 +124,9 @@ namespace Pegasus.Runtime.Serialization.Formatters {
 
             firstTime = false;
 
-            // ContainsValue also scans every entry, so a known object costs two full scans.
-            if(m_objectTable.ContainsValue(value))
-                objectId = GetObjectId(value);
-            else {
+            // Matched by reference as in GetObjectId, where 0 means the object has no id yet.
+            objectId = GetObjectId(value);
+            if(objectId == 0) {
                 firstTime = true;
 
                 // New ids come from the running counter, e.g. after Reset the first new object
@@ -243,6 +242,19 @@ namespace Pegasus.Runtime.Serialization.Formatters {
             }
         }
 
+        /// <summary>
+        /// Sets the element at a position counted in the order the array's elements are enumerated
+        /// (the last dimension fastest), so it serves an array of any rank.
+        /// </summary>
+        public static void SetArrayValue(Array array, object value, int index) {
+            int[] indices = new int[array.Rank];
+            for(int dimension = array.Rank - 1; dimension >= 0; dimension--) {
+                indices[dimension] = index % array.GetLength(dimension);
+                index /= array.GetLength(dimension);
+            }
+            array.SetValue(value, indices);
+        }
+
         public void FireOnSerializingEvent(object value) {
             ParamCode.AssertNotNull(value, "value");
 
@@ -311,11 +323,9 @@ namespace Pegasus.Runtime.Serialization.Formatters {
 		private TypeEventInfo RegisterType(Type type) {
 			TypeEventInfo typeEventInfo = null;
 
-            // Results are cached so reflection over a type's methods happens once.
-            int hashCode = type.GetHashCode();
-
-            if(m_typeTable.ContainsKey(hashCode))
-                typeEventInfo = m_typeTable[hashCode];
+            // Results are cached by type so reflection over a type's methods happens once.
+            if(m_typeTable.ContainsKey(type))
+                typeEventInfo = m_typeTable[type];
             else {
                 typeEventInfo = new TypeEventInfo();
 
@@ -325,7 +335,7 @@ namespace Pegasus.Runtime.Serialization.Formatters {
                 typeEventInfo.OnDeserializingMethod = GetMethodWithAttribute(type, typeof(OnDeserializingAttribute));
                 typeEventInfo.OnDeserializedMethod = GetMethodWithAttribute(type, typeof(OnDeserializedAttribute));
 
-                m_typeTable.Add(hashCode, typeEventInfo);
+                m_typeTable.Add(type, typeEventInfo);
             }
 
             return typeEventInfo;
@@ -373,8 +383,7 @@ namespace Pegasus.Runtime.Serialization.Formatters {
             IObjectReference objectReference = (IObjectReference)m_objectTable[fixupInfo.ObjectId];
             object realObject = objectReference.GetRealObject(m_context);
 
-            // The single-int SetValue works only on one-dimensional arrays.
-            fixupInfo.Array.SetValue(realObject, fixupInfo.Index);
+            SetArrayValue(fixupInfo.Array, realObject, fixupInfo.Index);
         }
 
         #endregion
@@ -386,7 +395,7 @@ namespace Pegasus.Runtime.Serialization.Formatters {
 		/// </summary>
 		private long m_objectIndex = 1;
         private long m_rootObjectId;
-		private Dictionary<int, TypeEventInfo> m_typeTable = new Dictionary<int, TypeEventInfo>();
+		private Dictionary<Type, TypeEventInfo> m_typeTable = new Dictionary<Type, TypeEventInfo>();
 		private Dictionary<long, object> m_objectTable = new Dictionary<long, object>();
         private StreamingContext m_context = new StreamingContext();
         private Stack<ObjectFixupInfo> m_objectFixupStack = new Stack<ObjectFixupInfo>();

@@ -395,6 +395,21 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
                 Assert.AreEqual( rootObj.Description, "TestStringValue<αΩ>"+idx, "Description value is not right" );
             }
         }
+
+        /// <summary>
+        /// A two-dimensional array comes back with its rank, as a member and with elements that
+        /// are fixed up after reading.
+        /// </summary>
+        [TestMethod]
+        public void SerializeArrayTwoDimensionsTest()
+        {
+            int[,] grid = ((Tuple<int[,]>) XmlFormatter2Helper.SerializeDeserialize( Tuple.Create( new int[,] { { 1, 2, 3 }, { 4, 5, 6 } } ) )).Item1;
+            Assert.AreEqual( 3, grid.GetLength( 1 ), "Array length is not correct" );
+            Assert.AreEqual( 4, grid[1, 0], "Array value did not serialize correctly" );
+
+            Singleton[,] singArray = (Singleton[,]) XmlFormatter2Helper.SerializeDeserialize( new Singleton[,] { { null, Singleton.GetInstance() } } );
+            Assert.AreSame( Singleton.GetInstance(), singArray[0, 1], "Array element is not the singleton" );
+        }
         #endregion
 
         #region Non-public members
@@ -504,6 +519,16 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
             Assert.AreEqual( lastObj.Name, "New Name", "The object values did not change as expected." );
         }
 
+        /// <summary>
+        /// Two distinct objects that are equal by Equals stay two objects.
+        /// </summary>
+        [TestMethod]
+        public void SerializeEqualObjectsTest()
+        {
+            object[] array = (object[]) XmlFormatter2Helper.SerializeDeserialize( new object[] { Tuple.Create( "a" ), Tuple.Create( "a" ) } );
+            Assert.AreNotSame( array[0], array[1], "Equal objects came back as one" );
+        }
+
         [TestMethod]
         public void SerializeEventsTest()
         {
@@ -516,7 +541,7 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
             Assert.IsTrue( testObject.Serialized, "The OnSerialized event was not called in serializliation phase" );
             Assert.IsFalse( testObject.Deserializing, "The OnDeserializing event was called in serializliation phase" );
             Assert.IsFalse( testObject.Deserialized, "The OnDeserialized event was called in serializliation phase." );
-            Assert.IsFalse( testObject.Deserialized, "The IDeserializationCallback event was called in serializliation phase." );
+            Assert.IsFalse( testObject.DeserializeProcessComplete, "The IDeserializationCallback event was called in serializliation phase." );
             
             Assert.IsNotNull( deObject, "Deserialize return null object" );
             Assert.AreEqual( deObject.Name, "TestStringValue<αΩ>", "Name value is not right" );
@@ -526,7 +551,7 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
             Assert.IsFalse( deObject.Serialized, "The OnSerialized event was called in deserializliation phase" );
             Assert.IsTrue ( deObject.Deserializing, "The OnDeserializing event was not called in deserializliation phase" );
             Assert.IsTrue ( deObject.Deserialized, "The OnDeserialized event was not called in deserializliation phase." );
-            Assert.IsTrue ( deObject.Deserialized, "The IDeserializationCallback event was not called in deserializliation phase." );
+            Assert.IsTrue ( deObject.DeserializeProcessComplete, "The IDeserializationCallback event was not called in deserializliation phase." );
         }
         #endregion
 
