@@ -384,17 +384,17 @@ namespace Pegasus.Reflection
                     case ArrayLeader:
                         // Only "[]", or "[,]" and so on for more than one dimension, is taken as an
                         // array marker. Any other bracket content outside generic arguments throws.
+                        // An array's base name stops before its brackets.
+                        if (baseTypeName == null)
+                        {
+                            baseTypeName = name.Substring(0, i).Trim();
+                        }
                         while (name[i + 1] == ',')
                         {
                             i++;
                         }
                         if (name[i + 1] == ArrayTrailer)
                         {
-                            // An array's base name stops before its brackets.
-                            if (baseTypeName == null)
-                            {
-                                baseTypeName = name.Substring(0, i).Trim();
-                            }
                             m_isArray = true;
                             i++;
                         }

@@ -28,6 +28,7 @@ namespace Pegasus.UnitTests.Reflection
             TypeName array = new TypeName("System.Int32[], mscorlib");
             Assert.AreEqual("System.Int32", array.BaseTypeName);
             Assert.AreEqual("System.Int32[]", array.DisplayName);
+            Assert.AreEqual("System.Int32", new TypeName("System.Int32[,], mscorlib").BaseTypeName);
         }
 
         [TestMethod]
