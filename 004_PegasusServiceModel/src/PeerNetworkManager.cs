@@ -274,7 +274,21 @@ namespace Pegasus.ServiceModel
             ConnectToPrivateNetwork();
 
             // Connect to the public (peer) network
-            ConnectToPeerNetwork();
+            try
+            {
+                ConnectToPeerNetwork();
+            }
+            catch
+            {   // Release the private port and the peer channel, so that Connect can be tried again
+                m_privateHost.Abort();
+                m_privateHost = null;
+                if (m_broadcastSender != null)
+                {
+                    m_broadcastSender.Abort();
+                    m_broadcastSender = null;
+                }
+                throw;
+            }
 
             // Add self to members list and send enter broadcast
             AddNodeToMembers(m_nodeInfo);
@@ -506,13 +520,20 @@ namespace Pegasus.ServiceModel
         #region Hartbeat timer methods
         private void OnHartbeatTimer(object state)
         {
-            if (m_hartbeatTimer == null)
+            IBroadcastSender broadcastSender = m_broadcastSender;
+            if ((m_hartbeatTimer == null) || (broadcastSender == null))
             {
                 return; // We are disconnecting
             }
-            m_broadcastSender.SendHartbeat(m_nodeName);
+            try
+            {
+                broadcastSender.SendHartbeat(m_nodeName);
 
-            OnPingOutOfDateNodes();
+                OnPingOutOfDateNodes();
+            }
+            catch (Exception e) when ((e is CommunicationException) || (e is TimeoutException) || (e is ObjectDisposedException))
+            {   // Disconnet closed the peer channel meanwhile, or a send failed: nothing may escape the timer's thread
+            }
         }
 
         private void OnPingOutOfDateNodes()
@@ -730,8 +751,9 @@ namespace Pegasus.ServiceModel
                     nodeInfo.PrivateSender.Close();
                 }
             }
-            catch (Exception e) when ((e is CommunicationException) || (e is System.IO.IOException))
-            {   // This typically occurs when the node is already disconnected (on Mono an IOException when its process died).  Since we are trying to disconnect (close the interface), swallow the exception.
+            catch (Exception e) when ((e is CommunicationException) || (e is System.IO.IOException) || (e is TimeoutException))
+            {   // This typically occurs when the node is already disconnected (on Mono an IOException when its process died) or no longer answers (a timeout).  Since we are trying to disconnect (close the interface), abort it and swallow the exception.
+                nodeInfo.PrivateSender.Abort();
             }
             finally
             {
@@ -750,18 +772,24 @@ namespace Pegasus.ServiceModel
                 nodeInfo.PrivateSender = ConnectToNode(nodeData);
             }
 
+            PeerNodeInfo oldNodeInfo;
             try
             {
                 Monitor.Enter(m_members);
-                // Add node to members
-                m_members.Add(nodeInfo.Name, nodeInfo);
+                // Add node to members (a node that enters again under its name replaces its old entry)
+                m_members.TryGetValue(nodeInfo.Name, out oldNodeInfo);
+                m_members[nodeInfo.Name] = nodeInfo;
             }
             finally
             {
                 Monitor.Exit(m_members);
             }
+            if (oldNodeInfo != null)
+            {
+                DisconnetFromNode(oldNodeInfo);
+            }
 
-            if (OnNodeEnter != null)
+            if ((OnNodeEnter != null) && (oldNodeInfo == null))
             {
                 OnNodeEnter(this, new EventArgsNodeInfo(nodeData));
             }
@@ -817,7 +845,11 @@ namespace Pegasus.ServiceModel
             if (faultedNode != null)
             {
                 RemoveNodeFromMembers(faultedNode.Node);
-                m_broadcastSender.SendNodeFault(m_nodeName, faultedNode.Node);
+                IBroadcastSender broadcastSender = m_broadcastSender;
+                if (broadcastSender != null)    // We may be disconnecting
+                {
+                    broadcastSender.SendNodeFault(m_nodeName, faultedNode.Node);
+                }
             }
         }
 

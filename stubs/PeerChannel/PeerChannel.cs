@@ -153,7 +153,10 @@ namespace Pegasus.ServiceModel
         {
             if (m_udp != null)
             {
-                File.Delete(m_registration);
+                if (m_registration != null)     // Null when the open failed before registering
+                {
+                    File.Delete(m_registration);
+                }
                 m_udp.Close();
                 try
                 {

@@ -53,11 +53,7 @@ namespace Pegasus.UnitTests.ServiceModel
                 nodeC.Connect();
                 Assert.IsTrue(SpinWait.SpinUntil(() => nodeA.GetMemberNodes().Length == 3 && nodeB.GetMemberNodes().Length == 3, 20000));
 
-                // NodeC dies: its timer and listeners stop without the exit broadcast
-                BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
-                ((Timer)typeof(PeerNetworkManager).GetField("m_hartbeatTimer", flags).GetValue(nodeC)).Dispose();
-                ((ServiceHost)typeof(PeerNetworkManager).GetField("m_privateHost", flags).GetValue(nodeC)).Close();
-                ((IClientChannel)typeof(PeerNetworkManager).GetField("m_broadcastSender", flags).GetValue(nodeC)).Abort();
+                Die(nodeC);
 
                 try
                 {
@@ -72,6 +68,70 @@ namespace Pegasus.UnitTests.ServiceModel
                 Assert.IsFalse(m_events.TryTake(out extra, 2000), extra);
                 Assert.IsTrue(Tags(nodeA) == "NodeA:tag NodeA,NodeB:tag NodeB" && Tags(nodeB) == Tags(nodeA), Tags(nodeA) + " / " + Tags(nodeB));
             }
+        }
+
+        [TestMethod]
+        public void DeadNodeEntersAgainUnderItsNameTest()
+        {
+            using (PeerNetworkManager nodeA = CreateNode("NodeA"))
+            {
+                PeerNetworkManager nodeB = CreateNode("NodeB");
+                nodeA.PingInteralval = 60000;   // NodeA does not find the dead NodeB out by a ping meanwhile
+                nodeA.Connect();
+                nodeB.Connect();
+                Assert.IsTrue(SpinWait.SpinUntil(() => nodeA.GetMemberNodes().Length == 2, 20000));
+                Die(nodeB);
+
+                using (PeerNetworkManager newNodeB = CreateNode("NodeB"))
+                {   // NodeA still lists the dead NodeB when the new one enters
+                    newNodeB.Connect();
+                    Assert.IsTrue(SpinWait.SpinUntil(() => Tags(newNodeB) == "NodeA:tag NodeA,NodeB:tag NodeB", 20000), Tags(newNodeB));
+                    nodeA.SendPrivateMessage("NodeB", "again");
+                    Assert.AreEqual("NodeB private from NodeA: again", NextEvent());
+                }
+            }
+        }
+
+        [TestMethod]
+        public void ConnectAgainAfterFailedConnectTest()
+        {
+            using (PeerNetworkManager node = CreateNode("NodeA"))
+            {
+                node.MeshName = "Bad mesh";
+                Assert.ThrowsException<UriFormatException>(() => node.Connect());
+                node.MeshName = m_meshName;
+                node.Connect();     // on the same private port
+                Assert.IsTrue(node.IsConnected);
+            }
+        }
+
+        [TestMethod]
+        public void HartbeatWhileDisconnectingTest()
+        {
+            PeerNetworkManager node = CreateNode("NodeA");
+            node.Connect();
+            try
+            {   // Disconnet aborts the peer channel while the timer's callback is on its way to send a beat
+                ((IClientChannel)Field(node, "m_broadcastSender")).Abort();
+                typeof(PeerNetworkManager).GetMethod("OnHartbeatTimer", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(node, new object[] { null });
+            }
+            finally
+            {
+                Die(node);
+            }
+        }
+
+        /// <summary> The node's process dies: its timer and listeners stop without the exit broadcast. </summary>
+        private static void Die(PeerNetworkManager node)
+        {
+            ((Timer)Field(node, "m_hartbeatTimer")).Dispose();
+            ((ServiceHost)Field(node, "m_privateHost")).Close();
+            ((IClientChannel)Field(node, "m_broadcastSender")).Abort();
+        }
+
+        private static object Field(PeerNetworkManager node, string name)
+        {
+            return (typeof(PeerNetworkManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(node));
         }
 
         private PeerNetworkManager CreateNode(string name)
