@@ -66,7 +66,7 @@ namespace Pegasus.Collections.Generic
         {
             lock (m_dictionary)
             {
-                RemoveExpired();
+                RemoveExpired(key);
                 m_dictionary.Add(key, new DataNode<TValue>(value, m_ttl));
                 ClearCachedLists();
             }
@@ -94,11 +94,21 @@ namespace Pegasus.Collections.Generic
                 ClearCachedLists();
         }
 
+        void RemoveExpired(TKey key)
+        {
+            DataNode<TValue> node;
+            if (m_dictionary.TryGetValue(key, out node) && node.IsExpired)
+            {
+                m_dictionary.Remove(key);
+                ClearCachedLists();
+            }
+        }
+
         public bool ContainsKey(TKey key)
         {
             lock (m_dictionary)
             {
-                RemoveExpired();
+                RemoveExpired(key);
                 return m_dictionary.ContainsKey(key);
             }
         }
@@ -117,7 +127,7 @@ namespace Pegasus.Collections.Generic
         {
             lock (m_dictionary)
             {
-                RemoveExpired();
+                RemoveExpired(key);
                 value = default(TValue);
 
                 DataNode<TValue> node;
@@ -158,7 +168,7 @@ namespace Pegasus.Collections.Generic
             {
                 lock (m_dictionary)
                 {
-                    RemoveExpired();
+                    RemoveExpired(key);
                     // A missing key throws KeyNotFoundException here. TryGetValue is the
                     // non-throwing path.
                     DataNode<TValue> node = m_dictionary[key];
@@ -187,7 +197,7 @@ namespace Pegasus.Collections.Generic
         {
             lock (m_dictionary)
             {
-                RemoveExpired();
+                RemoveExpired(item.Key);
                 m_dictionary.Add(item.Key, new DataNode<TValue>(item.Value, m_ttl));
                 ClearCachedLists();
             }
@@ -206,7 +216,7 @@ namespace Pegasus.Collections.Generic
         {
             lock (m_dictionary)
             {
-                RemoveExpired();
+                RemoveExpired(item.Key);
                 DataNode<TValue> node;
                 return m_dictionary.TryGetValue(item.Key, out node) && EqualityComparer<TValue>.Default.Equals(node.Value, item.Value);
             }
