@@ -2,6 +2,7 @@
 
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 
@@ -253,6 +254,22 @@ namespace Pegasus.Runtime.Serialization.Formatters {
                 index /= array.GetLength(dimension);
             }
             array.SetValue(value, indices);
+        }
+
+        /// <summary>
+        /// The length of each dimension, such as "2,3": what the formatters write for an array of
+        /// more than one dimension, so that it is read back with its rank.
+        /// </summary>
+        public static string GetArrayLengths(Array array) {
+            return string.Join(",", Enumerable.Range(0, array.Rank).Select(array.GetLength));
+        }
+
+        /// <summary>
+        /// Creates an array with the lengths that GetArrayLengths gave, or, where there are none,
+        /// of one dimension with count elements.
+        /// </summary>
+        public static Array CreateArray(Type elementType, string lengths, int count) {
+            return Array.CreateInstance(elementType, (lengths != null) ? Array.ConvertAll(lengths.Split(','), int.Parse) : new int[] { count });
         }
 
         public void FireOnSerializingEvent(object value) {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
 using System.Runtime.Serialization;
 using System.IO;
@@ -233,7 +232,7 @@ namespace Pegasus.Runtime.Serialization.Formatters.Xml
             // with its rank
             if (array.Rank > 1)
             {
-                xmlWriter.WriteAttributeString("Lengths", string.Join(",", Enumerable.Range(0, array.Rank).Select(array.GetLength)));
+                xmlWriter.WriteAttributeString("Lengths", FormatterObjectManager.GetArrayLengths(array));
             }
             foreach (object elem in array)
             {
@@ -401,8 +400,7 @@ namespace Pegasus.Runtime.Serialization.Formatters.Xml
         private void ReadArray(XmlNode node, ref object theObject, Type memberType)
         {
             int nodeCount = node.ChildNodes.Count;
-            XmlAttribute lengthsAttribute = node.Attributes["Lengths"];
-            Array retVal = Array.CreateInstance(memberType.GetElementType(), (lengthsAttribute != null) ? Array.ConvertAll(lengthsAttribute.Value.Split(','), int.Parse) : new int[] { nodeCount });
+            Array retVal = FormatterObjectManager.CreateArray(memberType.GetElementType(), node.Attributes["Lengths"]?.Value, nodeCount);
 
             for (int i = 0; i < nodeCount; i++)
             {

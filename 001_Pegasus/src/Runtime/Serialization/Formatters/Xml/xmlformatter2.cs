@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters;
@@ -580,7 +579,7 @@ namespace Pegasus.Runtime.Serialization.Formatters.Xml
       // with its rank
       if (array.Rank > 1)
       {
-        m_xmlWriter.WriteAttributeString("Lengths", string.Join(",", Enumerable.Range(0, array.Rank).Select(array.GetLength)));
+        m_xmlWriter.WriteAttributeString("Lengths", FormatterObjectManager.GetArrayLengths(array));
       }
       foreach( object item in array )
       {
@@ -1027,11 +1026,10 @@ namespace Pegasus.Runtime.Serialization.Formatters.Xml
     private object ReadArray(XmlNode node, Type memberType)
     {
       int count = node.ChildNodes.Count;
-      XmlAttribute lengthsAttrib = node.Attributes["Lengths"];
 
       // create the array instance to return, with the length of each dimension
       // when it has more than one
-      Array array = Array.CreateInstance(memberType.GetElementType(), (lengthsAttrib != null) ? Array.ConvertAll(lengthsAttrib.Value.Split(','), int.Parse) : new int[] { count });
+      Array array = FormatterObjectManager.CreateArray(memberType.GetElementType(), node.Attributes["Lengths"]?.Value, count);
 
       // process the list of object in the array
       for (int i = 0; i < count; i++)
