@@ -830,7 +830,7 @@ namespace Pegasus.ServiceModel
                 Monitor.Enter(m_members);
                 foreach (PeerNodeInfo nodeInfo in m_members.Values)
                 {
-                    if ((nodeInfo.PrivateSender != null) && ((object)nodeInfo.PrivateSender == sender))
+                    if ((nodeInfo.PrivateSender != null) && (nodeInfo.PrivateSender == sender))
                     {
                         faultedNode = nodeInfo;
                         break;

@@ -26,16 +26,16 @@ namespace Pegasus.ServiceModel
         {
             // Default for every origination other than Local, which covers messages arriving from
             // peers.
-            PeerMessagePropagation flag = PeerMessagePropagation.LocalAndRemote;
+            PeerMessagePropagation propagation = PeerMessagePropagation.LocalAndRemote;
             
             // -- No local message processing 
             switch(origination)
             {
                 case PeerMessageOrigination.Local:
-                    flag = PeerMessagePropagation.Remote;
+                    propagation = PeerMessagePropagation.Remote;
                     break;
             }
-            return flag;
+            return propagation;
         }
     }
 
