@@ -36,21 +36,21 @@ namespace Pegasus.Diagnostics
         /// <param name="args">Message arguments</param>
         public static string BuildDumpException(int skipFrames, Exception e, string messageFormat, params object[] args)
         {
-            StringBuilder text = new StringBuilder();
+            StringBuilder dump = new StringBuilder();
             if (!string.IsNullOrEmpty(messageFormat))
             {
-                text.AppendFormat(messageFormat, args);
-                text.AppendLine();
+                dump.AppendFormat(messageFormat, args);
+                dump.AppendLine();
             }
 
-            text.AppendFormat("at {0}", GetCallingMethod(new StackFrame(skipFrames + 1, true)));
-            text.AppendLine();
+            dump.AppendFormat("at {0}", GetCallingMethod(new StackFrame(skipFrames + 1, true)));
+            dump.AppendLine();
 
             if (e != null)
             {
-                text.Append(ExceptionHelper.DumpExceptionAll(e));
+                dump.Append(ExceptionHelper.DumpExceptionAll(e));
             }
-            return text.ToString();
+            return dump.ToString();
         }
     }
 }

@@ -196,14 +196,14 @@ namespace Pegasus.ServiceProcess
 				if (m_serviceInstallerType != null)
 				{
 					ConstructorInfo ctor = m_serviceInstallerType.GetConstructor(new Type[0]);
-					Installer ins = (Installer) ctor.Invoke(new object[0]);
-					if (ins != null)
+					Installer installer = (Installer) ctor.Invoke(new object[0]);
+					if (installer != null)
 					{
 						InstallContext ctx = new InstallContext();
-						ins.Context = ctx;
+						installer.Context = ctx;
 						// The installer is given its own assembly's location as the path to
 						// install.
-						ctx.Parameters["assemblypath"] = ins.GetType().Assembly.Location;
+						ctx.Parameters["assemblypath"] = installer.GetType().Assembly.Location;
 
 						// install in the properties for roll back
 						DictionaryApplicationData<string, object> data 
@@ -215,7 +215,7 @@ namespace Pegasus.ServiceProcess
 							if (!IsServiceInstalled())
 							{
 								data.Clear();
-								ins.Install(data);
+								installer.Install(data);
 								data.Save();
 
 								MsgBox.InfoBox("Service installed sucessfully.");
@@ -229,7 +229,7 @@ namespace Pegasus.ServiceProcess
 						{
 							if (IsServiceInstalled())
 							{
-								ins.Uninstall(data);
+								installer.Uninstall(data);
 								File.Delete(data.Filename);
 
 								MsgBox.InfoBox("Service uninstalled sucessfully.");

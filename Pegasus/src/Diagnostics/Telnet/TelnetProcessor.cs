@@ -146,24 +146,24 @@ namespace Pegasus.Diagnostics.Telnet
 					m_outStream.Write(">>");
 					m_outStream.Flush();
 
-					string text = HandleInputCharacters();
-					if ( text == null )
+					string commandLine = HandleInputCharacters();
+					if ( commandLine == null )
 					{
 						// The client closed its side, so the session ends.
 						break;
 					}
 
-					if ( text != null && text.Length > 0 )
+					if ( commandLine != null && commandLine.Length > 0 )
 					{
-						m_log.DebugFormat( "Execute() saw command \"{0}\"", text );
+						m_log.DebugFormat( "Execute() saw command \"{0}\"", commandLine );
 
 						// Lines starting with '#' are treated as comments and not run.
-						if ( text[0] != '#' )
+						if ( commandLine[0] != '#' )
 						{
-							ProcessText( text );
+							ProcessText( commandLine );
 						}
 
-						m_log.DebugFormat( "Execute() finished processing command \"{0}\"", text );
+						m_log.DebugFormat( "Execute() finished processing command \"{0}\"", commandLine );
 					}
 				}	
 			}
@@ -183,7 +183,7 @@ namespace Pegasus.Diagnostics.Telnet
 		{
 			int c = -1;
 
-			StringBuilder ch = new StringBuilder();
+			StringBuilder input = new StringBuilder();
 			// 0 is the line being typed, and n is the nth most recent history entry. Any edit
 			// resets it to 0.
 			int historyIndex = 0;
@@ -198,23 +198,23 @@ namespace Pegasus.Diagnostics.Telnet
 				}
 				else
 				{
-					if ( c == 8 && ch.Length > 0 )	// BackSpace
+					if ( c == 8 && input.Length > 0 )	// BackSpace
 					{
 						ClearInputLine( 1 );
-						ch.Remove( ch.Length - 1, 1 );
+						input.Remove( input.Length - 1, 1 );
 						historyIndex = 0;
 					}
-					else if ( c == 9 && ch.Length > 0 ) // TAB 
+					else if ( c == 9 && input.Length > 0 ) // TAB 
 					{
-						string cmd = HandleCommandCompletion( ch.ToString() );
+						string cmd = HandleCommandCompletion( input.ToString() );
 						if ( cmd != null )
 						{
 							MoveCommandToOutStream( cmd );
-							ch = new StringBuilder().Append( cmd );
+							input = new StringBuilder().Append( cmd );
 						}
 						else
 						{
-							MoveCommandToOutStream( ch.ToString() );
+							MoveCommandToOutStream( input.ToString() );
 						}
 
 						historyIndex = 0;
@@ -234,7 +234,7 @@ namespace Pegasus.Diagnostics.Telnet
 									historyIndex ++;
 								}
 
-								ShowEnteredCommand( historyIndex, ref ch );
+								ShowEnteredCommand( historyIndex, ref input );
 							} 
 							else if ( c == 66 ) // DOWN
 							{
@@ -243,13 +243,13 @@ namespace Pegasus.Diagnostics.Telnet
 									historyIndex --;
 								}
 
-								ShowEnteredCommand( historyIndex, ref ch );
+								ShowEnteredCommand( historyIndex, ref input );
 							}
 						}
 					}
 					else if ( c != 13 && c != 8 ) //Handle ENTER; a BackSpace on an empty line is dropped
 					{
-						ch.Append( (char) c );
+						input.Append( (char) c );
 
 						historyIndex = 0;
 					}
@@ -257,7 +257,7 @@ namespace Pegasus.Diagnostics.Telnet
 			} 
 			while ( c != 10 ) ;
 
-			string commandLine = ch.ToString().Trim();
+			string commandLine = input.ToString().Trim();
 			AddToHistory( commandLine );
 
 			return commandLine;

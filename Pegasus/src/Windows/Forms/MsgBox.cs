@@ -74,10 +74,10 @@ namespace Pegasus.Windows.Forms
             ParamCode.AssertNotEmpty(msg, "msg");
             ParamCode.AssertNotNull(e, "e");
 
-            string sBuilder = string.Format("{0}: {1}\n\n{2}",
+            string text = string.Format("{0}: {1}\n\n{2}",
                 msg, e.Message, e.StackTrace);
 
-            MessageBox.Show(sBuilder, s_errorCaption,
+            MessageBox.Show(text, s_errorCaption,
                 MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
 

@@ -107,10 +107,10 @@ namespace Pegasus.Workflow.Service
 		/// </summary>
 		public bool TryGetValue<T>(string key, out T value)
 		{
-			object obj;
-			if (m_table.TryGetValue(key, out obj) && obj is T)
+			object stored;
+			if (m_table.TryGetValue(key, out stored) && stored is T)
 			{
-				value = (T) obj;
+				value = (T) stored;
 				return true;
 			}
 			value = default(T);

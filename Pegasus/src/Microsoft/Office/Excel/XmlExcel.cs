@@ -24,11 +24,11 @@ namespace Pegasus.Microsoft.Office.Excel {
 		public XmlWorksheet this[int x] {
 			get {
 				if (m_worksheets.Count > x) {
-					int num = 0;
+					int index = 0;
 					foreach (XmlWorksheet ws in m_worksheets.Values) {
-						if (num == x)
+						if (index == x)
 							return ws;
-						num++;
+						index++;
 					}
 				} else {
 					throw new IndexOutOfRangeException("Index out of range");
