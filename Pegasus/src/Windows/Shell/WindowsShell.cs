@@ -48,8 +48,8 @@ namespace Pegasus.Windows.Shell
         /// files for the given <see cref="ImageSize"/>.</returns>
         public static ImageList GetSystemImageList(ImageSize size)
         {
-            if (m_systemImageLists.ContainsKey(size))
-                return m_systemImageLists[size].NetImageList;
+            if (s_systemImageLists.ContainsKey(size))
+                return s_systemImageLists[size].NetImageList;
             else
                 return CreateSystemImageList(size);
         }
@@ -70,9 +70,9 @@ namespace Pegasus.Windows.Shell
 
             foreach (ImageSize size in Enum.GetValues(typeof(ImageSize)))
             {
-                if (m_systemImageLists.ContainsKey(size))
+                if (s_systemImageLists.ContainsKey(size))
                 {
-                    ImageListInfo info = m_systemImageLists[size];
+                    ImageListInfo info = s_systemImageLists[size];
                     if (info.NetImageList.Images.Count <= item.ImageIndex)
                         UpdateImageList(info);
                 }
@@ -117,7 +117,7 @@ namespace Pegasus.Windows.Shell
 
             ImageListInfo info = new ImageListInfo(systemImageList, netImageList);
 
-            m_systemImageLists.Add(size, info);
+            s_systemImageLists.Add(size, info);
             UpdateImageList(info);
 
             return info.NetImageList;
@@ -132,10 +132,8 @@ namespace Pegasus.Windows.Shell
                 Runtime.InteropServices.MarshalEx.GetGuid(typeof(API.Interfaces.IImageList)),
                 ref iiImageList);
 
-            API.Interfaces.IImageList imageList = (API.Interfaces.IImageList)
+            return (API.Interfaces.IImageList)
                 Marshal.GetObjectForIUnknown(iiImageList);
-
-            return imageList;
         }
 
         private static void UpdateImageList(ImageListInfo imageListInfo)
@@ -165,7 +163,7 @@ namespace Pegasus.Windows.Shell
         private static API.Interfaces.IShellFolder s_rootShellFolder = null;
         private static DesktopItem s_desktop = null;
 
-        private static System.Collections.Generic.Dictionary<ImageSize, ImageListInfo> m_systemImageLists =
+        private static System.Collections.Generic.Dictionary<ImageSize, ImageListInfo> s_systemImageLists =
             new System.Collections.Generic.Dictionary<ImageSize, ImageListInfo>();
 
         private class ImageListInfo

@@ -195,12 +195,12 @@ namespace Pegasus.Windows.Forms.Explorer
       {
          // Changing the collection while this enumerator is in use makes the next MoveNext throw
          // InvalidOperationException.
-         return (IEnumerator<ExplorerNode>)m_nodeList.GetEnumerator();
+         return m_nodeList.GetEnumerator();
       }
 
       IEnumerator IEnumerable.GetEnumerator()
       {
-         return (IEnumerator)m_nodeList.GetEnumerator();
+         return m_nodeList.GetEnumerator();
       }
 
       // --------- Private methods --------

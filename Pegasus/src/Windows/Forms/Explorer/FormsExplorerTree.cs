@@ -164,7 +164,7 @@ namespace Pegasus.Windows.Forms.Explorer
         {
             if (m_explorerNodes.ContainsKey(parentNode.Key))
             {
-                TreeNode treeNode = (TreeNode)m_explorerNodes[parentNode.Key];
+                TreeNode treeNode = m_explorerNodes[parentNode.Key];
                 //Copy the children nodes collection to an array
                 TreeNode[] nodes = new TreeNode[treeNode.Nodes.Count];
                 treeNode.Nodes.CopyTo(nodes, 0);
