@@ -22,7 +22,7 @@ namespace Pegasus.ServiceProcess
         /// <summary>
         /// Prefix of the user data keys that hold logger levels, followed by the logger name.
         /// </summary>
-        private const string LOGGER_PERFIX = "Logger:";
+        private const string LOGGER_PREFIX = "Logger:";
         /// <summary>
         /// Key used for the root logger level, kept apart from the named loggers.
         /// </summary>
@@ -193,7 +193,7 @@ namespace Pegasus.ServiceProcess
 
             foreach (string key in this.UserData.Keys)
             {
-                if (key.StartsWith(LOGGER_PERFIX))
+                if (key.StartsWith(LOGGER_PREFIX))
                 {
                     Logger logger;
                     if (key == LOGGER_ROOT)
@@ -244,7 +244,7 @@ namespace Pegasus.ServiceProcess
                     }
                     // Null is stored for loggers that inherit their level, so they are saved as
                     // having no level of their own.
-                    UserData[LOGGER_PERFIX + logger.Name] = level;
+                    UserData[LOGGER_PREFIX + logger.Name] = level;
                 }
             }
 
