@@ -66,8 +66,8 @@ namespace Pegasus.Diagnostics.Telnet
             {
                 // A service stopped before accepts again.
                 m_listening = true;
-                IPEndPoint ipep = new IPEndPoint(IPAddress.Any, m_connectionPort);
-                m_listenerSocket = new TcpListener(ipep);
+                IPEndPoint endPoint = new IPEndPoint(IPAddress.Any, m_connectionPort);
+                m_listenerSocket = new TcpListener(endPoint);
 
                 m_listenerThread = new Thread(new ThreadStart(this.Execute));
                 m_listenerThread.Name = "Telnet Service Thread: " + this.GetHashCode();
