@@ -202,19 +202,19 @@ namespace Pegasus.Reflection
         /// <returns>The filtered name.</returns>
         public string GetFullyQualifiedTypeName(TypeNameFilter filter)
         {
-            StringBuilder text = new StringBuilder();
+            StringBuilder qualifiedName = new StringBuilder();
             // Uses the short assembly name, so version, culture and token come only from the
             // filter branches below. An Exclude flag wins over the matching Use flag.
-            text.Append(m_fullTypeName).Append(", ").Append(m_assemblyName);
+            qualifiedName.Append(m_fullTypeName).Append(", ").Append(m_assemblyName);
             if (0 == (filter & TypeNameFilter.ExcludeVersion))
             {
                 if (0 < (filter & TypeNameFilter.UseEmptyVersion))
                 {
-                    text.Append(", Version=0.0.0.0");
+                    qualifiedName.Append(", Version=0.0.0.0");
                 }
                 else
                 {
-                    text.Append(", Version=").Append(m_version);
+                    qualifiedName.Append(", Version=").Append(m_version);
                 }
             }
             if (0 == (filter & TypeNameFilter.ExcludeCulture))
@@ -222,25 +222,25 @@ namespace Pegasus.Reflection
                 // UseNeutralCulture takes precedence over UseInvariantCulture when both are set.
                 if (0 < (filter & TypeNameFilter.UseNeutralCulture))
                 {
-                    text.Append(", Culture=neutral");
+                    qualifiedName.Append(", Culture=neutral");
                 }
                 else if (0 < (filter & TypeNameFilter.UseInvariantCulture))
                 {
-                    text.Append(", Culture=").Append(InvariantCulture.Name);
+                    qualifiedName.Append(", Culture=").Append(InvariantCulture.Name);
                 }
                 else
                 {
                     // A parsed "neutral" was stored as the invariant culture, so this branch never
                     // writes the word neutral.
-                    text.Append(", Culture=").Append(m_culture.Name);
+                    qualifiedName.Append(", Culture=").Append(m_culture.Name);
                 }
             }
             if (0 == (filter & TypeNameFilter.ExcludePublicKeyToken))
             {
                 // With no parsed token, m_publicKey is null and nothing follows the equals sign.
-                text.Append(", PublicKeyToken=").Append(m_publicKey);
+                qualifiedName.Append(", PublicKeyToken=").Append(m_publicKey);
             }
-            return text.ToString();
+            return qualifiedName.ToString();
         }
 
 
@@ -316,9 +316,9 @@ namespace Pegasus.Reflection
             }
 
 
-            StringBuilder text = new StringBuilder();
-            BuildDisplayName(text);
-            m_displayName = text.ToString();
+            StringBuilder displayName = new StringBuilder();
+            BuildDisplayName(displayName);
+            m_displayName = displayName.ToString();
         }
 
 
@@ -423,43 +423,43 @@ namespace Pegasus.Reflection
             cultureInfo = InvariantCulture;
             publicKey = null;
 
-            string[] strArray = fullAssemblyName.Split(new char[] { TypeAssemblySeperator });
-            string str = strArray[0].Trim();
-            int num = strArray.Length;
-            for (int i = 1; i < num; i++)
+            string[] parts = fullAssemblyName.Split(new char[] { TypeAssemblySeperator });
+            string assemblyName = parts[0].Trim();
+            int partCount = parts.Length;
+            for (int i = 1; i < partCount; i++)
             {
-                string str2 = strArray[i].Trim();
-                string[] strArray2 = str2.Split(new char[] { NameValueSeperator });
-                if (strArray2.Length > 1)
+                string part = parts[i].Trim();
+                string[] nameAndValue = part.Split(new char[] { NameValueSeperator });
+                if (nameAndValue.Length > 1)
                 {
-                    string str3 = strArray2[0].Trim();
-                    string str4 = strArray2[1].Trim();
-                    switch (str3.ToLower())
+                    string attributeName = nameAndValue[0].Trim();
+                    string attributeValue = nameAndValue[1].Trim();
+                    switch (attributeName.ToLower())
                     {
                         case "version":
                             // Throws if the value is not a valid version string.
-                            version = new Version(str4);
+                            version = new Version(attributeValue);
                             continue;
 
                         case "culture":
-                            if (str4 == "neutral")
+                            if (attributeValue == "neutral")
                             {
                                 cultureInfo = InvariantCulture;
                             }
                             else
                             {
                                 // Throws for culture names that are not recognised.
-                                cultureInfo = new CultureInfo(str4);
+                                cultureInfo = new CultureInfo(attributeValue);
                             }
                             continue;
 
                         case "publickeytoken":
-                            publicKey = str4;
+                            publicKey = attributeValue;
                             continue;
                     }
                 }
             }
-            return str;
+            return assemblyName;
         }
 
 
@@ -593,8 +593,7 @@ namespace Pegasus.Reflection
                         if (numberofbrackets == 0)
                         {
                             endOffset = i - 1;
-                            string str = name.Substring(startOffset + 1, endOffset - startOffset);
-                            return str;
+                            return name.Substring(startOffset + 1, endOffset - startOffset);
                         }
                         break;
                 }
@@ -604,29 +603,29 @@ namespace Pegasus.Reflection
         }
 
 
-        private void BuildDisplayName(StringBuilder text)
+        private void BuildDisplayName(StringBuilder displayName)
         {
-            text.Append(this.BaseTypeName);
+            displayName.Append(this.BaseTypeName);
             // Only IsGenericType shows arguments. An array of a generic type displays as
             // "Ns.Map[]", and "Ns.Map`2[[A, X],[B, Y]]" displays as "Ns.Map< A, B >".
             if (IsGenericType)
             {
-                text.Append("< ");
+                displayName.Append("< ");
                 int i = 0;
                 foreach (TypeName generic in GenericParameters)
                 {
                     if (i != 0)
                     {
-                        text.Append(", ");
+                        displayName.Append(", ");
                     }
-                    generic.BuildDisplayName(text);
+                    generic.BuildDisplayName(displayName);
                     i++;
                 }
-                text.Append(" >");
+                displayName.Append(" >");
             }
             if (IsArray)
             {
-                text.Append("[]");
+                displayName.Append("[]");
             }
         }
 
