@@ -131,8 +131,7 @@ namespace Pegasus.Runtime.Serialization {
 				formatter.Binder = new MyBinder(source.GetType().FullName, destinationType);	//Add the Binder here; it binds the source's type to destinationType
 
 				// Do a full deserialize
-				object o = formatter.Deserialize(istr);
-				return o;
+				return formatter.Deserialize(istr);
 			} catch (Exception) {
 				throw;
 			} finally {
@@ -320,7 +319,7 @@ namespace Pegasus.Runtime.Serialization {
 
             if (dest_type.IsArray && source_type.IsArray) {
                 // We have to copy the array's also
-                object value = MapArray_Reflection(source_value, (Type)dest_type);
+                object value = MapArray_Reflection(source_value, dest_type);
                 DoSetValue(destination, destination_info, value);
                 return;
             }
@@ -333,8 +332,7 @@ namespace Pegasus.Runtime.Serialization {
 
             // Any other type pair is mapped recursively, member by member. A null source value
             // sets null.
-            object value2 = MapIt_Reflection(source_value, dest_type);
-            DoSetValue(destination, destination_info, value2);
+            DoSetValue(destination, destination_info, MapIt_Reflection(source_value, dest_type));
         }
 
         /// <summary>

@@ -148,21 +148,21 @@ namespace Pegasus.Runtime.Remoting.Messaging
                 info.GetValue("m_properties", typeof(System.Collections.IDictionary));
             m_args = (object[]) info.GetValue("m_args", typeof(Object[]));
             m_argsNames = (string[])info.GetValue("m_argsNames", typeof(String[]));
-            m_hasVarArgs = (bool)info.GetBoolean("m_hasVarArgs");
+            m_hasVarArgs = info.GetBoolean("m_hasVarArgs");
             
             m_inArgs = (object[]) info.GetValue("m_inArgs", typeof (Object[]));
             m_inArgsNames = (string[])info.GetValue("m_inArgsNames", typeof (String[]));
 
             m_outArgs = (object[]) info.GetValue("m_outArgs", typeof (Object[]));
             m_outArgsNames = (string[]) info.GetValue("m_outArgsNames", typeof (String[]));
-            m_returnValue = (object) info.GetValue("m_returnValue", typeof (Object));
+            m_returnValue = info.GetValue("m_returnValue", typeof (Object));
             m_exception = (System.Exception) info.GetValue("m_exception", typeof (System.Exception));
 
             m_logicalCallContext = (LogicalCallContext)
                 info.GetValue("m_logicalCallContext", typeof (LogicalCallContext));
             // The properties and argument arrays are read before the method is resolved, so any
             // failure to deserialize them is raised before the binder checks run.
-            m_methodUri = (string)info.GetString("m_methodUri");
+            m_methodUri = info.GetString("m_methodUri");
 
             // Use the Pegasus Serialization Binder to get type information
             string methodName = info.GetString("MethodName");
@@ -172,10 +172,10 @@ namespace Pegasus.Runtime.Remoting.Messaging
                 return;
             }
             string typeName = info.GetString("TypeName");
-            string AssemblyName = info.GetString("AssemblyName");
+            string assemblyName = info.GetString("AssemblyName");
             
             // Test whether type is still available (maybe assembly was updated on the client in the meantime)
-            System.Type pType = s_binder.BindToType(AssemblyName, typeName);
+            System.Type pType = s_binder.BindToType(assemblyName, typeName);
             
             // A null type is turned into a SerializationException naming both the type and the
             // assembly.
@@ -183,7 +183,7 @@ namespace Pegasus.Runtime.Remoting.Messaging
             {
                 throw new SerializationException(string.Format(
                     "Unable to find type {0} or assembly {1}",
-                    typeName, AssemblyName));
+                    typeName, assemblyName));
             }
 
             // Looks the public method or constructor up by name and parameter types, so
@@ -360,7 +360,7 @@ namespace Pegasus.Runtime.Remoting.Messaging
         {
             // The upper bound is Length-1, so for an empty array every index is out of range.
             ParamCode.AssertRange(argNum, 0, m_inArgs.Length - 1, "argNum");
-            return (object)m_inArgs[argNum];
+            return m_inArgs[argNum];
         }
 
         /// <summary>
@@ -371,7 +371,7 @@ namespace Pegasus.Runtime.Remoting.Messaging
         public string GetInArgName(int index)
         {
             ParamCode.AssertRange(index, 0, m_inArgsNames.Length - 1, "index");
-            return (string)m_inArgsNames[index];
+            return m_inArgsNames[index];
         }
 
         /// <summary>
@@ -382,7 +382,7 @@ namespace Pegasus.Runtime.Remoting.Messaging
         public object GetArg(int argNum)
         {
             ParamCode.AssertRange(argNum, 0, m_args.Length - 1, "argNum");
-            return (object)m_args[argNum];
+            return m_args[argNum];
         }
 
         /// <summary>
@@ -393,7 +393,7 @@ namespace Pegasus.Runtime.Remoting.Messaging
         public string GetArgName(int index)
         {
             ParamCode.AssertRange(index, 0, m_argsNames.Length - 1, "index");
-            return (string)m_argsNames[index];
+            return m_argsNames[index];
         }
 
         /// <summary>
@@ -404,7 +404,7 @@ namespace Pegasus.Runtime.Remoting.Messaging
         public object GetOutArg(int argNum)
         {
             ParamCode.AssertRange(argNum, 0, m_outArgs.Length - 1, "argNum");
-            return (object)m_outArgs[argNum];
+            return m_outArgs[argNum];
         }
 
         /// <summary>
@@ -415,7 +415,7 @@ namespace Pegasus.Runtime.Remoting.Messaging
         public string GetOutArgName(int index)
         {
             ParamCode.AssertRange(index, 0, m_outArgsNames.Length - 1, "index");
-            return (string)m_outArgsNames[index];
+            return m_outArgsNames[index];
         }
         #endregion
         #region Serialization-interface

@@ -546,7 +546,7 @@ namespace Pegasus.Runtime.Serialization.Formatters.Xml
       m_xmlWriter.WriteStartElement(XmlConvert.EncodeName(name));
       WriteTypeRefAttribute(typeof(Byte[]));
       m_xmlWriter.WriteAttributeString("Base64String", "true");
-      m_xmlWriter.WriteValue(Convert.ToBase64String((Byte[])bytes));
+      m_xmlWriter.WriteValue(Convert.ToBase64String(bytes));
       m_xmlWriter.WriteEndElement();
     }
 
@@ -1245,7 +1245,7 @@ namespace Pegasus.Runtime.Serialization.Formatters.Xml
       // with the object manager so it is fixed up later.
       MemberInfo[] mi = FormatterServices.GetSerializableMembers(memberType);
       int memberCount = mi.Length;
-      object[] data2 = new object[memberCount];
+      object[] memberValues = new object[memberCount];
       for (int i=0; i<memberCount; i++)
       {
         MemberInfo oneItem = mi[i];
@@ -1262,11 +1262,11 @@ namespace Pegasus.Runtime.Serialization.Formatters.Xml
             {
               long objId = m_objectManager.GetObjectId(data);
               m_objectManager.RegisterObjectReferenceFixup(objId, objectId,oneItem);
-              data2[i] = null;
+              memberValues[i] = null;
             }
             else
             {
-              data2[i] = data;
+              memberValues[i] = data;
             }
           }
         }
@@ -1275,10 +1275,10 @@ namespace Pegasus.Runtime.Serialization.Formatters.Xml
       // FormatterServices.PopulateObjectMembers doesn't do any translation of data values to member types
       // so it would either crash or cause data corruption.  ConvertData members does the conversion so things
       // are always valid when we exit the function.
-      ConvertDataTypes(obj, mi, data2);
+      ConvertDataTypes(obj, mi, memberValues);
 
       // fill in the members of the object and fire the event to anyone who cares
-      obj = FormatterServices.PopulateObjectMembers(obj, mi, data2);
+      obj = FormatterServices.PopulateObjectMembers(obj, mi, memberValues);
       m_objectManager.FireOnDeserializedEvent(obj);
 
       return obj;
