@@ -19,43 +19,43 @@ namespace Pegasus.Web.Html
 
 		private static XmlNode Parse(string html)
 		{
-			HtmlDocument Html = new HtmlDocument();
-			Html.LoadHtml(html);
-			XmlDocumentFragment Fragment = new XmlDocument().CreateDocumentFragment();
-			Copy(Html.DocumentNode, Fragment);
-			return Fragment;
+			HtmlDocument htmlDocument = new HtmlDocument();
+			htmlDocument.LoadHtml(html);
+			XmlDocumentFragment fragment = new XmlDocument().CreateDocumentFragment();
+			Copy(htmlDocument.DocumentNode, fragment);
+			return fragment;
 		}
 
 		private static void Copy(HtmlNode source, XmlNode target)
 		{
-			XmlDocument Document = target.OwnerDocument;
-			foreach (HtmlNode Child in source.ChildNodes)
+			XmlDocument document = target.OwnerDocument;
+			foreach (HtmlNode child in source.ChildNodes)
 			{
-				switch (Child.NodeType)
+				switch (child.NodeType)
 				{
 					case HtmlNodeType.Element:
 					{
-						XmlElement Element = Document.CreateElement(Child.OriginalName);
-						foreach (HtmlAttribute Attribute in Child.Attributes)
+						XmlElement element = document.CreateElement(child.OriginalName);
+						foreach (HtmlAttribute attribute in child.Attributes)
 						{
-							Element.SetAttribute(Attribute.OriginalName, HtmlEntity.DeEntitize(Attribute.Value));
+							element.SetAttribute(attribute.OriginalName, HtmlEntity.DeEntitize(attribute.Value));
 						}
-						target.AppendChild(Element);
-						Copy(Child, Element);
+						target.AppendChild(element);
+						Copy(child, element);
 						break;
 					}
 					case HtmlNodeType.Text:
 					{
-						target.AppendChild(Document.CreateTextNode(HtmlEntity.DeEntitize(((HtmlTextNode)Child).Text)));
+						target.AppendChild(document.CreateTextNode(HtmlEntity.DeEntitize(((HtmlTextNode)child).Text)));
 						break;
 					}
 					case HtmlNodeType.Comment:
 					{
 						// A DOCTYPE also parses as a comment node; only real comments are kept.
-						string Comment = ((HtmlCommentNode)Child).Comment;
-						if (Comment.StartsWith("<!--") && Comment.EndsWith("-->"))
+						string comment = ((HtmlCommentNode)child).Comment;
+						if (comment.StartsWith("<!--") && comment.EndsWith("-->"))
 						{
-							target.AppendChild(Document.CreateComment(Comment.Substring(4, Comment.Length - 7)));
+							target.AppendChild(document.CreateComment(comment.Substring(4, comment.Length - 7)));
 						}
 						break;
 					}
