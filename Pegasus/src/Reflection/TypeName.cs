@@ -520,7 +520,7 @@ namespace Pegasus.Reflection
 
             endOffset = -1;
 
-            int nameLength;
+            int textLength;
             if (name[startOffset] != GenericParameterLeader)
             {
                 ThrowError(startOffset);
@@ -530,7 +530,7 @@ namespace Pegasus.Reflection
             // there.
             string text = GetTextInBracket(name, startOffset, out endOffset);
             int numberofparams = parameterStrings.Length;
-            nameLength = text.Length;
+            textLength = text.Length;
             int startOfText = 0;
             for (int i = 0; i < numberofparams; i++)
             {
@@ -538,13 +538,13 @@ namespace Pegasus.Reflection
                 parameterStrings[i] = GetTextInBracket(text, startOfText, out startOfBracket);
 
                 // startOfBracket + 1 is the closing bracket of the argument just read.
-                if (startOfBracket + 1 < nameLength) // add one before checking array bounds
+                if (startOfBracket + 1 < textLength) // add one before checking array bounds
                 {
                     if (text[startOfBracket + 1] != GenericParameterTrailer)
                     {
                         ThrowError(startOfText);
                     }
-                    if (startOfBracket + 2 < nameLength) // add two before checking array bounds
+                    if (startOfBracket + 2 < textLength) // add two before checking array bounds
                     {
                         if (text[startOfBracket + 2] == GenericParameterSeperator)
                         {

@@ -25,7 +25,7 @@ namespace Pegasus.Runtime.Serialization.Formatters {
         /// </summary>
         public Type GetType(long typeId) {
             if (m_typeTable.ContainsKey(typeId)) {
-                return (Type)m_typeTable[typeId];
+                return m_typeTable[typeId];
             } else {
                 return null;
             }
@@ -42,16 +42,16 @@ namespace Pegasus.Runtime.Serialization.Formatters {
             if (m_typeTable.ContainsValue(type)) {
                 foreach (KeyValuePair<long, Type> kvp in m_typeTable) {
                     if (type.Equals(kvp.Value)) {
-                        return (long)kvp.Key;
+                        return kvp.Key;
                     }
                 }
             } else {
                 // New ids come from the counter, which RegisterType keeps above every explicit id,
                 // so an automatic id never collides with a registered one.
-                long tmp = m_typeIndex;
+                long typeId = m_typeIndex;
                 m_typeIndex++;
-                m_typeTable.Add(tmp, type);
-                return tmp;
+                m_typeTable.Add(typeId, type);
+                return typeId;
             }
             throw new Exception("Table contains value but could not locate the key.");
         }

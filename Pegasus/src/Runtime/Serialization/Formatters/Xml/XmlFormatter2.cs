@@ -1064,8 +1064,7 @@ namespace Pegasus.Runtime.Serialization.Formatters.Xml
       object instance = null;
 
       // verify this object is not null
-      string s = node.InnerXml.ToLower();
-      if (s != "null")
+      if (node.InnerXml.ToLower() != "null")
       {
         // check if the object is a reference to another serialized object.  If so
         // there is nothing to do since the object manager will fixup the values.
