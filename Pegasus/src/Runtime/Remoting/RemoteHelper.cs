@@ -33,7 +33,7 @@ namespace Pegasus.Runtime.Remoting
         /// </param>
         public static string SetupAsServer(RemoteChannelType channelType, RemoteFormatterType formatterType, int port)
         {
-            ParamCode.AssertRange(port, 1, 65535, "port");
+            ParamCode.AssertRange(port, 1, IPEndPoint.MaxPort, "port");
 
             return RemoteHelper.SetupAsServer(channelType, formatterType, port, null);
         }
@@ -60,7 +60,7 @@ namespace Pegasus.Runtime.Remoting
         /// </param>
         public static string SetupAsServer(RemoteChannelType channelType, RemoteFormatterType formatterType, int port, string[] subnets)
         {
-            ParamCode.AssertRange(port, 0, 65535, "port");
+            ParamCode.AssertRange(port, 0, IPEndPoint.MaxPort, "port");
             //Only resolve a specific IP address if there are subnets passed in, otherwise return null (meaning bind to all available IP)
             IPAddress ipAddress = RemoteHelper.GetValidIPAddress(subnets); 
 
@@ -89,7 +89,7 @@ namespace Pegasus.Runtime.Remoting
         /// </param>
         public static string SetupAsServer(RemoteChannelType channelType, RemoteFormatterType formatterType, IPAddress ipAddress, int port)
         {
-            ParamCode.AssertRange(port, 0, 65535, "port");
+            ParamCode.AssertRange(port, 0, IPEndPoint.MaxPort, "port");
 
             IClientChannelSinkProvider clientChannelSink;
             IServerChannelSinkProvider serverChannelSink;
@@ -181,7 +181,7 @@ namespace Pegasus.Runtime.Remoting
         /// </param>
         public static string SetupAsClient(RemoteChannelType channelType, RemoteFormatterType formatterType, int port)
         {
-            ParamCode.AssertRange(port, 0, 65535, "port");
+            ParamCode.AssertRange(port, 0, IPEndPoint.MaxPort, "port");
 
             IClientChannelSinkProvider clientChannelSink;
             IServerChannelSinkProvider serverChannelSink;
@@ -274,7 +274,7 @@ namespace Pegasus.Runtime.Remoting
         public static object GetRemoteObject(RemoteChannelType channelType, string server, int port, string name)
         {
             ParamCode.AssertNotEmpty(server, "server");
-            ParamCode.AssertRange(port, 0, 65535, "port");
+            ParamCode.AssertRange(port, 0, IPEndPoint.MaxPort, "port");
             ParamCode.AssertNotEmpty(name, "name");
 
             //the root reference Uri
