@@ -145,8 +145,8 @@ namespace Pegasus.Runtime.Serialization {
         /// Dump the attributes of the type if any ..
         /// </summary>
         private static void DumpAttributes(object obj) {
-            Type tt = (obj is Type) ? (Type)obj : obj.GetType();
-            foreach (Object attr in tt.GetCustomAttributes(true)) {
+            Type type = (obj is Type) ? (Type)obj : obj.GetType();
+            foreach (Object attr in type.GetCustomAttributes(true)) {
             }
         }
 
@@ -227,11 +227,11 @@ namespace Pegasus.Runtime.Serialization {
         }
 
         protected static void ReflectFields(object source, object destination) {
-            Type types = (source is Type) ? (Type)source : source.GetType();
+            Type type_source = (source is Type) ? (Type)source : source.GetType();
             Type type_dest = null;
             type_dest = (source is Type) ? (Type)destination : destination.GetType();
 
-            FieldInfo[] fields = types.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.GetField | System.Reflection.BindingFlags.FlattenHierarchy);
+            FieldInfo[] fields = type_source.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.GetField | System.Reflection.BindingFlags.FlattenHierarchy);
             foreach (FieldInfo info in fields) {
                 // Only public members are matched by name. A destination field wins, and the
                 // destination property is tried only when no such field exists.
@@ -250,12 +250,12 @@ namespace Pegasus.Runtime.Serialization {
         }
 
         protected static void ReflectProperties(object source, object destination) {
-            Type types = (source is Type) ? (Type)source : source.GetType();
+            Type type_source = (source is Type) ? (Type)source : source.GetType();
             Type type_dest = null;
             type_dest = (source is Type) ? (Type)destination : destination.GetType();
 
-            PropertyInfo[] fields = types.GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.GetProperty | System.Reflection.BindingFlags.FlattenHierarchy);
-            foreach (PropertyInfo info in fields) {
+            PropertyInfo[] properties = type_source.GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.GetProperty | System.Reflection.BindingFlags.FlattenHierarchy);
+            foreach (PropertyInfo info in properties) {
                 MemberInfo mi = destination.GetType().GetProperty(info.Name);
                 if (mi != null) {
                     ReflectDude(source, info, destination, mi);
