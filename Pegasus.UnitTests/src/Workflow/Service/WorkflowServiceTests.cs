@@ -12,10 +12,10 @@ namespace Pegasus.UnitTests.Workflow.Service
 		Pegasus.UnitTests.Workflow.Service.Workflows.TestDataExchangeService;
 
 	/// <summary>
-	/// Summary description for WorkflowService2Tests
+	/// Summary description for WorkflowServiceTests
 	/// </summary>
 	[TestClass]
-	public class WorkflowService2Tests
+	public class WorkflowServiceTests
 	{
 		#region Private Fields
 
@@ -33,7 +33,7 @@ namespace Pegasus.UnitTests.Workflow.Service
 
 		#region Constructors
 
-		public WorkflowService2Tests()
+		public WorkflowServiceTests()
 		{
 			// Persistence and tracking files go under the working directory, so runs share state
 			// left by earlier runs.
