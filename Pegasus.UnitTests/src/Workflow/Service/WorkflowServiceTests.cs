@@ -8,7 +8,7 @@ namespace Pegasus.UnitTests.Workflow.Service
 	using pegWFSvc = Pegasus.Workflow.Service;
 	using pegXmlSer = Pegasus.Xml.Serialization;
 	using pegWfTestSvc = Pegasus.UnitTests.Workflow.Service.Workflows;
-	using pegWF2Test =
+	using pegTestDataExSvc =
 		Pegasus.UnitTests.Workflow.Service.Workflows.TestDataExchangeService;
 
 	/// <summary>
@@ -22,10 +22,10 @@ namespace Pegasus.UnitTests.Workflow.Service
 		private TestContext m_testContextInstance;
 		private string m_dataDir;
 		/// <summary>
-		/// Poll count limit, not seconds: the actual wait is m_timeoutSec times m_waitTimeMS, so 30
+		/// Poll count limit, not seconds: the actual wait is m_maxPolls times m_waitTimeMS, so 30
 		/// polls of 500 ms is about 15 seconds.
 		/// </summary>
-		private int m_timeoutSec = 30;
+		private int m_maxPolls = 30;
 		private int m_waitTimeMS = 500;
 
 		#endregion // Private Fields
@@ -74,11 +74,11 @@ namespace Pegasus.UnitTests.Workflow.Service
 		public void StartStopWorkflowServiceTest()
 		{
 			pegWFSvc.WorkflowService wfService = StartWorkflowService();
-			pegWF2Test testSvc;
+			pegTestDataExSvc testSvc;
 
 			try
 			{
-				testSvc = wfService.GetService<pegWF2Test>();
+				testSvc = wfService.GetService<pegTestDataExSvc>();
 				Assert.IsNotNull(testSvc);
 				Assert.IsNotNull(testSvc.WorkflowService,
 					"WorkfowService property not set");
@@ -153,7 +153,7 @@ namespace Pegasus.UnitTests.Workflow.Service
 
 			try
 			{
-				pegWF2Test testSvc = wfService.GetService<pegWF2Test>();
+				pegTestDataExSvc testSvc = wfService.GetService<pegTestDataExSvc>();
 				Assert.IsNotNull(testSvc, "Missing data exchange service");
 
 				int workflowId = wfService.StartWorkflow(
@@ -305,7 +305,7 @@ namespace Pegasus.UnitTests.Workflow.Service
 					currentState = wfCtx.Workflow.CurrentState;
 				}
 
-			} while (sleepCount < m_timeoutSec &&
+			} while (sleepCount < m_maxPolls &&
 				currentState != state);
 
 			if (currentState != state)
@@ -333,7 +333,7 @@ namespace Pegasus.UnitTests.Workflow.Service
 					exitCode = wfCtx.Workflow.ExitCode;
 				}
 				
-			} while (sleepCount < m_timeoutSec && !hasCompleted);
+			} while (sleepCount < m_maxPolls && !hasCompleted);
 
 			if (!hasCompleted)
 			{
