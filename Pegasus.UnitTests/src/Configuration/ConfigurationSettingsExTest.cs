@@ -74,12 +74,12 @@ namespace Pegasus.UnitTests.Configuration
         private static void ReadSections()
         {
             NameValueCollection settings = (NameValueCollection) ConfigurationManager.GetSection( "settings" );
-            string text = "";
+            string pairs = "";
             foreach ( string key in settings )
             {
-                text += " " + key + "=" + settings[key];
+                pairs += " " + key + "=" + settings[key];
             }
-            AppDomain.CurrentDomain.SetData( "settings", text.Trim() );
+            AppDomain.CurrentDomain.SetData( "settings", pairs.Trim() );
             try
             {
                 ConfigurationManager.GetSection( "loop" );

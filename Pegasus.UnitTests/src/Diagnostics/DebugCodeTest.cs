@@ -12,8 +12,8 @@ namespace Pegasus.UnitTests.Diagnostics
         [TestMethod]
         public void WriteLineReachesListener()
         {
-            StringWriter text = new StringWriter();
-            TextWriterTraceListener listener = new TextWriterTraceListener(text);
+            StringWriter output = new StringWriter();
+            TextWriterTraceListener listener = new TextWriterTraceListener(output);
             Debug.Listeners.Add(listener);
             try
             {
@@ -24,10 +24,10 @@ namespace Pegasus.UnitTests.Diagnostics
             {
                 Debug.Listeners.Remove(listener);
             }
-            StringAssert.Contains(text.ToString(), "debug code 42" + Environment.NewLine);
-            StringAssert.Contains(text.ToString(), "while testing");
-            StringAssert.Contains(text.ToString(), "at " + typeof(DebugCodeTest).FullName + ".WriteLineReachesListener()");
-            StringAssert.Contains(text.ToString(), "Type: System.InvalidOperationException");
+            StringAssert.Contains(output.ToString(), "debug code 42" + Environment.NewLine);
+            StringAssert.Contains(output.ToString(), "while testing");
+            StringAssert.Contains(output.ToString(), "at " + typeof(DebugCodeTest).FullName + ".WriteLineReachesListener()");
+            StringAssert.Contains(output.ToString(), "Type: System.InvalidOperationException");
         }
     }
 }

@@ -31,8 +31,8 @@ namespace Pegasus.UnitTests.Log4Net
             XmlConfigurator.Configure(repository, doc.DocumentElement);
             ILog log = LogManager.GetLogger(repository.Name, "AddOnsTest");
 
-            StringWriter text = new StringWriter();
-            TextWriterTraceListener listener = new TextWriterTraceListener(text);
+            StringWriter output = new StringWriter();
+            TextWriterTraceListener listener = new TextWriterTraceListener(output);
             Trace.Listeners.Add(listener);
             try
             {
@@ -47,8 +47,8 @@ namespace Pegasus.UnitTests.Log4Net
                 Trace.Listeners.Remove(listener);
                 repository.Shutdown();
             }
-            StringAssert.Contains(text.ToString(), "AddOnsTest: [from alice]");
-            Assert.IsFalse(text.ToString().Contains("from bob"));
+            StringAssert.Contains(output.ToString(), "AddOnsTest: [from alice]");
+            Assert.IsFalse(output.ToString().Contains("from bob"));
         }
     }
 }

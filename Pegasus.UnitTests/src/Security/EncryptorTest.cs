@@ -11,27 +11,27 @@ namespace Pegasus.UnitTests.Security
         [TestMethod]
         public void RoundTripTest()
         {
-            string text;
-            Assert.IsTrue( Encryptor.Decrypt( Encryptor.Encrypt( "a b&c=d" ), out text ) );
-            Assert.AreEqual( "a b&c=d", text );
-            Assert.IsTrue( Encryptor.Decrypt( Encryptor.Encrypt( "secret", DateTime.Now.AddHours( 1 ), true ), out text, true ) );
-            Assert.AreEqual( "secret", text );
+            string decrypted;
+            Assert.IsTrue( Encryptor.Decrypt( Encryptor.Encrypt( "a b&c=d" ), out decrypted ) );
+            Assert.AreEqual( "a b&c=d", decrypted );
+            Assert.IsTrue( Encryptor.Decrypt( Encryptor.Encrypt( "secret", DateTime.Now.AddHours( 1 ), true ), out decrypted, true ) );
+            Assert.AreEqual( "secret", decrypted );
         }
 
         [TestMethod]
         public void ExpiredTokenTest()
         {
-            string text;
-            Assert.IsFalse( Encryptor.Decrypt( Encryptor.Encrypt( "secret", DateTime.Now.AddMinutes( -1 ) ), out text ) );
-            Assert.AreEqual( string.Empty, text );
+            string decrypted;
+            Assert.IsFalse( Encryptor.Decrypt( Encryptor.Encrypt( "secret", DateTime.Now.AddMinutes( -1 ) ), out decrypted ) );
+            Assert.AreEqual( string.Empty, decrypted );
         }
 
         [TestMethod]
         public void GarbageTokenTest()
         {
-            string text;
-            Assert.IsFalse( Encryptor.Decrypt( "not a token!", out text, true ) );
-            Assert.AreEqual( string.Empty, text );
+            string decrypted;
+            Assert.IsFalse( Encryptor.Decrypt( "not a token!", out decrypted, true ) );
+            Assert.AreEqual( string.Empty, decrypted );
         }
     }
 }

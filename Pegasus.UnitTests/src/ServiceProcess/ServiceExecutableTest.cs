@@ -80,13 +80,13 @@ namespace Pegasus.UnitTests.ServiceProcess
                 form.Show();
                 LogManager.GetLogger("ServiceExecutableTest").Info("from log4net");
                 Trace.WriteLine("from trace");
-                string text = form.Controls["TextTrace"].Text;
-                StringAssert.Contains(text, "INFO  ServiceExecutableTest - from log4net\n");
-                StringAssert.Contains(text, "from trace\n");
+                string trace = form.Controls["TextTrace"].Text;
+                StringAssert.Contains(trace, "INFO  ServiceExecutableTest - from log4net\n");
+                StringAssert.Contains(trace, "from trace\n");
                 // a logger first used after the window opened shows there too, once
                 LogManager.GetLogger("FirstUsedAfterTheWindowOpened").Info("from a new logger");
-                text = form.Controls["TextTrace"].Text;
-                Assert.AreEqual(1, text.Split(new string[] { "from a new logger" }, StringSplitOptions.None).Length - 1);
+                trace = form.Controls["TextTrace"].Text;
+                Assert.AreEqual(1, trace.Split(new string[] { "from a new logger" }, StringSplitOptions.None).Length - 1);
 
                 // choose WARN in the dialog, which the menu opens and the window saves
                 m_timer.Stop();

@@ -17,7 +17,7 @@ namespace Pegasus.UnitTests.Diagnostics.Telnet
     {
         private TelnetService m_service;
         private TcpClient m_client;
-        private StringBuilder m_text = new StringBuilder();
+        private StringBuilder m_received = new StringBuilder();
 
         [TestInitialize]
         public void StartService()
@@ -58,7 +58,7 @@ namespace Pegasus.UnitTests.Diagnostics.Telnet
             Send("listen off\nquit\n");
             ReadUntil(null);
 
-            string text = m_text.ToString();
+            string text = m_received.ToString();
             StringAssert.Contains(text, "Support Assemblies" + Environment.NewLine + "  mscorlib");
             StringAssert.Contains(text, "quit       Close this telnet session.");
             StringAssert.Contains(text, "Usage: trace [ name | all ]");
@@ -96,7 +96,7 @@ namespace Pegasus.UnitTests.Diagnostics.Telnet
         private void ReadUntil(string marker)
         {
             byte[] buffer = new byte[4096];
-            while (marker == null || !m_text.ToString().Contains(marker))
+            while (marker == null || !m_received.ToString().Contains(marker))
             {
                 int n = m_client.GetStream().Read(buffer, 0, buffer.Length);
                 if (n == 0)
@@ -104,7 +104,7 @@ namespace Pegasus.UnitTests.Diagnostics.Telnet
                     Assert.IsNull(marker, "session ended before " + marker);
                     return;
                 }
-                m_text.Append(Encoding.ASCII.GetString(buffer, 0, n));
+                m_received.Append(Encoding.ASCII.GetString(buffer, 0, n));
             }
         }
     }

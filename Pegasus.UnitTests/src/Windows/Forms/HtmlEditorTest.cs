@@ -52,10 +52,10 @@ namespace Pegasus.UnitTests.Windows.Forms
         {
             foreach ( Control child in parent.Controls )
             {
-                TextBox text = ( child as TextBox ) ?? FindTextBox( child );
-                if ( text != null )
+                TextBox textBox = ( child as TextBox ) ?? FindTextBox( child );
+                if ( textBox != null )
                 {
-                    return text;
+                    return textBox;
                 }
             }
             return null;

@@ -169,9 +169,9 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
             using (MemoryStream stream = new MemoryStream(bytes))
             {
                 // Format the object graph
-                XmlFormatter2 testObj2 = new XmlFormatter2(null, new StreamingContext(StreamingContextStates.Persistence));
-                ((ObjectSerializationBinder)testObj2.Binder).UnknownTypeReplacement = true;
-                return testObj2.Deserialize(stream);
+                XmlFormatter2 formatter = new XmlFormatter2(null, new StreamingContext(StreamingContextStates.Persistence));
+                ((ObjectSerializationBinder)formatter.Binder).UnknownTypeReplacement = true;
+                return formatter.Deserialize(stream);
             }
         }
     }

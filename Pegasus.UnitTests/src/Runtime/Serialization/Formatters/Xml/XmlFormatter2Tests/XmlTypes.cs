@@ -322,7 +322,7 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
         [TestMethod]
         public void SerializeArrayByteTest()
         {
-            const byte d = 2;
+            const byte step = 2;
             byte val = 0;
             // Adding 2 to a byte wraps at 256. Elements 0 to 127 hold 0, 2, … 254, and element 128
             // starts again at 0, so the array holds duplicate values.
@@ -330,7 +330,7 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
             for ( long i = 0; i < 100; i++)
             {
                 array[i] = val;
-                val += d;
+                val += step;
             }
 
             byte[] deserializedArray = (byte[]) XmlFormatter2Helper.SerializeDeserialize( array );
@@ -348,14 +348,14 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
             // Starting from Int32.MinValue, 100 steps of this size span most of the int range
             // without overflow. Element 99 is -2147483648 + 99 × 42949672 = 2104533880, and the
             // unused 100th increment reaches 2147483552.
-            const int d = 42949672;
+            const int step = 42949672;
             int val = Int32.MinValue;
 
             int[] array = new int[100] ;
             for ( long i = 0; i < 100; i++)
             {
                 array[i] = val;
-                val += d;
+                val += step;
             }
 
             int[] deserializedArray = (int[]) XmlFormatter2Helper.SerializeDeserialize( array );
@@ -525,8 +525,8 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
         [TestMethod]
         public void SerializeEqualObjectsTest()
         {
-            object[] array = (object[]) XmlFormatter2Helper.SerializeDeserialize( new object[] { Tuple.Create( "a" ), Tuple.Create( "a" ) } );
-            Assert.AreNotSame( array[0], array[1], "Equal objects came back as one" );
+            object[] copies = (object[]) XmlFormatter2Helper.SerializeDeserialize( new object[] { Tuple.Create( "a" ), Tuple.Create( "a" ) } );
+            Assert.AreNotSame( copies[0], copies[1], "Equal objects came back as one" );
         }
 
         [TestMethod]
