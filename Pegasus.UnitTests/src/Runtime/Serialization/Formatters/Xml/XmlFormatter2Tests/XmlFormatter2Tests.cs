@@ -15,8 +15,7 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
     public static class XmlFormatter2Helper
     {
         /// <summary>
-        /// The collection tests assert a count of the literal 100, so changing this value breaks
-        /// them unless those asserts change too.
+        /// The number of items the collection, array and reference tests write and expect back.
         /// </summary>
         public const int TestLoops = 100;
         /// <summary>
@@ -84,7 +83,7 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
             Hashtable deserValue = (Hashtable)XmlFormatter2Helper.SerializeDeserialize(table);
 
             int count = deserValue.Count;
-            Assert.IsTrue(count == 100, "Table count is not right");
+            Assert.IsTrue(count == XmlFormatter2Helper.TestLoops, "Table count is not right");
             for (int i = 0; i < XmlFormatter2Helper.TestLoops; i++)
                 Assert.AreEqual((string)deserValue[i], XmlFormatter2Helper.StringTestValue, "Table value is not right");
         }
@@ -99,7 +98,7 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
             List<String> deserValue = (List<String>)XmlFormatter2Helper.SerializeDeserialize(list);
 
             int count = deserValue.Count;
-            Assert.IsTrue(count == 100, "List count is not right");
+            Assert.IsTrue(count == XmlFormatter2Helper.TestLoops, "List count is not right");
             for (int i = 0; i < XmlFormatter2Helper.TestLoops; i++)
                 Assert.AreEqual(deserValue[i], XmlFormatter2Helper.StringTestValue, "List value is not right");
         }
@@ -118,7 +117,7 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
             Dictionary<int, string> deserValue = (Dictionary<int, string>)XmlFormatter2Helper.SerializeDeserialize(dictionary);
 
             int count = deserValue.Count;
-            Assert.IsTrue(count == 100, "List count is not right");
+            Assert.IsTrue(count == XmlFormatter2Helper.TestLoops, "List count is not right");
             for (int i = 0; i < XmlFormatter2Helper.TestLoops; i++)
                 Assert.AreEqual(deserValue[i], XmlFormatter2Helper.StringTestValue, "List value is not right");
         }

@@ -91,14 +91,14 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
             SerializationStruct structin = new SerializationStruct();
             // The reserved XML characters and Greek letters in the string fields must survive
             // inside a struct too.
-            structin.Name = "TestStringValue<αΩ>";
-            structin.Description = "TestStringValue<αΩ>";
-            structin.Count = -105;
+            structin.Name = XmlFormatter2Helper.StringTestValue;
+            structin.Description = XmlFormatter2Helper.StringTestValue;
+            structin.Count = XmlFormatter2Helper.IntTestValue;
 
             SerializationStruct structout = (SerializationStruct)XmlFormatter2Helper.SerializeDeserialize(structin);
-            Assert.AreEqual(structout.Name, "TestStringValue<αΩ>", "Name value is not right");
-            Assert.AreEqual(structout.Description, "TestStringValue<αΩ>", "Description value is not right");
-            Assert.AreEqual(structout.Count, -105, "Count value is not right");
+            Assert.AreEqual(structout.Name, XmlFormatter2Helper.StringTestValue, "Name value is not right");
+            Assert.AreEqual(structout.Description, XmlFormatter2Helper.StringTestValue, "Description value is not right");
+            Assert.AreEqual(structout.Count, XmlFormatter2Helper.IntTestValue, "Count value is not right");
         }
 
         /// <summary>
@@ -109,9 +109,9 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
         public void SerializeStructTest2()
         {
             NonserializationStruct structin = new NonserializationStruct();
-            structin.Name = "TestStringValue<αΩ>";
-            structin.Description = "TestStringValue<αΩ>";
-            structin.Count = -105;
+            structin.Name = XmlFormatter2Helper.StringTestValue;
+            structin.Description = XmlFormatter2Helper.StringTestValue;
+            structin.Count = XmlFormatter2Helper.IntTestValue;
 
             // The cast is never reached, because the round trip is expected to throw
             // SerializationException.

@@ -370,15 +370,15 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
         [TestMethod]
         public void SerializeArrayObjectTest()
         {
-            SerializationRoot[] objectArray = new SerializationRoot[100];
-            for ( long i = 0; i < 100; i++)
+            SerializationRoot[] objectArray = new SerializationRoot[XmlFormatter2Helper.TestLoops];
+            for ( long i = 0; i < XmlFormatter2Helper.TestLoops; i++)
             {
                 string idx = i.ToString();
                 SerializationRoot rootObj = new SerializationRoot();
                 // The angle brackets check that markup-significant characters are escaped, and the
                 // Greek letters check non-ASCII round-tripping.
-                rootObj.Name = "TestStringValue<αΩ>"+idx;
-                rootObj.Description = "TestStringValue<αΩ>"+idx;
+                rootObj.Name = XmlFormatter2Helper.StringTestValue+idx;
+                rootObj.Description = XmlFormatter2Helper.StringTestValue+idx;
                 objectArray[i] = rootObj;
             }
 
@@ -391,8 +391,8 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
                 string idx = i.ToString();
                 SerializationRoot rootObj =  deserializedArray[i];
                 Assert.IsNotNull( rootObj , "Deserialize array element {0} return null object", i );
-                Assert.AreEqual( rootObj.Name, "TestStringValue<αΩ>"+idx, "Name value is not right" );
-                Assert.AreEqual( rootObj.Description, "TestStringValue<αΩ>"+idx, "Description value is not right" );
+                Assert.AreEqual( rootObj.Name, XmlFormatter2Helper.StringTestValue+idx, "Name value is not right" );
+                Assert.AreEqual( rootObj.Description, XmlFormatter2Helper.StringTestValue+idx, "Description value is not right" );
             }
         }
 
@@ -446,23 +446,23 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
         public void SerializeObjectReferencesTest1()
         {
             Singleton sing = Singleton.GetInstance();
-            sing.Name = "TestStringValue<αΩ>";
+            sing.Name = XmlFormatter2Helper.StringTestValue;
             Singleton deSing = (Singleton) XmlFormatter2Helper.SerializeDeserialize( sing );
-            Assert.AreEqual( deSing.Name, "TestStringValue<αΩ>", "The name value is not correct" );
+            Assert.AreEqual( deSing.Name, XmlFormatter2Helper.StringTestValue, "The name value is not correct" );
         }
 
         [TestMethod]
         public void SerializeObjectReferencesTest2()
         {
-            Singleton[] singArray = new Singleton[100];
-            for ( int i = 0; i < 100; i++)
+            Singleton[] singArray = new Singleton[XmlFormatter2Helper.TestLoops];
+            for ( int i = 0; i < XmlFormatter2Helper.TestLoops; i++)
             {
                 singArray[i] = Singleton.GetInstance();
             }
 
             Singleton[] deSingArray = (Singleton[]) XmlFormatter2Helper.SerializeDeserialize( singArray );
-            Assert.AreEqual( deSingArray.Length, 100, "Array length does not match" );
-            for ( int i = 0; i < 100; i++)
+            Assert.AreEqual( deSingArray.Length, XmlFormatter2Helper.TestLoops, "Array length does not match" );
+            for ( int i = 0; i < XmlFormatter2Helper.TestLoops; i++)
             {
                 Assert.IsNotNull( deSingArray[i] , "Array element is null" );
                 // Every element must resolve to the very same static instance, not to 100 separate
@@ -477,12 +477,12 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
             Hashtable singTable = new Hashtable();
 
             SerializationChild obj = new SerializationChild();
-            obj.Name = "TestStringValue<αΩ>";
-            obj.Description = "TestStringValue<αΩ>";
-            obj.Count = -105;
-            obj.NonserializeCount = -105;
+            obj.Name = XmlFormatter2Helper.StringTestValue;
+            obj.Description = XmlFormatter2Helper.StringTestValue;
+            obj.Count = XmlFormatter2Helper.IntTestValue;
+            obj.NonserializeCount = XmlFormatter2Helper.IntTestValue;
 
-            for ( int i = 0; i < 100; i++)
+            for ( int i = 0; i < XmlFormatter2Helper.TestLoops; i++)
             {
                 // All 100 table values refer to one object. The test expects the serializer to
                 // write it once and restore all entries as a single shared instance.
@@ -491,23 +491,23 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
 
             Hashtable deSingTable = (Hashtable) XmlFormatter2Helper.SerializeDeserialize( singTable );
             int count = deSingTable.Count;
-            Assert.AreEqual( count, 100, "Table count is wrong" );
+            Assert.AreEqual( count, XmlFormatter2Helper.TestLoops, "Table count is wrong" );
 
             SerializationChild firstObj = (SerializationChild)deSingTable[0];
             int hashCode = firstObj.GetHashCode();
             SerializationChild lastObj = (SerializationChild)deSingTable[count-1];
 
-            for ( int i = 0; i < 100; i++)
+            for ( int i = 0; i < XmlFormatter2Helper.TestLoops; i++)
             {
                 SerializationChild deObj = (SerializationChild) deSingTable[i];
                 Assert.IsNotNull( deObj, "Deserialize return null object" );
-                Assert.AreEqual( deObj.Name, "TestStringValue<αΩ>", "Name value is not right" );
-                Assert.AreEqual( deObj.Description, "TestStringValue<αΩ>", "Description value is not right" );
+                Assert.AreEqual( deObj.Name, XmlFormatter2Helper.StringTestValue, "Name value is not right" );
+                Assert.AreEqual( deObj.Description, XmlFormatter2Helper.StringTestValue, "Description value is not right" );
                 Assert.IsNull( deObj.OtherObject, "OtherObject value is not right" );
-                Assert.AreEqual( deObj.Count, -105, "Count value is not right" );
+                Assert.AreEqual( deObj.Count, XmlFormatter2Helper.IntTestValue, "Count value is not right" );
                 // The NonSerialized field is not restored, so the copy must not carry the -105 set
                 // before serialization.
-                Assert.AreNotEqual( deObj.NonserializeCount, -105, "NonCount value is not right" );
+                Assert.AreNotEqual( deObj.NonserializeCount, XmlFormatter2Helper.IntTestValue, "NonCount value is not right" );
                 // Every entry must give the first entry's hash code. This type does not override
                 // GetHashCode, so this points to one shared instance.
                 Assert.AreEqual( deObj.GetHashCode(), hashCode, "Hash code is wrong" );
@@ -533,7 +533,7 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
         public void SerializeEventsTest()
         {
             OnSerializationEventsObject testObject = new OnSerializationEventsObject();
-            testObject.Name = "TestStringValue<αΩ>";
+            testObject.Name = XmlFormatter2Helper.StringTestValue;
             OnSerializationEventsObject deObject = (OnSerializationEventsObject) XmlFormatter2Helper.SerializeDeserialize( testObject );
 
             // On the original object, only the serialization-side callbacks may have run.
@@ -544,7 +544,7 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
             Assert.IsFalse( testObject.DeserializeProcessComplete, "The IDeserializationCallback event was called in serializliation phase." );
             
             Assert.IsNotNull( deObject, "Deserialize return null object" );
-            Assert.AreEqual( deObject.Name, "TestStringValue<αΩ>", "Name value is not right" );
+            Assert.AreEqual( deObject.Name, XmlFormatter2Helper.StringTestValue, "Name value is not right" );
             // On the copy, only the deserialization-side callbacks may have run. The serialization
             // flags start false because they are NonSerialized.
             Assert.IsFalse( deObject.Serializing, "The OnSerializing event was called in deserializliation phase" );
