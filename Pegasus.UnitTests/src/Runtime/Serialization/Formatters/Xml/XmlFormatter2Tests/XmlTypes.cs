@@ -324,8 +324,6 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
         {
             const byte step = 2;
             byte val = 0;
-            // Adding 2 to a byte wraps at 256. Elements 0 to 127 hold 0, 2, … 254, and element 128
-            // starts again at 0, so the array holds duplicate values.
             byte[] array = new byte[100] ;
             for ( long i = 0; i < 100; i++)
             {
