@@ -64,27 +64,27 @@ namespace Pegasus.UnitTests.Runtime.Serialization
 			string assemblyName = "mscorlib, Version=2.0.0.0, " +
 				"Culture=neutral, PublicKeyToken=b77a5c561934e089";
 			string typeName = "System.Int32";
-			Type expBoundType = binder.BindToType(assemblyName, typeName);
-			Assert.IsNotNull(expBoundType, "could not match current int type");
-			Assert.IsTrue(expBoundType == typeof(int), "Int32 type not matched");
+			Type boundType = binder.BindToType(assemblyName, typeName);
+			Assert.IsNotNull(boundType, "could not match current int type");
+			Assert.IsTrue(boundType == typeof(int), "Int32 type not matched");
 
 			// An older mscorlib version with the same public key token must still map to the
 			// loaded Int32.
 			assemblyName = "mscorlib, Version=1.0.5000.0, " +
 				"Culture=neutral, PublicKeyToken=b77a5c561934e089";
 			typeName = "System.Int32";
-			expBoundType = binder.BindToType(assemblyName, typeName);
-			Assert.IsNotNull(expBoundType, "could not match previous int type");
-			Assert.IsTrue(expBoundType == typeof(int), "Int32 type not matched");
+			boundType = binder.BindToType(assemblyName, typeName);
+			Assert.IsNotNull(boundType, "could not match previous int type");
+			Assert.IsTrue(boundType == typeof(int), "Int32 type not matched");
 
 			// A library type stored under an older library version must bind to the type in the
 			// loaded assembly.
 			assemblyName = "Pegasus.Library, Version=0.0.0.1, " +
 				"Culture=neutral, PublicKeyToken=a7ad7231644e419b";
 			typeName = "Pegasus.DateTimeReoccurringDaily";
-			expBoundType = binder.BindToType(assemblyName, typeName);
-			Assert.IsNotNull(expBoundType, "could not match DateTimeReoccurringDaily type");
-			Assert.IsTrue(expBoundType == typeof(DateTimeReoccurringDaily),
+			boundType = binder.BindToType(assemblyName, typeName);
+			Assert.IsNotNull(boundType, "could not match DateTimeReoccurringDaily type");
+			Assert.IsTrue(boundType == typeof(DateTimeReoccurringDaily),
 				"DateTimeReoccurringDaily type not matched");
 		}
 
@@ -104,17 +104,17 @@ namespace Pegasus.UnitTests.Runtime.Serialization
 			string assemblyName = "Pegasus.Library, Version=1.0.0.0, " +
 				"Culture=neutral, PublicKeyToken=a7ad7231644e419b";
 			string typeName = "JunkType1";
-			Type expBoundType = binder.BindToType(assemblyName, typeName);
-			Assert.IsNotNull(expBoundType, "could not match Object type");
-			Assert.IsTrue(expBoundType == typeof(object), "Object type not matched");
+			Type boundType = binder.BindToType(assemblyName, typeName);
+			Assert.IsNotNull(boundType, "could not match Object type");
+			Assert.IsTrue(boundType == typeof(object), "Object type not matched");
 
 			// An assembly that cannot be found at all must also fall back to object.
 			assemblyName = "Does.Not.Exist, Version=1.0.0.0, " +
 				"Culture=neutral, PublicKeyToken=a7ad7231644e419b";
 			typeName = "JunkType2";
-			expBoundType = binder.BindToType(assemblyName, typeName);
-			Assert.IsNotNull(expBoundType, "could not match Object type");
-			Assert.IsTrue(expBoundType == typeof(object), "Object type not matched");
+			boundType = binder.BindToType(assemblyName, typeName);
+			Assert.IsNotNull(boundType, "could not match Object type");
+			Assert.IsTrue(boundType == typeof(object), "Object type not matched");
 		}
 
 		#endregion // Public Methods
