@@ -44,12 +44,12 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
         {
             // Each step is 2/101 of the tick range, and dividing first avoids overflow. Starting
             // at MinValue, 100 steps end near 0.98 * MaxValue.
-            long min = TimeSpan.MaxValue.Ticks / 101 * 2;
+            long step = TimeSpan.MaxValue.Ticks / 101 * 2;
             TimeSpan tsMin = TimeSpan.MinValue;
             for (long i = 0; i < 100; i++)
             {
                 Assert.AreEqual((TimeSpan)XmlFormatter2Helper.SerializeDeserialize(tsMin), tsMin, "TimeSpan {0} did not serialize correctly", tsMin);
-                tsMin = new TimeSpan(tsMin.Ticks + min);
+                tsMin = new TimeSpan(tsMin.Ticks + step);
             }
         }
 
