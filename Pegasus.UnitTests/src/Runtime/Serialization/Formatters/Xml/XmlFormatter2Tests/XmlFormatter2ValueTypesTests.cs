@@ -44,12 +44,12 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
         {
             // Each step is 2/101 of the tick range, and dividing first avoids overflow. Starting
             // at MinValue, 100 steps end near 0.98 * MaxValue.
-            long min = TimeSpan.MaxValue.Ticks / 101 * 2;
+            long step = TimeSpan.MaxValue.Ticks / 101 * 2;
             TimeSpan tsMin = TimeSpan.MinValue;
             for (long i = 0; i < 100; i++)
             {
                 Assert.AreEqual((TimeSpan)XmlFormatter2Helper.SerializeDeserialize(tsMin), tsMin, "TimeSpan {0} did not serialize correctly", tsMin);
-                tsMin = new TimeSpan(tsMin.Ticks + min);
+                tsMin = new TimeSpan(tsMin.Ticks + step);
             }
         }
 
@@ -91,14 +91,14 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
             SerializationStruct structin = new SerializationStruct();
             // The reserved XML characters and Greek letters in the string fields must survive
             // inside a struct too.
-            structin.Name = "TestStringValue<αΩ>";
-            structin.Description = "TestStringValue<αΩ>";
-            structin.Count = -105;
+            structin.Name = XmlFormatter2Helper.StringTestValue;
+            structin.Description = XmlFormatter2Helper.StringTestValue;
+            structin.Count = XmlFormatter2Helper.IntTestValue;
 
             SerializationStruct structout = (SerializationStruct)XmlFormatter2Helper.SerializeDeserialize(structin);
-            Assert.AreEqual(structout.Name, "TestStringValue<αΩ>", "Name value is not right");
-            Assert.AreEqual(structout.Description, "TestStringValue<αΩ>", "Description value is not right");
-            Assert.AreEqual(structout.Count, -105, "Count value is not right");
+            Assert.AreEqual(structout.Name, XmlFormatter2Helper.StringTestValue, "Name value is not right");
+            Assert.AreEqual(structout.Description, XmlFormatter2Helper.StringTestValue, "Description value is not right");
+            Assert.AreEqual(structout.Count, XmlFormatter2Helper.IntTestValue, "Count value is not right");
         }
 
         /// <summary>
@@ -109,9 +109,9 @@ namespace Pegasus.UnitTests.Runtime.Serialization.Formatters.Xml.XmlFormatter2Te
         public void SerializeStructTest2()
         {
             NonserializationStruct structin = new NonserializationStruct();
-            structin.Name = "TestStringValue<αΩ>";
-            structin.Description = "TestStringValue<αΩ>";
-            structin.Count = -105;
+            structin.Name = XmlFormatter2Helper.StringTestValue;
+            structin.Description = XmlFormatter2Helper.StringTestValue;
+            structin.Count = XmlFormatter2Helper.IntTestValue;
 
             // The cast is never reached, because the round trip is expected to throw
             // SerializationException.
