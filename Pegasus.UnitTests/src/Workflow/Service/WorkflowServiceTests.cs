@@ -22,7 +22,7 @@ namespace Pegasus.UnitTests.Workflow.Service
 		private TestContext m_testContextInstance;
 		private string m_dataDir;
 		/// <summary>
-		/// Poll count limit, not seconds: the actual wait is m_maxPolls times m_waitTimeMS, so 30
+		/// Poll count limit: the actual wait is m_maxPolls times m_waitTimeMS, so 30
 		/// polls of 500 ms is about 15 seconds.
 		/// </summary>
 		private int m_maxPolls = 30;
